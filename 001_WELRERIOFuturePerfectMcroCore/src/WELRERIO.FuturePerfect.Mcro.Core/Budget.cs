@@ -39,7 +39,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                     varianceCol = 0;
                     for (int i = 2; i <= lastColumn; i++)
                     {
-                        string cellTxt = Convert.ToString(((Excel.Range) shBudget.Cells[1, i]).Value);
+                        string cellTxt = Convert.ToString((object)((Excel.Range) shBudget.Cells[1, i]).Value);
                         if (String.IsNullOrEmpty(cellTxt)) continue;
                         if (cellTxt.Equals("v")) varianceCol = i;
                     }
@@ -91,7 +91,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             App.Calculation = XlCalculation.xlCalculationManual;
             for (int i = 2; i <= shBudget.UsedRange.Row + shBudget.UsedRange.Rows.Count - 1; i++)
             {
-                var vval = Convert.ToString(((Excel.Range)shBudget.Cells[i, varianceCol]).Value).ToLower().Trim();
+                var vval = Convert.ToString((object)((Excel.Range)shBudget.Cells[i, varianceCol]).Value).ToLower().Trim();
                 if (String.IsNullOrEmpty(vval)) continue;
                 if (!vval.Equals("x", StringComparison.OrdinalIgnoreCase)) continue;
                     ((Excel.Range)shBudget.

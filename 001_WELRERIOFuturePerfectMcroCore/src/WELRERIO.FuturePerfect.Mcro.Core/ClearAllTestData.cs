@@ -48,7 +48,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 {
                     for (start = 2; start <= lastRow; start++)
                     {
-                        string kholder = Convert.ToString(((Excel.Range)w.Cells[start, Globals.GPlanningSheetKeyColumn]).Value);
+                        string kholder = Convert.ToString((object)((Excel.Range)w.Cells[start, Globals.GPlanningSheetKeyColumn]).Value);
                         if (String.IsNullOrEmpty(kholder)) continue;
                         if (!kholder.Equals("Planning key"))
                             break;

@@ -93,8 +93,8 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
 
                 bool labF;
                 bool addLabel;
-                string newLabel = System.Convert.ToString(((Range)(sh.Cells[i, Globals.GNameLabelColumn])).Value).Trim().ToUpper();
-                string tag = System.Convert.ToString(((Range)(sh.Cells[i, Globals.GConsolidationTagColumn])).Value).Trim().ToUpper();
+                string newLabel = System.Convert.ToString((object)((Range)(sh.Cells[i, Globals.GNameLabelColumn])).Value).Trim().ToUpper();
+                string tag = System.Convert.ToString((object)((Range)(sh.Cells[i, Globals.GConsolidationTagColumn])).Value).Trim().ToUpper();
 
                 if (tag.Length > 0)
                     labF = true;

@@ -155,8 +155,8 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                             return;
                         }
 
-                        string label = System.Convert.ToString(((Range)(shCurr.Cells[iRow, Globals.GNameLabelColumn])).Value).Trim().ToUpper();
-                        string oTag = System.Convert.ToString(((Range)(shCurr.Cells[iRow, Globals.GConsolidationTagColumn])).Value).Trim().ToUpper();
+                        string label = System.Convert.ToString((object)((Range)(shCurr.Cells[iRow, Globals.GNameLabelColumn])).Value).Trim().ToUpper();
+                        string oTag = System.Convert.ToString((object)((Range)(shCurr.Cells[iRow, Globals.GConsolidationTagColumn])).Value).Trim().ToUpper();
                         string table = "";
 
                         i = oTag.IndexOf("!", StringComparison.OrdinalIgnoreCase);
@@ -168,7 +168,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                         else
                             table = shCurr.Name;
 
-                        string name = System.Convert.ToString(((Range)(shCurr.Cells[iRow, Globals.GNameDefColumn])).Value).Trim().ToUpper();
+                        string name = System.Convert.ToString((object)((Range)(shCurr.Cells[iRow, Globals.GNameDefColumn])).Value).Trim().ToUpper();
                         try
                         {
                             ((Range)(shCurr.Cells[iRow, Globals.GConsolidationTagColumn])).Comment.Delete();
@@ -277,7 +277,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                                 foreach (string mapI in currentMap.Keys)
                                 {
                                     string xf = "";
-                                    string mOut;
+                                    string mOut = "";
                                     for (i = 0; i < cmpCount; i++)
                                         Comps[i].BuildFormula(targ, type, table, mapI, ref xf, out mOut);
                                     xfArray.Add(xf);

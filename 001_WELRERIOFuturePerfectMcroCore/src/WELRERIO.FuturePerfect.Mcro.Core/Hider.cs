@@ -56,7 +56,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                     if (_shTitle != null)
                     {
                         GetTitleSheetLocations();
-                        saveAsName = Convert.ToString(((Range)_shTitle.Cells[_titleSheetSaveRow, 1]).Value);
+                        saveAsName = Convert.ToString((object)((Range)_shTitle.Cells[_titleSheetSaveRow, 1]).Value);
                         protectSheet = Common.FpcUnprotectSheet(_shTitle, false);
                         ((Range)_shTitle.Cells[_titleSheetMessageRow, _titleSheetMessageCol]).Value = "";
                         Common.FpcProtectSheet(_shTitle, protectSheet);
@@ -101,7 +101,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             App.ScreenUpdating = false;
             try
             {
-                fName = Convert.ToString(((Microsoft.Office.Core.DocumentProperties)App.ActiveWorkbook.CustomDocumentProperties)["FPSaveAsName"].Value);
+                fName = Convert.ToString((object)((Microsoft.Office.Core.DocumentProperties)App.ActiveWorkbook.CustomDocumentProperties)["FPSaveAsName"].Value);
                 ((Microsoft.Office.Core.DocumentProperties)App.ActiveWorkbook.CustomDocumentProperties)["FPSaveAsName"].Delete();
             }
             catch (Exception)
@@ -270,7 +270,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             int er;
             for (int ci = 2; ci <= _shTitle.UsedRange.Columns.Count; ci++)
             {
-                string v = Convert.ToString(((Range)_shTitle.Cells[1, ci]).Value).ToUpper();
+                string v = Convert.ToString((object)((Range)_shTitle.Cells[1, ci]).Value).ToUpper();
                 if (string.IsNullOrEmpty(v)) continue;
                 int n = v.IndexOf("L", StringComparison.OrdinalIgnoreCase);
                 if (n < 0) continue;

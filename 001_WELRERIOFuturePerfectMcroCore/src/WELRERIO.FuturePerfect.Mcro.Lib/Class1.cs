@@ -106,7 +106,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                     for (n = 1; n <= sourceRng.Columns.Count; n++)
                     {
                         // Catch any string containing an !
-                        string sFormula = Convert.ToString(sourceRng.Cells[i, n].Formula);
+                        string sFormula = Convert.ToString((object)sourceRng.Cells[i, n].Formula);
                         if (sFormula.IndexOf("!", StringComparison.OrdinalIgnoreCase) >= 0)
                         {
                             // Catch the worksheet name preceding the !
@@ -415,7 +415,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                     dashColumnCount = shDash.UsedRange.Columns.Count;
                     for (int j = 2; j <= dashColumnCount; j++)
                     {
-                        string rowOne = Convert.ToString(shDash.Cells[1, j].get_Value(Type.Missing));
+                        string rowOne = Convert.ToString((object)shDash.Cells[1, j].get_Value(Type.Missing));
                         if (!string.IsNullOrEmpty(rowOne))
                         {
                             if (rowOne.Equals("z", StringComparison.OrdinalIgnoreCase))
@@ -427,7 +427,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                     dashRowOne = new string[1, dashColumnCount];
                     for (int j = 1; j <= dashColumnCount; j++)
                     {
-                        dashRowOne[0, j - 1] = Convert.ToString(shDash.Cells[1, j].get_Value(Type.Missing));
+                        dashRowOne[0, j - 1] = Convert.ToString((object)shDash.Cells[1, j].get_Value(Type.Missing));
                     }
                 }
             }
@@ -467,7 +467,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 for (i = 1; i <= dashColumnCount; i++)
                 {
                     // Pick up the chart title, if present
-                    chartTitle = Convert.ToString(shDash.Cells[dashMarker, i].get_Value(Type.Missing)).Trim();
+                    chartTitle = Convert.ToString((object)shDash.Cells[dashMarker, i].get_Value(Type.Missing)).Trim();
                     if (string.IsNullOrEmpty(chartTitle))
                         continue;
 
@@ -905,6 +905,21 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
         }
         internal void NormalizeDashboard()
         {
+            if (shDash == null)
+                return;
+            bool[] config = new bool[10];
+            for (int i = 2; i <= dashColumnCount; i++)
+            {
+                string cfgStr = dashRowOne[0, i - 1];
+                if (string.IsNullOrEmpty(cfgStr) || cfgStr.Equals("z", StringComparison.OrdinalIgnoreCase))
+                    continue;
+                RetrieveColumnConfig(i, ref config);
+                SaveColumnConfig(i, config);
+                dashRowOne[0, i - 1] = string.Join(" ", dashRowOne[0, i - 1].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
+            }
+            bool wasProtected = Common.FpcUnprotectSheet(shDash);
+            UpdateRowOne();
+            Common.FpcProtectSheet(shDash, wasProtected);
         }
     }
 }

@@ -5,7 +5,6 @@ using Microsoft.Office.Interop.Excel;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Text;
-using Microsoft.Vbe.Interop.Forms;
 
 using Excel = Microsoft.Office.Interop.Excel;
 using Office = Microsoft.Office.Core;
@@ -82,7 +81,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
 
             if (tmp == null) return false;
             rng = tmp.Cells[1, 1];
-            val = Convert.ToString(rng.Value);
+            val = Convert.ToString((object)rng.Value);
             if (!string.IsNullOrEmpty(val)) {
                 try {
                     ok = val.IndexOf(flagTest, StringComparison.OrdinalIgnoreCase) >= 0;
@@ -114,7 +113,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
 
             retVal = defaultValue;
 
-            val1 = Convert.ToString(sh.Cells[1, 1].Value);
+            val1 = Convert.ToString((object)sh.Cells[1, 1].Value);
 
             if (string.IsNullOrEmpty(val1)) return retVal;
 
@@ -400,7 +399,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
             if (sheet != null) {
                 GetName(app, "key_names", ref cellRange, ref errMsg);
                 if (cellRange != null)
-                    return Convert.ToString(sheet.Cells[cellRange.Row, col].Value);
+                    return Convert.ToString((object)sheet.Cells[cellRange.Row, col].Value);
             }
             return "";
         }
@@ -1340,8 +1339,8 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
             Dictionary<string, int> planningYearToColumnMapping = new Dictionary<string, int>();
 
             foreach (Excel.Range cell in planningCurrentYearKeyRange.Cells) {
-                if (!string.IsNullOrEmpty(Convert.ToString(cell.Value)))
-                    planningYearToColumnMapping.Add(Convert.ToString(cell.Value), cell.Column);
+                if (!string.IsNullOrEmpty(Convert.ToString((object)cell.Value)))
+                    planningYearToColumnMapping.Add(Convert.ToString((object)cell.Value), cell.Column);
             }
 
             return planningYearToColumnMapping;
@@ -1353,7 +1352,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
             // I assume for column keys, the range will never be empty, so calling FpcRetrieveLastCell to know the loop bound should suffice:
             int lastColumnWithItemsInRange = FpcRetrieveLastCell(worksheet).Column;
             for (int column = 1; column < lastColumnWithItemsInRange; ++column) {
-                string columnCheck = Convert.ToString(((Excel.Range)worksheet.Cells[searchRow, column]).Value);
+                string columnCheck = Convert.ToString((object)((Excel.Range)worksheet.Cells[searchRow, column]).Value);
 
                 if (!string.IsNullOrEmpty(columnCheck) && columnCheck.ToLower().Equals(key)) {
                     targetColumn = column;

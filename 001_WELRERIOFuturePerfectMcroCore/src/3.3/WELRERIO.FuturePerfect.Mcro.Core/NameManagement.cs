@@ -100,7 +100,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                     remOption = 1;
                     
                     // 0) get desired name in cell a in
-                    newName = Convert.ToString(ws.Cells[h, nameDefCol].Value).Trim();
+                    newName = Convert.ToString((object)ws.Cells[h, nameDefCol].Value).Trim();
                     if (newName.ToLower() == "name") newName = "";
                     if (newName.Length > 0)
                         isBlank = false;
@@ -330,7 +330,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
 
                     // 5) global naming of start/end
                     flg3 = false;
-                    gfl = Convert.ToString(ws.Cells[h, Globals.GFreezeFlagColumn].Value);
+                    gfl = Convert.ToString((object)ws.Cells[h, Globals.GFreezeFlagColumn].Value);
                     if (!string.IsNullOrEmpty(gfl))
                     {
                         if (gfl.IndexOf("L", StringComparison.OrdinalIgnoreCase) >= 0) flg3 = true;
@@ -539,7 +539,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                     {
                         if (App.Cells[r, c].Interior.ColorIndex == Globals.ColorIndexBadName)
                         {
-                            nm1 = Convert.ToString(App.Cells[r, c - 1].Value);
+                            nm1 = Convert.ToString((object)App.Cells[r, c - 1].Value);
                             App.ActiveWorkbook.Names.Item(nm1, Type.Missing, Type.Missing).Delete();
                         }
                     }
@@ -638,7 +638,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             sname = r.Worksheet.Name;
             ni = Globals.GNameLabelColumn;
 
-            ifloc = Convert.ToString(((Excel.Worksheet)App.Worksheets[sname]).Cells[i, Globals.GFreezeFlagColumn].Value);
+            ifloc = Convert.ToString((object)((Excel.Worksheet)App.Worksheets[sname]).Cells[i, Globals.GFreezeFlagColumn].Value);
             leg = false;
             if (!string.IsNullOrEmpty(ifloc))
             {
@@ -646,7 +646,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 if (m >= 0) leg = true;
             }
             fg = false;
-            ifloc = Convert.ToString(((Excel.Worksheet)App.Worksheets[sname]).Cells[i + 2, Globals.GFreezeFlagColumn].Value);
+            ifloc = Convert.ToString((object)((Excel.Worksheet)App.Worksheets[sname]).Cells[i + 2, Globals.GFreezeFlagColumn].Value);
             if (!string.IsNullOrEmpty(ifloc))
             {
                 m = ifloc.IndexOf("S", StringComparison.OrdinalIgnoreCase);

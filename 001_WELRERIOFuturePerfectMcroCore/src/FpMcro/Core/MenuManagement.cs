@@ -83,6 +83,48 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             return xml;
         }
 
+        internal void CreateFPMenuBar()
+        {
+            CommandBarControl pSub = null;
+            CommandBarControl newItem;
+            if (_gUseRibbon) return;
+            CommandBar cb = App.CommandBars.ActiveMenuBar;
+            RemoveFPMenuBar();
+            RefSheet rSheet = new RefSheet(App);
+            if (!rSheet.MenusListIsDefined()) return;
+            CommandBarControl pParent = AddMainMenuEntry(cb);
+            pParent.Caption = "Future &Perfect";
+            pParent.Tag = TagFpMenu;
+            pParent.Visible = true;
+            rSheet.MenusListIteratorInit();
+            while (rSheet.MenusListIteratorIsMore())
+            {
+                string item = rSheet.MenusListItem;
+                string subItem = rSheet.MenusListSubItem;
+                string macro = rSheet.MenusListMacroName;
+                if (item.Length > 0)
+                {
+                    pSub = null;
+                    if (subItem.Length > 0 || macro.Length < 1)
+                    {
+                        pSub = ((CommandBarPopup)pParent).Controls.Add(MsoControlType.msoControlPopup, Type.Missing, Type.Missing, Type.Missing, true);
+                        pSub.Caption = item;
+                        pSub.Visible = true;
+                    }
+                }
+                if (subItem.Length > 0 || macro.Length > 0)
+                {
+                    newItem = ((CommandBarPopup)(pSub ?? pParent)).Controls.Add(MsoControlType.msoControlButton, Type.Missing, Type.Missing, Type.Missing, true);
+                    newItem.Caption = subItem.Length > 0 ? subItem : item;
+                    newItem.Visible = true;
+                    newItem.OnAction = macro;
+                    if (rSheet.MenusListFaceId > 0)
+                        ((CommandBarButton)newItem).FaceId = rSheet.MenusListFaceId;
+                }
+                rSheet.MenusListIteratorNext();
+            }
+        }
+
         internal void CreateDashboardMenuBar()
         {
             CommandBarControl pNew;
@@ -163,6 +205,59 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             catch (Exception)
             {
             }
+        }
+
+        internal string RibbonBuildSheetsButton()
+        {
+            string xml;
+            RefSheet rd;
+            int id;
+            string name;
+            string image;
+            bool divider = false;
+            bool grouped = false;
+            string results = "";
+            if (!_gUseRibbon) return results;
+            id = 1;
+            rd = new RefSheet(App);
+            int[] faceIds = new int[100];
+            string[] images = new string[100];
+            int imageCount = rd.FaceIdListGet(ref faceIds, ref images);
+
+            xml = "<menu xmlns=\"http://schemas.microsoft.com/office/2006/01/customui\" > \r\n";
+            if (rd.MenusListIsDefined())
+            {
+                rd.MenusListIteratorInit();
+                while (rd.MenusListIteratorIsMore())
+                {
+                    if (rd.MenusListItem.Length > 0)
+                    {
+                        bool group = rd.MenusListSubItem.Length > 0 || rd.MenusListMacroName.Length < 1;
+                        if (group || grouped)
+                            divider = id > 1;
+                        grouped = group;
+                    }
+                    if (rd.MenusListSubItem.Length > 0 || rd.MenusListMacroName.Length > 0)
+                    {
+                        name = rd.MenusListSubItem.Length > 0 ? rd.MenusListSubItem : rd.MenusListItem;
+                        image = "";
+                        for (int i = 0; i < imageCount; i++)
+                        {
+                            if (faceIds[i] == rd.MenusListFaceId)
+                                image = images[i];
+                        }
+                        if (divider)
+                            xml += AddXMLSheetDivider(id);
+                        divider = false;
+                        xml += AddXMLSheetEntry(ref name, ref image, ref id);
+                        id++;
+                    }
+                    rd.MenusListIteratorNext();
+                }
+            }
+            xml += " </menu>\r\n";
+            results = xml;
+            return results;
         }
 
         internal string RibbonBuildChartsButton(int panel)
@@ -392,7 +487,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 }
             }
 
-            Common.FpcProtectSheet(c, Protect: lUnprotect);
+            Common.FpcProtectSheet(c, pro: lUnprotect);
             DashMenuSyncColumns();
             if (d.Name == c.Name)
             {

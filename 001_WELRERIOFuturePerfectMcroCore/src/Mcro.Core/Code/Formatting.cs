@@ -677,13 +677,13 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             test_col = col;
             int backgroundColor = (int)curSel[1, test_col].Interior.ColorIndex;
             bool isFuture = false;
-            int cellOutlineValue = Common.FpcCellOutline(App, curSel[1, test_col].Row, curSel[1, test_col].Column, ref isFuture, null, checkFormatOnly: false);
+            int cellOutlineValue = Common.FpcCellOutline(App, curSel[1, test_col].Row, curSel[1, test_col].Column, ref isFuture, null);
             if (cellOutlineValue < -1 || !isFuture)
                 cellOutlineValue = (int)XlLineStyle.xlLineStyleNone;
 
             if (numCols == 1 && curSel[1, test_col].Column == Globals.GFirstFutureColumn && cellOutlineValue == (int)XlLineStyle.xlLineStyleNone)
             {
-                bool meetsBorderCriteria = Common.FpcCellMeetsBorderCriteria(App, curSel[1, test_col].Row, curSel[1, test_col].Column, ModelSheet: null, colorOrStyle: 2, colorIndex: (int)fmtBlk.borderColorIndex);
+                bool meetsBorderCriteria = Common.FpcCellMeetsBorderCriteria(App, curSel[1, test_col].Row, curSel[1, test_col].Column, ws: null, minimumNumberOfWalls: 2, colorIndex: (int)fmtBlk.borderColorIndex);
                 if (meetsBorderCriteria)
                     cellOutlineValue = (int)fmtBlk.borderColorIndex;
             }
@@ -977,7 +977,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                         if (color == (int)XlLineStyle.xlLineStyleNone)
                         {
                             int colorIndex = Common.FpcFindSingleMostCommonBorderColorIndex(sh.Cells[firstRow - 1, i],
-                                edge: "top");
+                                ignoreWall: "top");
 
                             if (colorIndex == -1 && isFutureYearsFormat)
                             {
@@ -1003,7 +1003,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                         if (color == (int)XlLineStyle.xlLineStyleNone)
                         {
                             int colorIndex = Common.FpcFindSingleMostCommonBorderColorIndex(sh.Cells[lastRow + 1, i], 
-                                edge: "bottom");
+                                ignoreWall: "bottom");
 
                             if (colorIndex == -1 && isFutureYearsFormat)
                             {
@@ -1036,7 +1036,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 for (int i = firstRow; i <= lastRow; i++)
                 {
                     namedRangeExists = Common.FpcCellMeetsBorderCriteria(App, sh.Cells[i, firstCol - 1], 
-                        colorOrStyle: 3, colorIndex: -1);
+                        minimumNumberOfWalls: 3, colorIndex: -1);
 
                     if (!applySingleStateFormat)
                     namedRangeExists = namedRangeExists && firstCol == first;
@@ -1058,7 +1058,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                     }
 
                     namedRangeExists = Common.FpcCellMeetsBorderCriteria(App, sh.Cells[i, lastCol + 1], 
-                        colorOrStyle: 3, colorIndex: -1);
+                        minimumNumberOfWalls: 3, colorIndex: -1);
 
                     if (!applySingleStateFormat)
                     namedRangeExists = namedRangeExists && lastCol == last;
@@ -1089,7 +1089,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                     object borderLineColor = ((Worksheet)App.ActiveSheet).Cells[firstRow - 1, i].Borders[XlBordersIndex.xlEdgeBottom].ColorIndex;
 
                     namedRangeExists = Common.FpcCellMeetsBorderCriteria(App, sh.Cells[firstRow - 1, i], 
-                        colorOrStyle: 3, colorIndex: -1);
+                        minimumNumberOfWalls: 3, colorIndex: -1);
 
                     if (namedRangeExists)
                     {
@@ -1108,7 +1108,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                     }
 
                     namedRangeExists =  Common.FpcCellMeetsBorderCriteria(App, sh.Cells[lastRow + 1, i], 
-                        colorOrStyle: 3, colorIndex: -1);
+                        minimumNumberOfWalls: 3, colorIndex: -1);
 
                     if (namedRangeExists)
                     {
@@ -1326,7 +1326,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                     int last;
 
                     progressForm.MsgText = string.Format("Adjusting cell locks in {0}", modelSheet.Name);
-                    bool wasProtected = Common.FpcUnprotectSheet(modelSheet, removePassword: false);
+                    bool wasProtected = Common.FpcUnprotectSheet(modelSheet, develtest: false);
 
                     modelSheet.UsedRange.Locked = true;
                     first_row = modelSheet.UsedRange.Row;
@@ -1339,8 +1339,8 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                     {
                         progressForm.Progress = thisRow;
 
-                        var cellOutline = Common.FpcCellOutline(App: App, row: thisRow, column: Globals.GFirstFutureColumn,
-                             foundBorder: ref dummy, altModelSheet: modelSheet);
+                        var cellOutline = Common.FpcCellOutline(app: App, row: thisRow, col: Globals.GFirstFutureColumn,
+                             hasCellOutline: ref dummy, sh: modelSheet);
                         if ((decimal)cellOutline == (decimal)FPColorIndex.BorderMinor)
                         {
                             modelSheet.get_Range(modelSheet.Cells[thisRow, Globals.GFirstFutureColumn], modelSheet.Cells[thisRow, Globals.GLastFutureColumn]).Locked = false;
@@ -1450,7 +1450,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                     Range r = selected[i];
                     foreach (Range cell in r)
                     {
-                        string cellContent = Convert.ToString((cell).get_Value(Missing.Value));
+                        string cellContent = Convert.ToString((object)(cell).get_Value(Missing.Value));
                         if (string.IsNullOrEmpty(cellContent))
                             continue;
 
@@ -1547,7 +1547,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                             if (!cell.HasFormula)
                                 continue;
 
-                            string cellFormula = Convert.ToString(cell.Formula), initialCellFormula = cellFormula, initialCellValue = Convert.ToString(cell.Value);
+                            string cellFormula = Convert.ToString((object)cell.Formula), initialCellFormula = cellFormula, initialCellValue = Convert.ToString((object)cell.Value);
                             bool replacementPerformedInCurrentCell = false;
                             while (LegacyFunctionDetected(cellFormula, out legacyFunctionName, out legacyFunctionIdx))
                             {
@@ -1809,6 +1809,31 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             }
 
             progressForm.Close();
+        }
+
+        internal void ReplaceFormControlsWithActiveX()
+        {
+            App.ScreenUpdating = false;
+            foreach (Worksheet worksheet in App.ActiveWorkbook.Sheets)
+            {
+                List<Shape> spinners = Common.FpcRetrieveAllFormControlObjectsOfType(worksheet, XlFormControl.xlSpinner);
+                if (spinners.Count == 0)
+                    continue;
+
+                bool wasProtected = Common.FpcUnprotectSheet(worksheet);
+                foreach (Shape spinner in spinners)
+                {
+                    OLEObject spinButton = ((OLEObjects)worksheet.OLEObjects(Type.Missing)).Add("Forms.SpinButton.1", Type.Missing, false, false,
+                        Type.Missing, Type.Missing, Type.Missing, spinner.Left, spinner.Top, spinner.Width, spinner.Height);
+                    spinButton.LinkedCell = spinner.ControlFormat.LinkedCell;
+                    spinButton.Object.Min = spinner.ControlFormat.Min;
+                    spinButton.Object.Max = spinner.ControlFormat.Max;
+                    spinButton.Object.SmallChange = spinner.ControlFormat.SmallChange;
+                    spinner.Delete();
+                }
+                Common.FpcProtectSheet(worksheet, wasProtected);
+            }
+            App.ScreenUpdating = true;
         }
         #endregion
 

@@ -1046,7 +1046,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 //Don't bother looking at this if it doesn't have a formula to look at.
                 if (Convert.ToBoolean(row.Cells[1, InitiativesColumnKeyLookup[ProjectNameKey]].HasFormula))
                 {
-                    var currentNameFormula = Convert.ToString(row.Cells[1, InitiativesColumnKeyLookup[ProjectNameKey]].Formula);
+                    var currentNameFormula = Convert.ToString((object)row.Cells[1, InitiativesColumnKeyLookup[ProjectNameKey]].Formula);
                     if (currentNameFormula.Equals(projectNameFormula, StringComparison.OrdinalIgnoreCase))
                         return row;
                 }
@@ -1089,7 +1089,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                     //Iterate the rows to see which one is empty, break out when we find it.
                     foreach (Excel.Range currentRow in range.Rows)
                     {
-                        var rangeFormulaValue = Convert.ToString(currentRow.Cells[1, InitiativesColumnKeyLookup[ProjectNameKey]].Value);
+                        var rangeFormulaValue = Convert.ToString((object)currentRow.Cells[1, InitiativesColumnKeyLookup[ProjectNameKey]].Value);
                         if (string.IsNullOrEmpty(rangeFormulaValue))
                         {
                             usableRow = currentRow.Row;

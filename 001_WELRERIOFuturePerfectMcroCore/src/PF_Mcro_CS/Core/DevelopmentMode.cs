@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Excel = Microsoft.Office.Interop.Excel;
 using OfficeCore = Microsoft.Office.Core;
-using VBAForms = Microsoft.Vbe.Interop.Forms;
 using System.Windows.Forms;
 
 namespace WELRERIO.FuturePerfect.Mcro.Core {
@@ -377,11 +376,11 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
                         //don't exist on the planning sheet
                         keyIsAdded = false;
                         keyIsAvailable = false;
-                        keysTemp = Convert.ToString(((Excel.Range)sheet.Cells[index2, Globals.GSheetKeyColumn]).Value);
+                        keysTemp = Convert.ToString((object)((Excel.Range)sheet.Cells[index2, Globals.GSheetKeyColumn]).Value);
 
                         if (!string.IsNullOrEmpty(keysTemp) && !keysTemp.Equals("Planning key", StringComparison.OrdinalIgnoreCase)) keyIsAdded = true;
 
-                        keysFormula = Convert.ToString(((Excel.Range)sheet.Cells[index2, Globals.GLastFutureColumn]).Formula);
+                        keysFormula = Convert.ToString((object)((Excel.Range)sheet.Cells[index2, Globals.GLastFutureColumn]).Formula);
                         index1 = keysFormula.IndexOf("PlanningKey", 0, StringComparison.OrdinalIgnoreCase);
                         validMax = keysFormula.IndexOf("SUMIF", 0, StringComparison.OrdinalIgnoreCase);
                         if (index1 >= 0 && validMax >= 0) keyIsAvailable = true;
@@ -436,7 +435,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
                 for (index2 = 1; index2 <= planningWs.UsedRange.Rows.Count; index2++) {
                     //check if we have an undefined key in the planning sheet, undefined keys are planning keys not utilized
                     //somewhere else in the model
-                    keysTemp = Convert.ToString(((Excel.Range)planningWs.Cells[index2, Globals.GPlanningSheetKeyColumn]).Value);
+                    keysTemp = Convert.ToString((object)((Excel.Range)planningWs.Cells[index2, Globals.GPlanningSheetKeyColumn]).Value);
                     if (!string.IsNullOrEmpty(keysTemp) && !keysTemp.Equals("Planning key", StringComparison.OrdinalIgnoreCase)) {
                         for (index1 = 0; index1 < keysAvailable.Count; index1++) {
                             if (keysAvailable[index1] != null && keysAvailable[index1].Equals(keysTemp, StringComparison.OrdinalIgnoreCase)) {

@@ -244,7 +244,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             flagFlag = 0;
             for (j = 2; j <= planningSheet.UsedRange.Columns.Count; j++)
             {
-                charString = Convert.ToString(planningSheet.Cells[1, j].Value);
+                charString = Convert.ToString((object)planningSheet.Cells[1, j].Value);
                 if (charString.Equals("f", StringComparison.OrdinalIgnoreCase))
                     flagFlag = j;
                 if (charString.Equals("s", StringComparison.OrdinalIgnoreCase))
@@ -340,7 +340,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             updateEnd = planningSheet.UsedRange.Rows.Count;
             for (k = updateStart; k <= updateEnd; k++)
             {
-                charString = Convert.ToString(planningSheet.Cells[k, flagFlag].Value);
+                charString = Convert.ToString((object)planningSheet.Cells[k, flagFlag].Value);
                 if (!String.IsNullOrEmpty(charString))
                 {
                     endFlagFlag = charString.IndexOf("end", StringComparison.OrdinalIgnoreCase);
@@ -427,7 +427,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             inflationRow = 0;
             for (k = 2; k <= planningSheet.UsedRange.Rows.Count; k++)
             {
-                charString = Convert.ToString(planningSheet.Cells[k, flagFlag].Value).ToLower();
+                charString = Convert.ToString((object)planningSheet.Cells[k, flagFlag].Value).ToLower();
                 if (charString.Equals("x", StringComparison.OrdinalIgnoreCase))
                 {
                     inflationRow = k;
@@ -454,7 +454,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 useInflationRow = false;
                 inflateNextFuture = 0;
                 calculateBackward = false;
-                charString = Convert.ToString(planningSheet.Cells[k, flagFlag].Value).Trim();
+                charString = Convert.ToString((object)planningSheet.Cells[k, flagFlag].Value).Trim();
                 while (charString.Length > 0)
                 {
                     flagChar = charString.Substring(0, 1).ToLower();
@@ -672,7 +672,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 return false;
            
             //The project must be marked as tracked ('1') in the track project column.
-            string trackProject = Convert.ToString(planningWorksheet.Cells[projectRow, InitiativesColumnKeyLookup[TrackProjectKey]].Value);
+            string trackProject = Convert.ToString((object)planningWorksheet.Cells[projectRow, InitiativesColumnKeyLookup[TrackProjectKey]].Value);
             bool isTracked = false;
             switch (trackProject)
             {
@@ -688,7 +688,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             }
 
             //We also need to determine whether the project type is one of the "PlanningProjectType" values.
-            string projectType = Convert.ToString(planningWorksheet.Cells[projectRow, InitiativesColumnKeyLookup[ProjectTypeKey]].Value);
+            string projectType = Convert.ToString((object)planningWorksheet.Cells[projectRow, InitiativesColumnKeyLookup[ProjectTypeKey]].Value);
             int executiveProjectTypeValue = -1;
             bool parseSuccessful = true;
             if (String.IsNullOrEmpty(projectType) || !int.TryParse(projectType, out executiveProjectTypeValue))

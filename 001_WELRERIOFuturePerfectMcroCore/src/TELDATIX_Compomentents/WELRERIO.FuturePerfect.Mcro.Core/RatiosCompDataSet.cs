@@ -63,7 +63,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                     for (r = 1; r <= pWS.UsedRange.Rows.Count; r++)
                     {
                         pBar.Progress = r;
-                        s = Convert.ToString(((Range)pWS.Cells[r, Globals.GRatiosFlagColumn]).get_Value(Missing.Value));
+                        s = Convert.ToString((object)((Range)pWS.Cells[r, Globals.GRatiosFlagColumn]).get_Value(Missing.Value));
                         if (!int.TryParse(s, out L))
                             L = 0;
                         if (L == 1)
@@ -88,7 +88,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                         }
                         if (pockReady)
                         {
-                            s = Convert.ToString(((Range)pWS.Cells[r, Globals.GRatiosIndexColumn]).get_Value(Missing.Value));
+                            s = Convert.ToString((object)((Range)pWS.Cells[r, Globals.GRatiosIndexColumn]).get_Value(Missing.Value));
                             if (!int.TryParse(s, out L))
                                 L = 0;
                             if ((L < 1000) && (L > 0))
@@ -118,7 +118,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                                 System.Windows.Forms.MessageBox.Show("Operation cancelled, comparison data is only partially updated", "WELRERIO Future Perfect", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Warning);
                                 return;
                             }
-                            s = Convert.ToString(((Range)pWS.Cells[r, Globals.GRatiosCompIndexColumn]).get_Value(Missing.Value));
+                            s = Convert.ToString((object)((Range)pWS.Cells[r, Globals.GRatiosCompIndexColumn]).get_Value(Missing.Value));
                             if (!int.TryParse(s, out L))
                                 L = 0;
                             L--;

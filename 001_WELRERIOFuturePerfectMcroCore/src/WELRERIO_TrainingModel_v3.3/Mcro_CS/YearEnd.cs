@@ -46,7 +46,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 {
                     saveYear[i] = historyColumn;
                     String colText = Convert.ToString(Convert.ToChar(((int)'A') + historyColumn - 1));
-                    tempYearLabel[i] = Convert.ToString(r_year.Cells[1, yearCol + i + 1].Value) + " (column " + colText + ")";
+                    tempYearLabel[i] = Convert.ToString((object)r_year.Cells[1, yearCol + i + 1].Value) + " (column " + colText + ")";
                     so.YearCaptionAdd = tempYearLabel[i];
                     historyColumn++;
                 }
@@ -138,7 +138,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                     //  if the worksheet has a hidden historical year column, insert the data there.
                     for (int c = 2; c <= _sh.UsedRange.Columns.Count; ++c)
                     {
-                        string colHeading = Convert.ToString(((Excel.Range)_sh.Cells[1, c]).Value);
+                        string colHeading = Convert.ToString((object)((Excel.Range)_sh.Cells[1, c]).Value);
                         if (colHeading.Equals("k", StringComparison.OrdinalIgnoreCase))
                             hidHistYrCol = c;
                     }
@@ -597,7 +597,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                         {
                             r_other = ((Excel.Range)_sh.Cells[row, Globals.GCurrentYearColumn + 1]);
                             Double out_val = -1;
-                            bool isNumber = Double.TryParse(Convert.ToString(r_other.Value), out out_val);
+                            bool isNumber = Double.TryParse(Convert.ToString((object)r_other.Value), out out_val);
                             if (Common.FpcIsSheetFlagged(_sh, "L"))
                             {
                                 r_other.Copy( System.Reflection.Missing.Value );
@@ -734,7 +734,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                             return;
                         }
 
-                        FigFlag = Convert.ToString(((Excel.Range)_sh.Cells[row, Globals.GFlagsColumn]).Value);
+                        FigFlag = Convert.ToString((object)((Excel.Range)_sh.Cells[row, Globals.GFlagsColumn]).Value);
                         if (FigFlag.IndexOf("s", StringComparison.OrdinalIgnoreCase) >= 0)
                         {
                             int startRow = row - 1;
@@ -926,7 +926,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             Excel.Range r = App.ActiveWorkbook.Names.Item("SumYears", System.Reflection.Missing.Value, System.Reflection.Missing.Value).RefersToRange;
 
             int yearsCurrently = 0;
-            if (Int32.TryParse(Convert.ToString(r.Value), out yearsCurrently))
+            if (Int32.TryParse(Convert.ToString((object)r.Value), out yearsCurrently))
                 r.Value = yearsCurrently + extendedYears;
 
             extendFutureYears.Close();

@@ -34,9 +34,9 @@ namespace CyreNix
          }
       }
 
-      private static string GetAssemblyFilePath(string coreAssemblyName)
+      internal static string GetAssemblyFilePath(string coreAssemblyName)
       {
-         return string.Format("{0}\\{1}", GetAssemblyFolderPath(), coreAssemblyName);
+         return Path.Combine(GetAssemblyFolderPath(), coreAssemblyName);
       }
 
       private static string GetAssemblyFolderPath()
@@ -100,7 +100,7 @@ namespace CyreNix
 
       private Assembly OnCurrentDomainAssemblyResolve(object sender, ResolveEventArgs args)
       {
-         return Assembly.LoadFile(string.Format("{0}\\{1}.dll", Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), args.Name.Substring(0, args.Name.IndexOf(","))));
+         return Assembly.LoadFile(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), args.Name.Substring(0, args.Name.IndexOf(",")) + ".dll"));
       }
    }
 }

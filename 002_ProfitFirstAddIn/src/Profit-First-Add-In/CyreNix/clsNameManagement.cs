@@ -1,6 +1,8 @@
 using System;
+using System.Reflection;
 
 using System.Runtime.InteropServices;
+using WELRERIO.FuturePerfect.Mcro.Interfaces;
 using XL = Microsoft.Office.Interop.Excel;
 
 namespace CyreNix
@@ -11,7 +13,9 @@ namespace CyreNix
         /// stub for Robot Script interface
         bool _clsNameManagement.findName(ref XL.Worksheet sh, ref string prefix, ref int row)
         {
-            throw new NotSupportedException();
+            var vType = Assembly.LoadFile(clsInterface.GetAssemblyFilePath("WELRERIO.FuturePerfect.Mcro.Core.dll")).GetType("WELRERIO.FuturePerfect.Mcro.Core.NameManagement", true, true);
+            var vCore = (INameManagement)Activator.CreateInstance(vType, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { sh.Application }, null);
+            return vCore.findName(sh, prefix, row);
         }
 	}
 }

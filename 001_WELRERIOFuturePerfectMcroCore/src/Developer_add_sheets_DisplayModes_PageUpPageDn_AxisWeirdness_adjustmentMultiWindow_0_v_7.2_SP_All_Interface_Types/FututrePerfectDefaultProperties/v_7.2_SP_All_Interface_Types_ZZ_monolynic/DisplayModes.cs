@@ -2,13 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.Linq;
 using Excel = Microsoft.Office.Interop.Excel;
-using Vbe = Microsoft.Vbe.Interop;
-using Excel_Helpers.GlobalsHelper;
-using FuturePerfectTimers;
-using FP_First_Timer_Functionality;
 using Microsoft.Office.Interop.Excel;
-using FP_Helpers;
-using FP_Specific_Dialog_Forms;
 using Interfaces = WELRERIO.FuturePerfect.Mcro.Interfaces;
 
 namespace WELRERIO.FuturePerfect.Mcro.Core
@@ -253,9 +247,15 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             return usableHeight;
         }
 
+        private static bool presentationMode;
+
         internal void SetPresentationDisplay(object wantedMode = null, bool flip = false, bool force = false)
         {
-            // Do nothing
+            if (flip)
+                presentationMode = !presentationMode;
+            bool mode = wantedMode == null ? presentationMode : Convert.ToBoolean(wantedMode);
+            if (force || App.DisplayFullScreen != mode)
+                App.DisplayFullScreen = mode;
         }
     }
 }

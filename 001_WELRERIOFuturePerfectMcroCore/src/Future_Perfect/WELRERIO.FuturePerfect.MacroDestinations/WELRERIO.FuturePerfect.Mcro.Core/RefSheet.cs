@@ -73,7 +73,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
                     Common.FpcErrMsg(Classname, "No sheet flagged as reference sheet, with X in cell A1", -1);
                 } else {
                     for (j = 2; j <= _shRef.UsedRange.Columns.Count; j++) {
-                        s = Convert.ToString(_shRef.Cells[1, j].get_Value(System.Reflection.Missing.Value));
+                        s = Convert.ToString((object)_shRef.Cells[1, j].get_Value(System.Reflection.Missing.Value));
                         if (s.Equals("n", StringComparison.OrdinalIgnoreCase)) _refSheetNamesCol = j;
                         if (s.Equals("k", StringComparison.OrdinalIgnoreCase)) _refSheetKeysCol = j;
                         if (s.Equals("c", StringComparison.OrdinalIgnoreCase)) _refSheetColsCol = j;
@@ -342,7 +342,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
             bool errNameFound = false;
 
             for (int i = first; i <= last; i++) {
-                string s = Convert.ToString(App.Cells[i, col].Value);
+                string s = Convert.ToString((object)App.Cells[i, col].Value);
                 int z = 0;
                 z = s.IndexOf("#", StringComparison.OrdinalIgnoreCase);
                 if (z >= 0) {
@@ -576,8 +576,8 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
             string sc;
 
             _ciRow++;
-            _ciTitle = Convert.ToString(_shRef.Cells[_ciRow, _refSheetChartsCol + 2].Value).Trim();
-            sc = Convert.ToString(_shRef.Cells[_ciRow, _refSheetChartsCol].Value).Trim();
+            _ciTitle = Convert.ToString((object)_shRef.Cells[_ciRow, _refSheetChartsCol + 2].Value).Trim();
+            sc = Convert.ToString((object)_shRef.Cells[_ciRow, _refSheetChartsCol].Value).Trim();
             _ciColumn = 0;
             if (Int32.TryParse(sc, out c)) _ciColumn = c;
             if (_ciTitle.Length < 1) _ciMore = false;
@@ -610,7 +610,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
                 ChartsListSelect();
                 int row = App.Selection.Row + App.Selection.Rows.Count - 1;
 
-                sc = Convert.ToString(_shRef.Cells[row, _refSheetChartsCol].Value).Trim();
+                sc = Convert.ToString((object)_shRef.Cells[row, _refSheetChartsCol].Value).Trim();
                 if (Int32.TryParse(sc, out c)) retVal = c;
                 return retVal;
             }
@@ -677,7 +677,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
                 if (!ConsolListIsDefined()) return retVal;
 
                 for (j = _refSheetListsRow; j <= _shRef.UsedRange.Rows.Count; j++) {
-                    s = Convert.ToString(_shRef.Cells[j, _refSheetConsolCol].Value);
+                    s = Convert.ToString((object)_shRef.Cells[j, _refSheetConsolCol].Value);
                     if (string.IsNullOrEmpty(s)) {
                         break;
                     }
@@ -708,13 +708,13 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
             if (_refSheetConfigsCol > 0 && _refSheetListsRow > 0) {
                 int i = _refSheetListsRow;
                 while (true) {
-                    string sA = Convert.ToString(_shRef.Cells[i, _refSheetConfigsCol].Value).Trim();
+                    string sA = Convert.ToString((object)_shRef.Cells[i, _refSheetConfigsCol].Value).Trim();
                     int a = (sA.Length > 0 ? Convert.ToInt32(sA) : 0);
 
-                    string s = Convert.ToString(_shRef.Cells[i, _refSheetConfigsCol + 1].Value).Trim();
+                    string s = Convert.ToString((object)_shRef.Cells[i, _refSheetConfigsCol + 1].Value).Trim();
 
                     int iB = 0;
-                    int.TryParse(Convert.ToString(_shRef.Cells[i, _refSheetConfigsCol + 2].Value).Trim(), out iB);
+                    int.TryParse(Convert.ToString((object)_shRef.Cells[i, _refSheetConfigsCol + 2].Value).Trim(), out iB);
                     int configDividerInputColumn = (setSpinnerDividingInputColumn ? RetrieveColumnOfFirstChartWithSpinners() : iB);
 
                     if (s.Length < 1 || a < 1) {
@@ -780,12 +780,12 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
 
             if (_refSheetConfigsCol > 0 && _refSheetListsRow > 0) {
                 for (int i = 0; i <= 9; i++) {
-                    string sA = Convert.ToString(_shRef.Cells[_refSheetListsRow + i, _refSheetConfigsCol].Value).Trim();
+                    string sA = Convert.ToString((object)_shRef.Cells[_refSheetListsRow + i, _refSheetConfigsCol].Value).Trim();
                     int config = 0;
                     int.TryParse(sA, out config);
 
                     if (config == dashboardConfiguration) {
-                        string sB = Convert.ToString(_shRef.Cells[_refSheetListsRow + i, _refSheetConfigsCol + 2].Value).Trim();
+                        string sB = Convert.ToString((object)_shRef.Cells[_refSheetListsRow + i, _refSheetConfigsCol + 2].Value).Trim();
                         config = 0;
                         int.TryParse(sB, out config);
                         return config;
@@ -800,9 +800,9 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
                 int row = _refSheetListsRow + i;
                 int col = _refSheetConfigsCol + 3;
 
-                string sA = Convert.ToString(_shRef.Cells[row, col].Value).Trim();
+                string sA = Convert.ToString((object)_shRef.Cells[row, col].Value).Trim();
                 if (sA.Equals(DashboardActiveStatus, StringComparison.OrdinalIgnoreCase)) {
-                    sA = Convert.ToString(_shRef.Cells[row, _refSheetConfigsCol].Value).Trim();
+                    sA = Convert.ToString((object)_shRef.Cells[row, _refSheetConfigsCol].Value).Trim();
                     int config = 0;
                     int.TryParse(sA, out config);
                     return config;
@@ -847,7 +847,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
                 int col = _refSheetConfigsCol + 3; // "Active?"
                 if (config == activeConfiguration)
                     _shRef.Cells[row, col].Value = DashboardActiveStatus;
-                else if (Convert.ToString(_shRef.Cells[row, col].Value).Equals(DashboardActiveStatus, StringComparison.OrdinalIgnoreCase)) {
+                else if (Convert.ToString((object)_shRef.Cells[row, col].Value).Equals(DashboardActiveStatus, StringComparison.OrdinalIgnoreCase)) {
                     _shRef.Cells[row, col].Value = DashboardInactiveStatus;
                 }
             }
@@ -871,7 +871,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
             int i = 0;
             int defaultRow = 9;
             if (_refSheetConfigsCol > 0 && _refSheetListsRow > 0) {
-                int.TryParse(Convert.ToString(_shRef.Cells[(_refSheetListsRow + defaultRow), (_refSheetConfigsCol + 2)].Value).Trim(), out i);
+                int.TryParse(Convert.ToString((object)_shRef.Cells[(_refSheetListsRow + defaultRow), (_refSheetConfigsCol + 2)].Value).Trim(), out i);
                 return i;
             }
             return 0;
@@ -902,12 +902,12 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
         internal void ConfigsListIteratorNext() {
             if (!ConfigsListIsDefined()) return;
             _giRow++;
-            _giName = Convert.ToString(_shRef.Cells[_giRow, _refSheetConfigsCol + 1].Value).Trim();
+            _giName = Convert.ToString((object)_shRef.Cells[_giRow, _refSheetConfigsCol + 1].Value).Trim();
             if (_giName.Length < 1) {
                 _giMore = false;
                 _giNum = 0;
             } else {
-                _giNum = Convert.ToInt32(Convert.ToString(_shRef.Cells[_giRow, _refSheetConfigsCol].Value));
+                _giNum = Convert.ToInt32(Convert.ToString((object)_shRef.Cells[_giRow, _refSheetConfigsCol].Value));
             }
             return;
         }
@@ -930,12 +930,12 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
         internal void MenusListIteratorNext() {
             if (!MenusListIsDefined()) return;
             _miRow++;
-            _miItem = Convert.ToString(_shRef.Cells[_miRow, _refSheetMenusCol].Value).Trim();
-            _miSubItem = Convert.ToString(_shRef.Cells[_miRow, _refSheetMenusCol + 1].Value).Trim();
-            _miMacro = Convert.ToString(_shRef.Cells[_miRow, _refSheetMenusCol + 3].Value).Trim();
+            _miItem = Convert.ToString((object)_shRef.Cells[_miRow, _refSheetMenusCol].Value).Trim();
+            _miSubItem = Convert.ToString((object)_shRef.Cells[_miRow, _refSheetMenusCol + 1].Value).Trim();
+            _miMacro = Convert.ToString((object)_shRef.Cells[_miRow, _refSheetMenusCol + 3].Value).Trim();
 
             try {
-                _miFaceId = Convert.ToInt32(Convert.ToString(_shRef.Cells[_miRow, _refSheetMenusCol + 5].Value));
+                _miFaceId = Convert.ToInt32(Convert.ToString((object)_shRef.Cells[_miRow, _refSheetMenusCol + 5].Value));
             } catch {
                 _miFaceId = 0;
             }
@@ -972,7 +972,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
                 int i = _refSheetListsRow;
 
                 while (true) {
-                    string sA = Convert.ToString(_shRef.Cells[i, _refSheetFaceIdCol].Value).Trim();  // faceId
+                    string sA = Convert.ToString((object)_shRef.Cells[i, _refSheetFaceIdCol].Value).Trim();  // faceId
                     int idA;
                     if (sA.Length > 0) {
                         idA = Convert.ToInt32(sA);
@@ -981,7 +981,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
                     }
 
 
-                    string sB = Convert.ToString(_shRef.Cells[i, _refSheetFaceIdCol + 1].Value).Trim(); //imageMso
+                    string sB = Convert.ToString((object)_shRef.Cells[i, _refSheetFaceIdCol + 1].Value).Trim(); //imageMso
 
                     if (sB.Length < 1 || idA < 1) {
                         break;
@@ -1016,7 +1016,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
             string s = "";
             if (CaseNamesListIsDefined()) {
                 i = _refSheetListsRow + Convert.ToInt32(n - 1);
-                s = Convert.ToString(_shRef.Cells[i, _refSheetCaseNamesCol].Value).Trim();
+                s = Convert.ToString((object)_shRef.Cells[i, _refSheetCaseNamesCol].Value).Trim();
             }
             if (s.Length < 1) {
                 s = "Case " + Convert.ToString(n);
@@ -1081,7 +1081,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
             if (_refSheetConsolCol > 0 && _refSheetListsRow > 0) {
                 int i = _refSheetListsRow;
                 while (true) {
-                    string s = Convert.ToString(_shRef.Cells[i, _refSheetConsolCol].Value).Trim();
+                    string s = Convert.ToString((object)_shRef.Cells[i, _refSheetConsolCol].Value).Trim();
                     if (s.Length < 1) {
                         break;
                     }
@@ -1133,7 +1133,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
         internal void ConsolListIteratorNext() {
             if (!ConsolListIsDefined()) return;
             _coRow++;
-            _coName = Convert.ToString(_shRef.Cells[_coRow, _refSheetConsolCol].Value).Trim();
+            _coName = Convert.ToString((object)_shRef.Cells[_coRow, _refSheetConsolCol].Value).Trim();
             if (_coName.Length < 1) _coMore = false;
             return;
         }
@@ -1150,7 +1150,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
         void ListSelect(int firstCol, int lastCol, int indicatorCol) {
             int i = _refSheetListsRow;
             while (i <= _shRef.UsedRange.Rows.Count) {
-                string s = Convert.ToString(_shRef.Cells[i, indicatorCol].Value);
+                string s = Convert.ToString((object)_shRef.Cells[i, indicatorCol].Value);
                 if (string.IsNullOrEmpty(s)) {
                     break;
                 }

@@ -9,7 +9,6 @@ using Office = Microsoft.Office.Core;
 using Excel = Microsoft.Office.Interop.Excel;
 
 using WELRERIO.FuturePerfect.Mcro.Core;
-using WELRERIO.FuturePerfect.Mcro.Core.Classes;
 
 #endregion
 
@@ -96,7 +95,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core.Forms
             }
 
             oRefSheet = new RefSheet(App);
-            ConsCount = oRefSheet.ConsCount;
+            ConsCount = Convert.ToUInt32(oRefSheet.ConsCount);
             
             // Retrieve any list of workbooks already associated with the consolidation
             if (ConsCount > 0)

@@ -1,0 +1,60 @@
+// Host example: plays Excel's and VBA's part. It opens the model workbooks in the Excel stand-in,
+// creates CyreNix.clsInterface as the model's macros do, and hands it one call a line from standard input:
+//   fn [arg ...]      e.g. "caseName Case 2"  ("" alone is the empty function name)
+// printing RC, Message and Results(1) for each.
+// Usage: mono FuturePerfectHost.exe MODEL.json [MORE.json ...] [--save OUT.json] [--caller SHAPE]
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using CyreNix;
+using XL = Microsoft.Office.Interop.Excel;
+
+static class Program
+{
+    [STAThread]
+    static int Main(string[] argv)
+    {
+        var files = new List<string>();
+        string save = null, caller = null;
+        for (int i = 0; i < argv.Length; i++)
+        {
+            if (argv[i] == "--save" && i + 1 < argv.Length) save = argv[++i];
+            else if (argv[i] == "--caller" && i + 1 < argv.Length) caller = argv[++i];
+            else files.Add(argv[i]);
+        }
+        if (files.Count == 0)
+        {
+            Console.Error.WriteLine("usage: FuturePerfectHost.exe MODEL.json [MORE.json ...] [--save OUT.json] [--caller SHAPE]");
+            return 2;
+        }
+
+        var app = new XL.Application();
+        foreach (var f in files) app.Workbooks.Open(f);
+        app.Workbooks[1].Activate();
+        app.Caller = caller;
+
+        _clsInterface fp = new clsInterface();
+        string line;
+        while ((line = Console.ReadLine()) != null)
+        {
+            var words = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0) continue;
+            string fn = words[0] == "\"\"" ? "" : words[0];
+            object args = words.Length > 1 ? words.Skip(1).Cast<object>().ToArray() : null;
+            try
+            {
+                fp.Process(ref app, ref fn, ref args);
+                short one = 1;
+                var result = fp.Results(ref one);
+                var text = result is Array a ? string.Join(",", a.Cast<object>()) : Convert.ToString(result);
+                Console.WriteLine("{0}: RC {1} | {2} | {3}", words[0], fp.RC, fp.Message, text);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("{0}: error {1}", words[0], e.Message);
+            }
+        }
+        if (save != null) app.ActiveWorkbook.SaveAs(save);
+        return 0;
+    }
+}
