@@ -1,4 +1,5 @@
-// Answers the program's modal dialogs: a WinForms timer finds the open modal form and hands it to the next answer.
+// Answers the program's modal dialogs: a WinForms timer finds the open modal form and hands it to the next answer
+// queued with Answer; a form with no answer queued is closed (its X), so no test can hang on a dialog.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,9 +15,13 @@ namespace FuturePerfect.Tests
         /// <summary>Caption and text of every dialog answered, in order</summary>
         public readonly List<string> Seen = new List<string>();
 
-        public Dialogs(params Action<Form>[] answers)
+        private static Dialogs _current;
+
+        public Dialogs()
         {
-            _answers = new Queue<Action<Form>>(answers);
+            _current?.Dispose();
+            _current = this;
+            _answers = new Queue<Action<Form>>();
             _timer.Tick += (s, e) =>
             {
                 var form = Application.OpenForms.Cast<Form>().ToList().FirstOrDefault(f => f.Visible && f.Modal);
@@ -28,6 +33,11 @@ namespace FuturePerfect.Tests
         }
 
         public string All => string.Join("\n", Seen);
+
+        public void Answer(params Action<Form>[] answers)
+        {
+            foreach (var a in answers) _answers.Enqueue(a);
+        }
 
         /// <summary>The form's message: Mono's MessageBox keeps it in a field, other forms in their labels</summary>
         private static string TextOf(Form f)

@@ -14,6 +14,7 @@ namespace FuturePerfect.Tests
         public static readonly string Root = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), ".."));
         public readonly XL.Application App = new XL.Application();
         private readonly _clsInterface _fp = new clsInterface();
+        public readonly Dialogs Dialogs = new Dialogs();
 
         public Host(params string[] models)
         {

@@ -35,7 +35,7 @@ namespace Microsoft.Office.Interop.Excel
         Worksheet Sheet => ActiveWorkbook?.ActiveSheetObj ?? throw new System.Runtime.InteropServices.COMException("No active sheet");
         public dynamic ActiveSheet => ActiveWorkbook?.ActiveSheetObj;
         public Range ActiveCell => Sheet.Active ?? (Range)Sheet.Cells[1, 1];
-        public dynamic Selection => Sheet.Sel ?? (Range)Sheet.Cells[1, 1];
+        public dynamic Selection => SelectedObject ?? Sheet.Sel ?? (Range)Sheet.Cells[1, 1];
         public Range Cells => Sheet.Cells;
         public Range Rows => Sheet.Rows;
         public Range Columns => Sheet.Columns;

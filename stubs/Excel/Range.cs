@@ -317,6 +317,7 @@ namespace Microsoft.Office.Interop.Excel
         public dynamic Select()
         {
             Ws.Activate();
+            if (Application != null) Application.SelectedObject = null;
             Ws.Sel = this;
             if (Ws.Active == null || !List.Any(r => r.Contains(Ws.Active.Row, Ws.Active.Column))) Ws.Active = Cell(Row, Column);
             return true;
