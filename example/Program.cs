@@ -2,7 +2,10 @@
 // creates CyreNix.clsInterface as the model's macros do, and hands it one call a line from standard input:
 //   fn [arg ...]      e.g. "caseName Case 2"  ("" alone is the empty function name)
 // printing RC, Message and Results(1) for each.
-// Usage: mono FuturePerfectHost.exe MODEL.json [MORE.json ...] [--save OUT.json] [--caller SHAPE]
+// Usage: mono FuturePerfectHost.exe MODEL.json [MORE.json ...] [--save OUT.json] [--caller SHAPE] [--copy RANGE]
+// (--copy copies a range first, as a person's Ctrl+C would, e.g. --copy Inputs!J6:K6;
+//  --select RANGE selects a range and --series SHEET!CHART the chart's first series, as a person's click would,
+//  e.g. --select "'Operating Costs'!B4:B8", --series "Operating Costs!Chart 1")
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,16 +18,19 @@ static class Program
     static int Main(string[] argv)
     {
         var files = new List<string>();
-        string save = null, caller = null;
+        string save = null, caller = null, copy = null, select = null, series = null;
         for (int i = 0; i < argv.Length; i++)
         {
             if (argv[i] == "--save" && i + 1 < argv.Length) save = argv[++i];
             else if (argv[i] == "--caller" && i + 1 < argv.Length) caller = argv[++i];
+            else if (argv[i] == "--copy" && i + 1 < argv.Length) copy = argv[++i];
+            else if (argv[i] == "--select" && i + 1 < argv.Length) select = argv[++i];
+            else if (argv[i] == "--series" && i + 1 < argv.Length) series = argv[++i];
             else files.Add(argv[i]);
         }
         if (files.Count == 0)
         {
-            Console.Error.WriteLine("usage: FuturePerfectHost.exe MODEL.json [MORE.json ...] [--save OUT.json] [--caller SHAPE]");
+            Console.Error.WriteLine("usage: FuturePerfectHost.exe MODEL.json [MORE.json ...] [--save OUT.json] [--caller SHAPE] [--copy RANGE]");
             return 2;
         }
 
@@ -32,6 +38,13 @@ static class Program
         foreach (var f in files) app.Workbooks.Open(f);
         app.Workbooks[1].Activate();
         app.Caller = caller;
+        if (copy != null) app.get_Range(copy).Copy();
+        if (select != null) app.get_Range(select).Select();
+        if (series != null)
+        {
+            var p = series.Split('!');
+            ((XL.Series)((XL.ChartObject)((XL.Worksheet)app.ActiveWorkbook.Sheets[p[0]]).ChartObjects(p[1])).Chart.SeriesCollection(1)).Select();
+        }
 
         _clsInterface fp = new clsInterface();
         string line;

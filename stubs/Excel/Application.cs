@@ -51,8 +51,10 @@ namespace Microsoft.Office.Interop.Excel
                 : throw new System.Runtime.InteropServices.COMException("Method 'Range' of object '_Global' failed");
         }
 
+        // Areas already inside the union are not added again.
         public Range Union(Range Arg1, Range Arg2, params object[] More) =>
-            new[] { Arg1, Arg2 }.Concat(More.Where(m => m is XR).Cast<XR>()).Aggregate(XR.Join);
+            new[] { Arg1, Arg2 }.Concat(More.Where(m => m is XR).Cast<XR>()).Aggregate((a, b) =>
+                new XR(a.Ws, a.List.Concat(b.List.Where(r => !a.List.Any(x => x.Contains(r.R1, r.C1) && x.Contains(r.R2, r.C2)))).ToList()));
 
         public Range Intersect(Range Arg1, Range Arg2, params object[] More)
         {

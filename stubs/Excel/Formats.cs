@@ -75,7 +75,7 @@ namespace Microsoft.Office.Interop.Excel
         public dynamic Bold { get => XR.Same(_get().Select(f => (object)f.Bold)); set => _set(f => f.Bold = Convert.ToBoolean(value)); }
         public dynamic Italic { get => XR.Same(_get().Select(f => (object)f.Italic)); set => _set(f => f.Italic = Convert.ToBoolean(value)); }
         public dynamic Underline { get => XR.Same(_get().Select(f => (object)f.Underline)); set => _set(f => f.Underline = value is bool b ? (b ? 2 : (int)Constants.xlNone) : Convert.ToInt32(value)); }
-        public dynamic Size { get => XR.Same(_get().Select(f => (object)f.FontSize)); set => _set(f => f.FontSize = Convert.ToDouble(value)); }
+        public dynamic Size { get => XR.Same(_get().Select(f => (object)f.FontSize)) ?? DBNull.Value; set => _set(f => f.FontSize = Convert.ToDouble(value)); }
         public dynamic Name { get => XR.Same(_get().Select(f => (object)f.FontName)); set => _set(f => f.FontName = Convert.ToString(value)); }
         public dynamic Color { get => XR.Same(_get().Select(f => (object)(double)(f.FontColor ?? 0))); set => _set(f => f.FontColor = Convert.ToInt32(value)); }
         public dynamic ColorIndex

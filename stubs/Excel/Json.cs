@@ -81,6 +81,7 @@ namespace Microsoft.Office.Interop.Excel
             var o = (JObject)t;
             var f = cell.F;
             if (o["Formula"] != null) cell.Formula = o.Value<string>("Formula");
+            if (o["Array"] != null) cell.IsArray = o.Value<bool>("Array");
             if (o["Value"] != null) cell.Value = ValueFrom(o["Value"]);
             if (o["Color"] != null) f.Fill = o.Value<int>("Color");
             if (o["ColorIndex"] != null) f.Fill = Palette.FromIndex(wb, o.Value<int>("ColorIndex"));
@@ -114,6 +115,7 @@ namespace Microsoft.Office.Interop.Excel
             var d = Fmt.Default;
             var o = new JObject();
             if (cell.Formula != null) o["Formula"] = cell.Formula;
+            if (cell.IsArray) o["Array"] = true;
             if (cell.Value != null) o["Value"] = ValueTo(cell.Value);
             Color(wb, o, "", f.Fill);
             if (f.Locked != d.Locked) o["Locked"] = f.Locked;

@@ -16,7 +16,7 @@ namespace Microsoft.Office.Interop.Excel
         internal readonly Kind K;
 
         internal Range(Worksheet ws, Rect r, Kind k = Kind.Cells) : this(ws, new List<Rect> { r }, k) { }
-        internal Range(Worksheet ws, List<Rect> areas, Kind k = Kind.Cells) { Ws = ws; List = areas; K = k; }
+        internal Range(Worksheet ws, List<Rect> areas, Kind k = Kind.Cells) { Ws = ws; List = areas; K = k; ws?.Track(areas); }
 
         internal static bool Missing(object o) => o == null || o is System.Reflection.Missing;
         internal Rect First => List[0];
@@ -70,7 +70,8 @@ namespace Microsoft.Office.Interop.Excel
             return Cell(f.R1 + Convert.ToInt32(RowIndex) - 1, f.C1 + c - 1);
         }
 
-        Range Cell(int r, int c) => new Range(Ws, new Rect(r, c, r, c));
+        Range Cell(int r, int c) => r >= 1 && c >= 1 && r <= Rect.MaxRow && c <= Rect.MaxCol ? new Range(Ws, new Rect(r, c, r, c))
+            : throw new System.Runtime.InteropServices.COMException("Exception from HRESULT: 0x800A03EC");
 
         public Indexer<Range> Offset => new Indexer<Range>((r, c) => get_Offset(r, c));
         public Range get_Offset(object RowOffset = null, object ColumnOffset = null)
@@ -140,6 +141,7 @@ namespace Microsoft.Office.Interop.Excel
                 case null: return null;
                 case string s:
                     if (s.Length == 0) return null;
+                    if (s[0] == '\'') return s.Substring(1); // a leading apostrophe makes the rest text
                     if (f?.NumberFormat != "@" && double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out double d)) return d;
                     return s;
                 case bool _: case double _: case DateTime _: return v;
@@ -152,6 +154,7 @@ namespace Microsoft.Office.Interop.Excel
         {
             var cell = Ws.Get(r, c, v != null);
             if (cell == null) return;
+            cell.IsArray = false;
             if (v is string s && s.StartsWith("=") && s.Length > 1) { cell.Formula = s; cell.Value = null; }
             else { cell.Formula = null; cell.Value = Normalize(v, cell.F); }
         }
@@ -198,14 +201,19 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         public dynamic Formula { get => Grid(FormulaOne); set => Fill((object)value, SetOne); }
-        public dynamic FormulaArray { get => Formula; set => Formula = value; }
+        // An array formula is entered in R1C1 style, as the code writes it.
+        public dynamic FormulaArray
+        {
+            get => Formula;
+            set => Fill((object)value, (r, c, v) => { SetOne(r, c, v is string s ? Ref.FromR1C1(s, r, c) : v); if (Ws.Get(r, c)?.Formula is string) Ws.Get(r, c).IsArray = true; });
+        }
         public dynamic FormulaR1C1
         {
             get => Grid((r, c) => Ref.ToR1C1((string)FormulaOne(r, c), r, c));
             set => Fill((object)value, (r, c, v) => SetOne(r, c, v is string s ? Ref.FromR1C1(s, r, c) : v));
         }
         public dynamic HasFormula => Same(Positions().Select(p => (object)(Ws.Get(p.Item1, p.Item2)?.Formula != null)));
-        public dynamic HasArray => false;
+        public dynamic HasArray => Same(Positions().Select(p => (object)(Ws.Get(p.Item1, p.Item2)?.IsArray == true)));
 
         // ---- formats
 
@@ -215,6 +223,7 @@ namespace Microsoft.Office.Interop.Excel
         public dynamic Locked { get => Same(Formats().Select(f => (object)f.Locked)); set => Format(f => f.Locked = Convert.ToBoolean(value)); }
         public dynamic NumberFormat { get => Same(Formats().Select(f => (object)f.NumberFormat)); set => Format(f => f.NumberFormat = Convert.ToString(value)); }
         public dynamic HorizontalAlignment { get => Same(Formats().Select(f => f.HAlign)); set => Format(f => f.HAlign = Convert.ToInt32(value)); }
+        public dynamic WrapText { get => Same(Formats().Select(f => (object)f.WrapText)); set => Format(f => f.WrapText = Convert.ToBoolean(value)); }
         public FormatConditions FormatConditions => new FormatConditions(this);
 
         // ---- rows and columns
@@ -302,7 +311,7 @@ namespace Microsoft.Office.Interop.Excel
 
         public dynamic ClearContents()
         {
-            foreach (var p in Positions().ToList()) { var c = Ws.Get(p.Item1, p.Item2); if (c != null) { c.Value = null; c.Formula = null; } }
+            foreach (var p in Positions().ToList()) { var c = Ws.Get(p.Item1, p.Item2); if (c != null) { c.Value = null; c.Formula = null; c.IsArray = false; } }
             return true;
         }
 
@@ -348,6 +357,8 @@ namespace Microsoft.Office.Interop.Excel
             bool down = K == Kind.Rows || f.WholeRows || (!f.WholeCols && K != Kind.Columns && (Missing(Shift) ? f.Cols >= f.Rows : Convert.ToInt32(Shift) == (int)XlInsertShiftDirection.xlShiftDown));
             if (down) Ws.Shift(true, true, f.R1, f.Rows, f.C1, f.C2);
             else Ws.Shift(false, true, f.C1, f.Cols, f.R1, f.R2);
+            // The selection stays on the inserted cells, as in Excel.
+            if (ReferenceEquals(Ws.Sel, this)) Ws.Sel = new Range(Ws, f, K);
             if (clip != null)
             {
                 new Range(Ws, f).PasteSpecial();
@@ -364,6 +375,8 @@ namespace Microsoft.Office.Interop.Excel
                 if (up) Ws.Shift(true, false, f.R1, f.Rows, f.C1, f.C2);
                 else Ws.Shift(false, false, f.C1, f.Cols, f.R1, f.R2);
             }
+            // Deleting cells ends copy mode, as in Excel.
+            if (Application != null) Application.CutCopyMode = 0;
             return true;
         }
 
@@ -410,7 +423,7 @@ namespace Microsoft.Office.Interop.Excel
                         foreach (var k in dst.Ws.Map.Keys.Where(k => target.Contains(k.Item1, k.Item2) && !snap.ContainsKey((k.Item1 - dr, k.Item2 - dc))).ToList())
                         {
                             var c = dst.Ws.Map[k];
-                            if (values) { c.Value = null; c.Formula = null; }
+                            if (values) { c.Value = null; c.Formula = null; c.IsArray = false; }
                             if (formats) c.F = new Fmt();
                             if (comments) c.Comment = null;
                         }
@@ -424,6 +437,7 @@ namespace Microsoft.Office.Interop.Excel
                         if (values)
                         {
                             to.Formula = formulas && from.Formula != null ? Ref.Shift(from.Formula, dr, dc) : null;
+                            to.IsArray = to.Formula != null && from.IsArray;
                             to.Value = from.Value;
                         }
                         if (formats) to.F = from.F.Clone();

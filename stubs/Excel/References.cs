@@ -109,6 +109,7 @@ namespace Microsoft.Office.Interop.Excel
                 {
                     string sn = s.Substring(0, bang);
                     if (sn.StartsWith("'")) sn = sn.Substring(1, sn.Length - 2).Replace("''", "'");
+                    else if (SheetPrefix(sn).StartsWith("'")) return null;   // a name with spaces must be quoted
                     ws = wb?.FindSheet(sn);
                     body = s.Substring(bang + 1);
                     if (ws == null) return null;

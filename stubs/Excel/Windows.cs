@@ -16,6 +16,7 @@ namespace Microsoft.Office.Interop.Excel
     {
         [JsonProperty] public int ScrollRow = 1, ScrollColumn = 1;
         [JsonProperty] public int FrozenRows, FrozenColumns, TopRow = 1, LeftColumn = 1;
+        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public string Selection;
         public Range Sel, Active;
         public View Clone() => (View)MemberwiseClone();
     }

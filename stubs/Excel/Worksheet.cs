@@ -20,7 +20,7 @@ namespace Microsoft.Office.Interop.Excel
     {
         public int? Fill, FontColor;
         public int Pattern = (int)Constants.xlNone, Underline = (int)Constants.xlNone;
-        public bool Bold, Italic, Locked = true;
+        public bool Bold, Italic, Locked = true, WrapText;
         public double FontSize = 11;
         public string FontName = "Calibri", NumberFormat = "General";
         public object HAlign = (int)XlHAlign.xlHAlignGeneral;
@@ -41,6 +41,7 @@ namespace Microsoft.Office.Interop.Excel
     {
         public object Value;
         public string Formula;
+        public bool IsArray;
         public Fmt F = new Fmt();
         public Comment Comment;
         public bool Used => Value != null || Formula != null || Comment != null || F.Visible;
@@ -54,7 +55,7 @@ namespace Microsoft.Office.Interop.Excel
         [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public double? Width;
         [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public int? OutlineLevel;
         public LineInfo Clone() => (LineInfo)MemberwiseClone();
-        public bool Empty => Hidden != true && Height == null && Width == null && (OutlineLevel ?? 1) == 1;
+        [JsonIgnore] public bool Empty => Hidden != true && Height == null && Width == null && (OutlineLevel ?? 1) == 1;
     }
 
     [JsonObject(MemberSerialization.OptIn)]
@@ -66,6 +67,14 @@ namespace Microsoft.Office.Interop.Excel
         internal Range Sel, Active;
         internal string Password;
         internal readonly List<FormatCondition> Conditions = new List<FormatCondition>();
+        // Range objects' areas, so that a Range follows its cells when cells are inserted or deleted, as in Excel.
+        readonly List<WeakReference<List<Rect>>> _live = new List<WeakReference<List<Rect>>>();
+        int _livePrune = 1024;
+        internal void Track(List<Rect> areas)
+        {
+            if (_live.Count >= _livePrune) { _live.RemoveAll(w => !w.TryGetTarget(out _)); _livePrune = Math.Max(1024, _live.Count * 2); }
+            _live.Add(new WeakReference<List<Rect>>(areas));
+        }
 
         [JsonProperty("Name", Order = -5)] string _name;
         [JsonProperty("Visible", Order = -4)] public XlSheetVisibility Visible { get; set; } = XlSheetVisibility.xlSheetVisible;
@@ -235,6 +244,8 @@ namespace Microsoft.Office.Interop.Excel
                 return r == null ? null : rows ? r : new[] { r[1], r[0], r[3], r[2] };
             };
             foreach (DefinedName n in Wb.Names.List) n.Adjust(this, map);
+            foreach (var l in _live.Select(w => w.TryGetTarget(out var t) ? t : null).Where(t => t != null).Distinct().ToList())
+                for (int i = 0; i < l.Count; i++) { var v = map(new[] { l[i].R1, l[i].C1, l[i].R2, l[i].C2 }); if (v != null) l[i] = new Rect(v[0], v[1], v[2], v[3]); }
             foreach (Worksheet ws in Wb.Sheets.List)
                 foreach (Cell c in ws.Map.Values.Where(c => c.Formula != null))
                     c.Formula = Ref.Rewrite(c.Formula, (sn, v, abs) => (sn == null ? ws : Wb.FindSheet(sn)) == this ? map(v) : v);
@@ -252,6 +263,7 @@ namespace Microsoft.Office.Interop.Excel
             }
             _rows = RowInfo.Where(kv => !kv.Value.Empty).OrderBy(kv => kv.Key).ToDictionary(kv => kv.Key.ToString(), kv => kv.Value);
             _cols = ColInfo.Where(kv => !kv.Value.Empty).OrderBy(kv => kv.Key).ToDictionary(kv => kv.Key.ToString(), kv => kv.Value);
+            if (Sel != null) (WindowView ?? (WindowView = new View())).Selection = Sel.get_Address(false, false);
             if (_rows.Count == 0) _rows = null;
             if (_cols.Count == 0) _cols = null;
         }
@@ -269,6 +281,7 @@ namespace Microsoft.Office.Interop.Excel
             foreach (var kv in _rows ?? new Dictionary<string, LineInfo>()) RowInfo[int.Parse(kv.Key)] = kv.Value;
             foreach (var kv in _cols ?? new Dictionary<string, LineInfo>())
                 ColInfo[int.TryParse(kv.Key, out int n) ? n : Ref.ColNumber(kv.Key)] = kv.Value;
+            if (WindowView?.Selection != null && (Sel = Ref.Parse(Wb, this, WindowView.Selection)) != null) Active = new Range(this, new Rect(Sel.Row, Sel.Column, Sel.Row, Sel.Column));
             _cells = null; _rows = null; _cols = null;
         }
     }

@@ -421,11 +421,11 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             try
             {
                 string wFilePath = Common.FpcGetApplicationDataFolder();
-                _welrerioPath = wFilePath + "\\WELRERIO";
+                _welrerioPath = wFilePath + Path.DirectorySeparatorChar + "WELRERIO";
                 if (!Directory.Exists(_welrerioPath))
                     Directory.CreateDirectory(_welrerioPath);
-                _lkFileName = _welrerioPath + "\\FuturePerfectLocalKey";
-                _skFileName = _welrerioPath + "\\FuturePerfectUser";
+                _lkFileName = _welrerioPath + Path.DirectorySeparatorChar + "FuturePerfectLocalKey";
+                _skFileName = _welrerioPath + Path.DirectorySeparatorChar + "FuturePerfectUser";
             }
             catch (Exception)
             {
@@ -632,9 +632,9 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                     sKey = Common.FpcAscEncode(Common.FpcRc4(sName));
                     GetLocalKeyFilePath();
                     if (frm.IsCheckBoxChecked)
-                        sPath = _welrerioPath + "\\FuturePerfectUser";
+                        sPath = _welrerioPath + Path.DirectorySeparatorChar + "FuturePerfectUser";
                     else
-                        sPath = _welrerioPath + "\\User_" + sName;
+                        sPath = _welrerioPath + Path.DirectorySeparatorChar + "User_" + sName;
 
                     fileOk = true;
                     TextWriter writer = null;

@@ -106,7 +106,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             }
 
 
-            int firstColumn = (Globals.GNameStartColumn + 1);
+            int firstColumn = (Globals.GNameStartColumn);
             int lastColumn = Globals.GLastFutureColumn;
 
             string lastColumnChar = Common.FpcColumnString(firstColumn);

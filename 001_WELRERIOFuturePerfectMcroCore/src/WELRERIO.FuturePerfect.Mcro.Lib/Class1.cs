@@ -95,7 +95,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 App.CutCopyMode = 0;
 
                 if (this._form.CopyColors)
-                    toWb.set_Colors(Type.Missing, App.ActiveWorkbook.get_Colors(Type.Missing));
+                    toWb.set_Colors(Type.Missing, ((Workbook)sourceRng.Worksheet.Parent).get_Colors(Type.Missing));
 
                 // Start the special copy process
                 numExtraSheetNames = 0;

@@ -828,7 +828,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
         /// <summary>RC4 stream cipher over the default encoding's bytes of the expression
         /// </summary>
         public static string FpcRc4(string expression) {
-            System.Text.Encoding enc = Encoding.Default;
+            System.Text.Encoding enc = Encoding.GetEncoding(1252);
             Byte[] key = enc.GetBytes("RC4_KEY_PLACEHOLDER");
             Byte[] s = new Byte[256];
             Byte[] k = new Byte[256];
@@ -917,7 +917,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
             if (expression.Length == 0) return "";
             string retVal = "";
             for (int i = 1; i <= expression.Length; i++) {
-                System.Text.Encoding enc = Encoding.Default;
+                System.Text.Encoding enc = Encoding.GetEncoding(1252);
                 string inputString;
                 try {
                     inputString = expression.Substring(i - 1, 1);

@@ -404,7 +404,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
 
                             if (flg3)
                             {
-                                frзsLoc =  "=" + ws.Name + "!R" + h + "C" + ni + ":R" + h + "C" + ne;
+                                frзsLoc =  "=" + (ws.Name.Contains(" ") ? "'" + ws.Name + "'" : ws.Name) + "!R" + h + "C" + ni + ":R" + h + "C" + ne;
                                 try
                                 {
                                     App.ActiveWorkbook.Names.Add(prefNm, Type.Missing, Type.Missing, Type.Missing, Type.Missing,

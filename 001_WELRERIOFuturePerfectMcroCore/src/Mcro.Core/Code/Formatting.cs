@@ -363,6 +363,8 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
 
         internal void LeftFormat(bool applySingleStateFormat = false)
         {
+            if (!Common.FpcColumnMap(App))
+                return;
             fmtBlock[][] states = RetrieveLeftFormats();
             fmtBlock[][] inputStates = RetrieveLeftFormats(true);
 
@@ -1575,7 +1577,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                                     LegacyFormula = initialCellFormula,
                                     NativeFormula = cellFormula,
                                     LegacyValue = initialCellValue,
-                                    NativeValue = cell.Value.ToString()
+                                    NativeValue = Convert.ToString((object)cell.Value)
                                 });
                             }
                         }

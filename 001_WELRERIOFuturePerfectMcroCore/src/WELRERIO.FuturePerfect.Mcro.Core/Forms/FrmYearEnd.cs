@@ -118,7 +118,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core.Forms {
 		#endregion
 
 		public FrmYearEnd() : base() {
-			Activated += frmYearEnd_Activated;
+			Shown += frmYearEnd_Activated;
 			InitializeComponent();
 		}
 
@@ -389,7 +389,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core.Forms {
 			lblSheetReferenceWarning.Text = "Please note, a reference to the following sheet(s) could not be found: @@sheets@@" + "";
 			//FrmYearEnd
 			this.AutoScaleDimensions = new SizeF(6f, 14f);
-			this.AutoScaleMode = AutoScaleMode.Font;
+			this.AutoScaleMode = AutoScaleMode.None;
 			this.BackColor = Color.FromArgb(241, 239, 215);
 			this.ClientSize = new Size(395, 544);
 			this.Controls.Add(lblSheetReferenceWarning);

@@ -113,19 +113,19 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
                         any = true;
                         msg += "Keys list sheet name flag ('s')\r\n";
                     }
-                    if (_refSheetNamesCol == 0) {
+                    if (_refSheetDiscrCol == 0) {
                         any = true;
-                        msg += "Key discrepancy list flag ('s')\r\n";
+                        msg += "Key discrepancy list flag ('e')\r\n";
                     }
-                    if (_refSheetNamesCol == 0) {
+                    if (_refSheetMenusCol == 0) {
                         any = true;
                         msg += "Dynamic menu list flag ('m')\r\n";
                     }
-                    if (_refSheetNamesCol == 0) {
+                    if (_refSheetChartsCol == 0) {
                         any = true;
                         msg += "Charts/graphs list flag ('g')\r\n";
                     }
-                    if (_refSheetNamesCol == 0) {
+                    if (_refSheetConfigsCol == 0) {
                         any = true;
                         msg += "Dashboard configurations list flag ('h')\r\n";
                     }

@@ -68,7 +68,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core.Forms
         public FrmConsolidate(Excel.Application a)
         {
             Load += new System.EventHandler(frmConsolidate_Load);
-            Activated += new System.EventHandler(frmConsolidate_Activated);
+            Shown += new System.EventHandler(frmConsolidate_Activated);
             InitializeComponent();
             // workbookCount contains the number of workbooks to be consolidated.
             // workbookNames the names of these added workbooks.
