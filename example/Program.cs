@@ -1,11 +1,9 @@
 // Host example: plays Excel's and VBA's part. It opens the model workbooks in the Excel stand-in,
 // creates CyreNix.clsInterface as the model's macros do, and hands it one call a line from standard input:
 //   fn [arg ...]      e.g. "caseName Case 2"  ("" alone is the empty function name)
-// printing RC, Message and Results(1) for each.
-// Usage: mono FuturePerfectHost.exe MODEL.json [MORE.json ...] [--save OUT.json] [--caller SHAPE] [--copy RANGE]
-// (--copy copies a range first, as a person's Ctrl+C would, e.g. --copy Inputs!J6:K6;
-//  --select RANGE selects a range and --series SHEET!CHART the chart's first series, as a person's click would,
-//  e.g. --select "'Operating Costs'!B4:B8", --series "Operating Costs!Chart 1")
+// printing RC, Message and Results(1) for each. What a person would do in Excel first is given as options:
+// --select RANGE (a click on a cell or sheet), --copy RANGE (Ctrl+C), --series SHEET!CHART (a click on the chart's
+// first series), --caller SHAPE (a click on that spinner: Application.Caller); --save writes the active workbook at the end.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -30,7 +28,7 @@ static class Program
         }
         if (files.Count == 0)
         {
-            Console.Error.WriteLine("usage: FuturePerfectHost.exe MODEL.json [MORE.json ...] [--save OUT.json] [--caller SHAPE] [--copy RANGE]");
+            Console.Error.WriteLine("usage: FuturePerfectHost.exe MODEL.json [MORE.json ...] [--save OUT.json] [--caller SHAPE] [--select RANGE] [--copy RANGE] [--series SHEET!CHART]");
             return 2;
         }
 

@@ -36,16 +36,16 @@ namespace FuturePerfect.Tests
             h.Dialogs.Answer(Dialogs.Click("Create Consolidation"));
             h.Call("consolidate");
             Assert.Contains("d - This model is not version 7.2 or later", h.Dialogs.All);
-            Assert.Equal("A.json", Cell(r, "AF14"));
-            Assert.Null(Cell(r, "AF15"));
+            Assert.Equal("A.json", Cell(r, "AQ14"));
+            Assert.Null(Cell(r, "AQ15"));
             Assert.Equal("='[A.json]Sales'!P4", Cell(h.Sheet("Sales"), "P4", true));
 
             h.Dialogs.Answer(Dialogs.Click("Create Consolidation", f => Dialogs.Controls(f).OfType<CheckBox>().ToList().ForEach(c => c.Checked = false)));
             h.Call("consolidate");
             Assert.Contains("Since no component models were chosen", h.Dialogs.All);
-            Assert.Equal("A.json", Cell(r, "AF14"));
+            Assert.Equal("A.json", Cell(r, "AQ14"));
 
-            r.Range["AF1"].Value = "";
+            r.Range["AQ1"].Value = "";
             h.Call("consolidate");
             Assert.Contains("does not have the consolidation area flagged", h.Dialogs.All);
             Assert.Equal(0, h.RC);

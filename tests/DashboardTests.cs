@@ -79,10 +79,10 @@ namespace FuturePerfect.Tests
             Assert.Equal(0, h.RC);
             Assert.Equal("Dashboard", h.App.ActiveSheet.Name);
             Assert.Equal(new[] { false, true, false }, new[] { Hidden(d, "B"), Hidden(d, "C"), Hidden(d, "D") });
-            Assert.Equal(new object[] { "Active", "Inactive", "Inactive" }, new[] { Cell(x, "AA14"), Cell(x, "AA15"), Cell(x, "AA23") });
+            Assert.Equal(new object[] { "Active", "Inactive", "Inactive" }, new[] { Cell(x, "AL14"), Cell(x, "AL15"), Cell(x, "AL23") });
             h.Call("selDashConfig", "Config", 0);
             Assert.False(Hidden(d, "C"));
-            Assert.Equal(new object[] { "Inactive", "Active" }, new[] { Cell(x, "AA14"), Cell(x, "AA23") });
+            Assert.Equal(new object[] { "Inactive", "Active" }, new[] { Cell(x, "AL14"), Cell(x, "AL23") });
         }
 
         [Fact]
