@@ -13,14 +13,10 @@ namespace Microsoft.Office.Interop.Excel
 
         public Workbooks Workbooks { get; }
         public Workbook ActiveWorkbook { get; internal set; }
-        public string Name => "Microsoft Excel";
         public string Version => "16.0";
         public bool Visible { get; set; } = true;
         public bool ScreenUpdating { get; set; } = true;
         public bool EnableEvents { get; set; } = true;
-        public bool DisplayAlerts { get; set; } = true;
-        public bool Interactive { get; set; } = true;
-        public dynamic StatusBar { get; set; } = false;
         public XlCalculation Calculation { get; set; } = XlCalculation.xlCalculationAutomatic;
 
         // What the macro was started from (a shape's name when a spinner or button was clicked); the host sets it.
@@ -37,11 +33,9 @@ namespace Microsoft.Office.Interop.Excel
         public Range ActiveCell => Sheet.Active ?? (Range)Sheet.Cells[1, 1];
         public dynamic Selection => SelectedObject ?? Sheet.Sel ?? (Range)Sheet.Cells[1, 1];
         public Range Cells => Sheet.Cells;
-        public Range Rows => Sheet.Rows;
         public Range Columns => Sheet.Columns;
         public Names Names => ActiveWorkbook.Names;
         public Sheets Worksheets => ActiveWorkbook.Worksheets;
-        public Sheets Sheets => ActiveWorkbook.Sheets;
         public Indexer<Range> Range => new Indexer<Range>((a, b) => get_Range(a, b));
         public Range get_Range(object Cell1, object Cell2 = null)
         {
@@ -52,31 +46,19 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         // Areas already inside the union are not added again.
-        public Range Union(Range Arg1, Range Arg2, params object[] More) =>
-            new[] { Arg1, Arg2 }.Concat(More.Where(m => m is XR).Cast<XR>()).Aggregate((a, b) =>
-                new XR(a.Ws, a.List.Concat(b.List.Where(r => !a.List.Any(x => x.Contains(r.R1, r.C1) && x.Contains(r.R2, r.C2)))).ToList()));
-
-        public Range Intersect(Range Arg1, Range Arg2, params object[] More)
-        {
-            List<Rect> acc = Arg1.List;
-            foreach (XR r in new[] { Arg2 }.Concat(More.Where(m => m is XR).Cast<XR>()))
-                acc = acc.SelectMany(a => r.List.Where(b => a.R1 <= b.R2 && b.R1 <= a.R2 && a.C1 <= b.C2 && b.C1 <= a.C2)
-                    .Select(b => new Rect(Math.Max(a.R1, b.R1), Math.Max(a.C1, b.C1), Math.Min(a.R2, b.R2), Math.Min(a.C2, b.C2)))).ToList();
-            return acc.Count == 0 ? null : new XR(Arg1.Ws, acc);
-        }
+        public Range Union(Range Arg1, Range Arg2) =>
+            new XR(Arg1.Ws, Arg1.List.Concat(Arg2.List.Where(r => !Arg1.List.Any(x => x.Contains(r.R1, r.C1) && x.Contains(r.R2, r.C2)))).ToList());
 
         // Selects a range (or a name's range), activating its sheet.
         public void Goto(object Reference = null, object Scroll = null)
         {
-            XR r = Reference as XR ?? get_Range(Reference);
-            r.Select();
+            get_Range(Reference).Select();
         }
 
         // The copied range while Excel is in copy mode.
         internal XR Clip;
         public dynamic CutCopyMode
         {
-            get => Clip == null ? (object)false : XlCutCopyMode.xlCopy;
             set { if (!(value is XlCutCopyMode) && !Convert.ToBoolean(value)) Clip = null; }
         }
 
@@ -85,14 +67,10 @@ namespace Microsoft.Office.Interop.Excel
         {
             using (var d = new SaveFileDialog())
             {
-                if (!XR.Missing(InitialFilename)) d.FileName = Convert.ToString(InitialFilename);
-                if (!XR.Missing(Title)) d.Title = Convert.ToString(Title);
-                if (!XR.Missing(FileFilter))
-                {
-                    var p = Convert.ToString(FileFilter).Split(',').Select(x => x.Trim()).ToList();
-                    d.Filter = string.Join("|", Enumerable.Range(0, p.Count / 2).Select(i => p[2 * i] + "|" + p[2 * i + 1]));
-                }
-                if (!XR.Missing(FilterIndex)) d.FilterIndex = Convert.ToInt32(FilterIndex);
+                d.FileName = Convert.ToString(InitialFilename);
+                d.Title = Convert.ToString(Title);
+                var p = Convert.ToString(FileFilter).Split(',').Select(x => x.Trim()).ToList();
+                d.Filter = string.Join("|", Enumerable.Range(0, p.Count / 2).Select(i => p[2 * i] + "|" + p[2 * i + 1]));
                 return d.ShowDialog() == DialogResult.OK ? (object)d.FileName : false;
             }
         }

@@ -1,20 +1,18 @@
 // Plain stand-in for Microsoft Excel's object model, written from Future Perfect's calls, so that the program runs without Excel.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
 
 namespace Microsoft.Office.Interop.Excel
 {
-    public class ChartObjects : IEnumerable
+    public class ChartObjects
     {
         private readonly Worksheet _sheet;
         internal ChartObjects(Worksheet sheet) { _sheet = sheet; }
 
         public int Count => _sheet.ChartList.Count;
-        public ChartObject Item(object Index) => Index is string s ? _sheet.ChartList.First(c => string.Equals(c.Name, s, StringComparison.OrdinalIgnoreCase)) : _sheet.ChartList[Convert.ToInt32(Index) - 1];
-        public IEnumerator GetEnumerator() => _sheet.ChartList.ToList().GetEnumerator();
+        internal ChartObject Item(object Index) => Index is string s ? _sheet.ChartList.First(c => string.Equals(c.Name, s, StringComparison.OrdinalIgnoreCase)) : _sheet.ChartList[Convert.ToInt32(Index) - 1];
     }
 
     [JsonObject(MemberSerialization.OptIn)]
@@ -22,11 +20,9 @@ namespace Microsoft.Office.Interop.Excel
     {
         [JsonProperty] public Chart Chart { get; private set; } = new Chart();
 
-        public double Left { get => GetLeft(); set => SetLeft(value); }
-        public double Top { get => GetTop(); set => SetTop(value); }
-        public double Width { get => W; set => W = value; }
-        public double Height { get => H; set => H = value; }
-        public void Delete() => Sheet.ChartList.Remove(this);
+        public double Left => GetLeft();
+        public double Top => GetTop();
+        public double Width => W;
     }
 
     [JsonObject(MemberSerialization.OptIn)]
@@ -36,24 +32,13 @@ namespace Microsoft.Office.Interop.Excel
         [JsonProperty] public ChartTitle ChartTitle { get; set; }
         [JsonProperty("Series")] internal List<Series> SeriesList = new List<Series>();
 
-        public dynamic SeriesCollection(object Index = null)
-            => Index == null || Index is System.Reflection.Missing ? (object)new SeriesCollection(SeriesList) : SeriesList[Convert.ToInt32(Index) - 1];
+        public Series SeriesCollection(object Index) => SeriesList[Convert.ToInt32(Index) - 1];
     }
 
     [JsonObject(MemberSerialization.OptIn)]
     public class ChartTitle
     {
         [JsonProperty] public string Caption { get; set; } = "";
-    }
-
-    public class SeriesCollection : IEnumerable
-    {
-        private readonly List<Series> _list;
-        internal SeriesCollection(List<Series> list) { _list = list; }
-
-        public int Count => _list.Count;
-        public Series Item(object Index) => _list[Convert.ToInt32(Index) - 1];
-        public IEnumerator GetEnumerator() => _list.ToList().GetEnumerator();
     }
 
     [JsonObject(MemberSerialization.OptIn)]

@@ -74,10 +74,7 @@ namespace Microsoft.Office.Interop.Excel
 
         public dynamic Bold { get => XR.Same(_get().Select(f => (object)f.Bold)); set => _set(f => f.Bold = Convert.ToBoolean(value)); }
         public dynamic Italic { get => XR.Same(_get().Select(f => (object)f.Italic)); set => _set(f => f.Italic = Convert.ToBoolean(value)); }
-        public dynamic Underline { get => XR.Same(_get().Select(f => (object)f.Underline)); set => _set(f => f.Underline = value is bool b ? (b ? 2 : (int)Constants.xlNone) : Convert.ToInt32(value)); }
         public dynamic Size { get => XR.Same(_get().Select(f => (object)f.FontSize)) ?? DBNull.Value; set => _set(f => f.FontSize = Convert.ToDouble(value)); }
-        public dynamic Name { get => XR.Same(_get().Select(f => (object)f.FontName)); set => _set(f => f.FontName = Convert.ToString(value)); }
-        public dynamic Color { get => XR.Same(_get().Select(f => (object)(double)(f.FontColor ?? 0))); set => _set(f => f.FontColor = Convert.ToInt32(value)); }
         public dynamic ColorIndex
         {
             get => XR.Same(_get().Select(f => (object)(f.FontColor == null ? (int)XlColorIndex.xlColorIndexAutomatic : Palette.Index(_wb, f.FontColor.Value))));
@@ -91,12 +88,8 @@ namespace Microsoft.Office.Interop.Excel
         internal Borders(XR r) { _r = r; }
         static readonly XlBordersIndex[] Around = { XlBordersIndex.xlEdgeLeft, XlBordersIndex.xlEdgeTop, XlBordersIndex.xlEdgeBottom, XlBordersIndex.xlEdgeRight, XlBordersIndex.xlInsideVertical, XlBordersIndex.xlInsideHorizontal };
         public Border this[XlBordersIndex Index] => new Border(_r, Index);
-        public int Count => Around.Length;
         IEnumerable<Border> All => Around.Select(i => this[i]);
-        public dynamic LineStyle { get => XR.Same(All.Select(b => (object)b.LineStyle)); set { foreach (var b in All) b.LineStyle = value; } }
-        public dynamic Weight { get => XR.Same(All.Select(b => (object)b.Weight)); set { foreach (var b in All) b.Weight = value; } }
         public dynamic ColorIndex { get => XR.Same(All.Select(b => (object)b.ColorIndex)); set { foreach (var b in All) b.ColorIndex = value; } }
-        public dynamic Color { get => XR.Same(All.Select(b => (object)b.Color)); set { foreach (var b in All) b.Color = value; } }
     }
 
     // One edge kind of a range. Neighbouring cells share an edge: a cell's bottom is the top of the cell below it,
@@ -112,7 +105,7 @@ namespace Microsoft.Office.Interop.Excel
             foreach (Rect a in _r.List)
             {
                 Rect f = a;
-                if ((long)f.Rows * f.Cols > 100000) { var u = _r.Ws.UsedRange.First; f = new Rect(Math.Max(f.R1, u.R1), Math.Max(f.C1, u.C1), Math.Min(f.R2, u.R2), Math.Min(f.C2, u.C2)); }
+                if ((long)f.Rows * f.Cols > 100000) f = _r.InUse(f);
                 switch (_i)
                 {
                     case XlBordersIndex.xlEdgeTop: for (int c = f.C1; c <= f.C2; c++) yield return (f.R1, c, 0); break;
@@ -121,14 +114,12 @@ namespace Microsoft.Office.Interop.Excel
                     case XlBordersIndex.xlEdgeRight: for (int r = f.R1; r <= f.R2; r++) yield return (r, f.C2 + 1, 1); break;
                     case XlBordersIndex.xlInsideHorizontal: for (int r = f.R1 + 1; r <= f.R2; r++) for (int c = f.C1; c <= f.C2; c++) yield return (r, c, 0); break;
                     case XlBordersIndex.xlInsideVertical: for (int r = f.R1; r <= f.R2; r++) for (int c = f.C1 + 1; c <= f.C2; c++) yield return (r, c, 1); break;
-                    case XlBordersIndex.xlDiagonalDown: for (int r = f.R1; r <= f.R2; r++) for (int c = f.C1; c <= f.C2; c++) yield return (r, c, 2); break;
-                    case XlBordersIndex.xlDiagonalUp: for (int r = f.R1; r <= f.R2; r++) for (int c = f.C1; c <= f.C2; c++) yield return (r, c, 3); break;
                 }
             }
         }
 
-        static Edge Get(Fmt f, int k) => k == 0 ? f.Top : k == 1 ? f.Left : k == 2 ? f.DiagDown : f.DiagUp;
-        static void Put(Fmt f, int k, Edge e) { if (k == 0) f.Top = e; else if (k == 1) f.Left = e; else if (k == 2) f.DiagDown = e; else f.DiagUp = e; }
+        static Edge Get(Fmt f, int k) => k == 0 ? f.Top : f.Left;
+        static void Put(Fmt f, int k, Edge e) { if (k == 0) f.Top = e; else f.Left = e; }
 
         IEnumerable<Edge> Edges() => Slots().Where(s => s.Item1 <= Rect.MaxRow && s.Item2 <= Rect.MaxCol).Select(s => { var c = _r.Ws.Get(s.Item1, s.Item2); return c == null ? null : Get(c.F, s.Item3); });
 
@@ -151,7 +142,6 @@ namespace Microsoft.Office.Interop.Excel
             set { int v = Convert.ToInt32(value); if (v == (int)XlLineStyle.xlLineStyleNone) Set(null, true); else Set(e => e.LineStyle = v); }
         }
         public dynamic Weight { get => XR.Same(Edges().Select(e => (object)(e?.Weight ?? (int)XlBorderWeight.xlThin))); set => Set(e => e.Weight = Convert.ToInt32(value)); }
-        public dynamic Color { get => XR.Same(Edges().Select(e => (object)(double)(e?.Color ?? 0))); set => Set(e => e.Color = Convert.ToInt32(value)); }
         public dynamic ColorIndex
         {
             get => XR.Same(Edges().Select(e => (object)(e == null ? (int)XlColorIndex.xlColorIndexNone : e.Color == null ? (int)XlColorIndex.xlColorIndexAutomatic : Palette.Index(_r.Ws.Wb, e.Color.Value))));
@@ -166,49 +156,29 @@ namespace Microsoft.Office.Interop.Excel
         internal Comment(string text) { Body = text; }
         public bool Visible { get; set; }
         public dynamic Shape { get; } = new CommentShape();
-        public string Text(object Text = null, object Start = null, object Overwrite = null)
-        {
-            if (!XR.Missing(Text)) Body = Convert.ToString(Text);
-            return Body;
-        }
+        public string Text() => Body;
         public void Delete() { if (Cell != null) Cell.Comment = null; }
     }
 
     public class CommentShape
     {
         public double Width { get; set; } = 96;
-        public double Height { get; set; } = 56;
         public void ScaleWidth(float Factor, object RelativeToOriginalSize, object Scale = null) => Width *= Factor;
-        public void ScaleHeight(float Factor, object RelativeToOriginalSize, object Scale = null) => Height *= Factor;
     }
 
     public class FormatConditions
     {
         readonly XR _r;
         internal FormatConditions(XR r) { _r = r; }
-        public int Count => _r.Ws.Conditions.Count(c => c.Where.Equals(_r.First));
 
-        public dynamic Add(XlFormatConditionType Type, object Operator = null, object Formula1 = null, object Formula2 = null)
-        {
-            var c = new FormatCondition(_r) { Type = Type, Formula1 = XR.Missing(Formula1) ? null : Convert.ToString(Formula1), Formula2 = XR.Missing(Formula2) ? null : Convert.ToString(Formula2) };
-            if (!XR.Missing(Operator)) c.Operator = Convert.ToInt32(Operator);
-            _r.Ws.Conditions.Add(c);
-            return c;
-        }
-
-        public void Delete() => _r.Ws.Conditions.RemoveAll(c => c.Where.Equals(_r.First));
+        public dynamic Add(XlFormatConditionType Type, object Operator = null, object Formula1 = null) => new FormatCondition(_r);
     }
 
     public class FormatCondition
     {
-        internal readonly Rect Where;
         readonly Fmt _f = new Fmt();
         readonly Workbook _wb;
-        internal FormatCondition(XR r) { Where = r.First; _wb = r.Ws.Wb; }
-        public XlFormatConditionType Type { get; internal set; }
-        public int Operator { get; internal set; }
-        public string Formula1 { get; internal set; }
-        public string Formula2 { get; internal set; }
+        internal FormatCondition(XR r) { _wb = r.Ws.Wb; }
         public Font Font => new Font(_wb, () => new[] { _f }, a => a(_f));
         public Interior Interior => new Interior(_wb, () => new[] { _f }, a => a(_f));
     }
@@ -216,26 +186,23 @@ namespace Microsoft.Office.Interop.Excel
     // A worksheet's sort settings (Excel 2007 and later): fields, range, header; Apply sorts.
     public class Sort
     {
-        readonly Worksheet _ws;
         XR _range;
-        internal Sort(Worksheet ws) { _ws = ws; }
         public SortFields SortFields { get; } = new SortFields();
         public XlYesNoGuess Header { get; set; } = XlYesNoGuess.xlNo;
         public bool MatchCase { get; set; }
         public XlSortOrientation Orientation { get; set; } = XlSortOrientation.xlSortColumns;
         public XlSortMethod SortMethod { get; set; }
         public void SetRange(XR Rng) => _range = Rng;
-        public void Apply() => _range.SortBy(SortFields.List.Select(f => ((object)f.Key, f.Order)).ToList(), Header, MatchCase, Orientation != XlSortOrientation.xlSortRows);
+        public void Apply() => _range.SortBy(SortFields.List.Select(f => f.Key).ToList(), Header);
     }
 
     public class SortFields
     {
         internal readonly List<SortField> List = new List<SortField>();
-        public int Count => List.Count;
         public void Clear() => List.Clear();
         public SortField Add(XR Key, object SortOn = null, object Order = null, object CustomOrder = null, object DataOption = null)
         {
-            var f = new SortField { Key = Key, Order = XR.Missing(Order) ? XlSortOrder.xlAscending : (XlSortOrder)Convert.ToInt32(Order) };
+            var f = new SortField { Key = Key };
             List.Add(f);
             return f;
         }
@@ -244,6 +211,5 @@ namespace Microsoft.Office.Interop.Excel
     public class SortField
     {
         public XR Key { get; internal set; }
-        public XlSortOrder Order { get; internal set; }
     }
 }

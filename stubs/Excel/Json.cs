@@ -2,9 +2,7 @@
 // A workbook file is JSON: { "ActiveSheet", "Properties", "Names", "Sheets": [ { "Name", "Visible", "Protected", "Cells", "Rows", "Columns" } ] }.
 // A cell is a scalar (a string starting with "=" is a formula) or an object with Formula, Value and its formats.
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -44,13 +42,10 @@ namespace Microsoft.Office.Interop.Excel
 
         static Edge EdgeFrom(Workbook wb, JToken t)
         {
-            if (t == null) return null;
             var e = new Edge();
-            if (t.Type != JTokenType.Object) { e.LineStyle = t.Value<int>(); return e.LineStyle == (int)XlLineStyle.xlLineStyleNone ? null : e; }
             if (t["LineStyle"] != null) e.LineStyle = t.Value<int>("LineStyle");
             if (t["Weight"] != null) e.Weight = t.Value<int>("Weight");
-            if (t["Color"] != null) e.Color = t.Value<int>("Color");
-            if (t["ColorIndex"] != null) e.Color = Palette.FromIndex(wb, t.Value<int>("ColorIndex"));
+            e.Color = ColorFrom(wb, t, "", e.Color);
             return e;
         }
 
@@ -69,6 +64,9 @@ namespace Microsoft.Office.Interop.Excel
             if (Palette.Color(wb, i) == c.Value) o[prefix + "ColorIndex"] = i; else o[prefix + "Color"] = c.Value;
         }
 
+        static int? ColorFrom(Workbook wb, JToken o, string prefix, int? c) =>
+            o[prefix + "ColorIndex"] != null ? Palette.FromIndex(wb, o.Value<int>(prefix + "ColorIndex")) : o[prefix + "Color"] != null ? o.Value<int>(prefix + "Color") : c;
+
         public static void CellFromJson(Workbook wb, Worksheet ws, int r, int c, JToken t)
         {
             var cell = ws.Get(r, c, true);
@@ -83,18 +81,13 @@ namespace Microsoft.Office.Interop.Excel
             if (o["Formula"] != null) cell.Formula = o.Value<string>("Formula");
             if (o["Array"] != null) cell.IsArray = o.Value<bool>("Array");
             if (o["Value"] != null) cell.Value = ValueFrom(o["Value"]);
-            if (o["Color"] != null) f.Fill = o.Value<int>("Color");
-            if (o["ColorIndex"] != null) f.Fill = Palette.FromIndex(wb, o.Value<int>("ColorIndex"));
+            f.Fill = ColorFrom(wb, o, "", f.Fill);
             f.Pattern = f.Fill == null ? (int)Constants.xlNone : (int)Constants.xlSolid;
             if (o["Locked"] != null) f.Locked = o.Value<bool>("Locked");
             if (o["Bold"] != null) f.Bold = o.Value<bool>("Bold");
             if (o["Italic"] != null) f.Italic = o.Value<bool>("Italic");
-            if (o["Underline"] != null) f.Underline = o.Value<int>("Underline");
-            if (o["FontColor"] != null) f.FontColor = o.Value<int>("FontColor");
-            if (o["FontColorIndex"] != null) f.FontColor = Palette.FromIndex(wb, o.Value<int>("FontColorIndex"));
+            f.FontColor = ColorFrom(wb, o, "Font", f.FontColor);
             if (o["FontSize"] != null) f.FontSize = o.Value<double>("FontSize");
-            if (o["FontName"] != null) f.FontName = o.Value<string>("FontName");
-            if (o["NumberFormat"] != null) f.NumberFormat = o.Value<string>("NumberFormat");
             if (o["HorizontalAlignment"] != null) f.HAlign = o.Value<int>("HorizontalAlignment");
             if (o["Comment"] != null) cell.Comment = new Comment(o.Value<string>("Comment")) { Cell = cell };
             if (o["Borders"] is JObject b)
@@ -102,8 +95,6 @@ namespace Microsoft.Office.Interop.Excel
                 // Top and Left belong to the cell; Bottom and Right are the top and left of the neighbouring cells.
                 if (b["Top"] != null) f.Top = EdgeFrom(wb, b["Top"]);
                 if (b["Left"] != null) f.Left = EdgeFrom(wb, b["Left"]);
-                if (b["DiagonalDown"] != null) f.DiagDown = EdgeFrom(wb, b["DiagonalDown"]);
-                if (b["DiagonalUp"] != null) f.DiagUp = EdgeFrom(wb, b["DiagonalUp"]);
                 if (b["Bottom"] != null && r < Rect.MaxRow) ws.Get(r + 1, c, true).F.Top = EdgeFrom(wb, b["Bottom"]);
                 if (b["Right"] != null && c < Rect.MaxCol) ws.Get(r, c + 1, true).F.Left = EdgeFrom(wb, b["Right"]);
             }
@@ -121,18 +112,13 @@ namespace Microsoft.Office.Interop.Excel
             if (f.Locked != d.Locked) o["Locked"] = f.Locked;
             if (f.Bold) o["Bold"] = true;
             if (f.Italic) o["Italic"] = true;
-            if (f.Underline != d.Underline) o["Underline"] = f.Underline;
             Color(wb, o, "Font", f.FontColor);
             if (f.FontSize != d.FontSize) o["FontSize"] = f.FontSize;
-            if (f.FontName != d.FontName) o["FontName"] = f.FontName;
-            if (f.NumberFormat != d.NumberFormat) o["NumberFormat"] = f.NumberFormat;
             if (!Equals(f.HAlign, d.HAlign)) o["HorizontalAlignment"] = Convert.ToInt32(f.HAlign);
             if (cell.Comment != null) o["Comment"] = cell.Comment.Body;
             var b = new JObject();
             if (f.Top != null) b["Top"] = EdgeTo(wb, f.Top);
             if (f.Left != null) b["Left"] = EdgeTo(wb, f.Left);
-            if (f.DiagDown != null) b["DiagonalDown"] = EdgeTo(wb, f.DiagDown);
-            if (f.DiagUp != null) b["DiagonalUp"] = EdgeTo(wb, f.DiagUp);
             if (b.Count > 0) o["Borders"] = b;
             if (o.Count == 0) return null;
             if (o.Count == 1 && o["Value"] != null && !(cell.Value is string s && s.StartsWith("="))) return o["Value"];

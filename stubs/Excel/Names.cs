@@ -9,12 +9,9 @@ namespace Microsoft.Office.Interop.Excel
 {
     public interface Name
     {
-        string Name { get; set; }
-        dynamic RefersTo { get; set; }
-        dynamic RefersToR1C1 { get; set; }
+        string Name { get; }
+        dynamic RefersTo { get; }
         XR RefersToRange { get; }
-        bool Visible { get; set; }
-        dynamic Value { get; set; }
         void Delete();
     }
 
@@ -28,8 +25,7 @@ namespace Microsoft.Office.Interop.Excel
         string _other;
         internal DefinedName(Workbook wb, string name) { _wb = wb; Name = name; }
 
-        public string Name { get; set; }
-        public bool Visible { get; set; } = true;
+        public string Name { get; }
 
         internal void Set(string refersTo)
         {
@@ -50,11 +46,8 @@ namespace Microsoft.Office.Interop.Excel
 
         public dynamic RefersToR1C1
         {
-            get => Areas == null ? _other : "=" + string.Join(",", Areas.Select(a => Ref.SheetPrefix(Sheet.Name) + Ref.AddressR1C1(a)));
             set => Set(Ref.FromR1C1(Convert.ToString(value), 1, 1));
         }
-
-        public dynamic Value { get => RefersTo; set => RefersTo = value; }
 
         public XR RefersToRange => Areas != null && _wb.Sheets.List.Contains(Sheet) ? new XR(Sheet, Areas.ToList())
             : throw new System.Runtime.InteropServices.COMException("Exception from HRESULT: 0x800A03EC");
@@ -90,25 +83,17 @@ namespace Microsoft.Office.Interop.Excel
             object Category = null, object NameLocal = null, object RefersToLocal = null, object CategoryLocal = null,
             object RefersToR1C1 = null, object RefersToR1C1Local = null)
         {
-            string name = Convert.ToString(XR.Missing(Name) ? NameLocal : Name);
+            string name = Convert.ToString(Name);
             var n = Find(name);
             if (n == null) List.Add(n = new DefinedName(_wb, name));
-            if (!XR.Missing(RefersTo)) n.RefersTo = RefersTo is XR r ? "=" + Ref.SheetPrefix(r.Ws.Name) + r.get_Address() : RefersTo;
-            else if (!XR.Missing(RefersToLocal)) n.RefersTo = RefersToLocal;
-            else if (!XR.Missing(RefersToR1C1)) n.RefersToR1C1 = RefersToR1C1;
-            else if (!XR.Missing(RefersToR1C1Local)) n.RefersToR1C1 = RefersToR1C1Local;
-            if (!XR.Missing(Visible)) n.Visible = Convert.ToBoolean(Visible);
+            if (!XR.Missing(RefersTo)) n.RefersTo = RefersTo;
+            else n.RefersToR1C1 = RefersToR1C1;
             return n;
         }
 
         public Name Item(object Index = null, object IndexLocal = null, object RefersTo = null)
         {
-            Name n = null;
-            object i = XR.Missing(Index) ? IndexLocal : Index;
-            if (i is string s) n = Find(s);
-            else if (!XR.Missing(i)) { int k = Convert.ToInt32(i); n = k >= 1 && k <= List.Count ? List[k - 1] : null; }
-            else if (!XR.Missing(RefersTo)) n = List.FirstOrDefault(x => string.Equals(x.RefersTo, Convert.ToString(RefersTo), StringComparison.OrdinalIgnoreCase));
-            return n ?? throw new System.Runtime.InteropServices.COMException("Exception from HRESULT: 0x800A03EC");
+            return Find((string)Index) ?? throw new System.Runtime.InteropServices.COMException("Exception from HRESULT: 0x800A03EC");
         }
 
         public Name _Default(object Index = null, object IndexLocal = null, object RefersTo = null) => Item(Index, IndexLocal, RefersTo);

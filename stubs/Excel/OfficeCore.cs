@@ -6,27 +6,24 @@ using System.Linq;
 
 namespace Microsoft.Office.Core
 {
-    public enum MsoShapeType { msoAutoShape = 1, msoFormControl = 8, msoOLEControlObject = 12 }
-    public enum MsoAutoShapeType { msoShapeMixed = -2, msoShapeRectangle = 1, msoShapeNotPrimitive = 138 }
-    public enum MsoTriState { msoTrue = -1, msoFalse = 0 }
-    public enum MsoScaleFrom { msoScaleFromTopLeft = 0, msoScaleFromMiddle = 1, msoScaleFromBottomRight = 2 }
+    public enum MsoShapeType { msoFormControl = 8, msoOLEControlObject = 12 }
+    public enum MsoAutoShapeType { msoShapeMixed = -2, msoShapeRectangle = 1 }
+    public enum MsoTriState { msoFalse = 0 }
+    public enum MsoScaleFrom { msoScaleFromTopLeft = 0 }
     public enum MsoControlType { msoControlButton = 1, msoControlPopup = 10 }
-    public enum MsoDocProperties { msoPropertyTypeNumber = 1, msoPropertyTypeBoolean = 2, msoPropertyTypeDate = 3, msoPropertyTypeString = 4, msoPropertyTypeFloat = 5 }
-    public enum XlConstants { xlNone = -4142 }
+    public enum MsoDocProperties { msoPropertyTypeString = 4 }
+    public enum XlConstants { }
 
     public class DocumentProperties : IEnumerable
     {
         internal readonly IDictionary<string, object> Store;
         internal DocumentProperties(IDictionary<string, object> store) { Store = store; }
 
-        public int Count => Store.Count;
-
         public DocumentProperty this[object Index]
         {
             get
             {
-                string name = Index is string s ? Store.Keys.FirstOrDefault(k => string.Equals(k, s, StringComparison.OrdinalIgnoreCase))
-                    : Store.Keys.ElementAtOrDefault(Convert.ToInt32(Index) - 1);
+                string name = Store.Keys.FirstOrDefault(k => string.Equals(k, (string)Index, StringComparison.OrdinalIgnoreCase));
                 if (name == null) throw new System.Runtime.InteropServices.COMException("Invalid procedure call or argument");
                 return new DocumentProperty(this, name);
             }
@@ -55,25 +52,22 @@ namespace Microsoft.Office.Core
 
     public class CommandBars
     {
-        public CommandBar ActiveMenuBar { get; } = new CommandBar("Worksheet Menu Bar",
+        public CommandBar ActiveMenuBar { get; } = new CommandBar(
             "&File", "&Edit", "&View", "&Insert", "F&ormat", "&Tools", "&Data", "&Window", "&Help");
     }
 
     public class CommandBar
     {
-        internal CommandBar(string name, params string[] menus)
+        internal CommandBar(params string[] menus)
         {
-            Name = name;
             Controls = new CommandBarControls();
             foreach (string m in menus) Controls.Add(MsoControlType.msoControlPopup).Caption = m;
         }
 
-        public string Name { get; }
         public CommandBarControls Controls { get; }
 
         public CommandBarControl FindControl(object Type = null, object Id = null, object Tag = null, object Visible = null, object Recursive = null)
-            => Controls.Find(c => (!(Tag is string t) || t == c.Tag) && (!(Type is MsoControlType k) || c.Type == k)
-                && (!(Visible is bool v) || !v || c.Visible), Recursive is bool r && r);
+            => Controls.Items.FirstOrDefault(c => (string)Tag == c.Tag);
     }
 
     public class CommandBarControls : IEnumerable
@@ -81,7 +75,7 @@ namespace Microsoft.Office.Core
         internal readonly List<CommandBarControl> Items = new List<CommandBarControl>();
 
         public int Count => Items.Count;
-        public CommandBarControl this[object Index] => Index is string s ? Items.First(c => c.Caption == s) : Items[Convert.ToInt32(Index) - 1];
+        public CommandBarControl this[object Index] => Items[Convert.ToInt32(Index) - 1];
 
         public CommandBarControl Add(object Type = null, object Id = null, object Parameter = null, object Before = null, object Temporary = null)
         {
@@ -92,16 +86,6 @@ namespace Microsoft.Office.Core
             return c;
         }
 
-        internal CommandBarControl Find(Func<CommandBarControl, bool> match, bool recursive)
-        {
-            foreach (CommandBarControl c in Items)
-            {
-                if (match(c)) return c;
-                if (recursive && c is CommandBarPopup p && p.Controls.Find(match, true) is CommandBarControl f) return f;
-            }
-            return null;
-        }
-
         public IEnumerator GetEnumerator() => Items.ToList().GetEnumerator();
     }
 
@@ -109,7 +93,6 @@ namespace Microsoft.Office.Core
     {
         internal CommandBarControls Parent;
 
-        public virtual MsoControlType Type => MsoControlType.msoControlButton;
         public string Caption { get; set; } = "";
         public string Tag { get; set; } = "";
         public string OnAction { get; set; } = "";
@@ -121,7 +104,6 @@ namespace Microsoft.Office.Core
 
     public class CommandBarPopup : CommandBarControl
     {
-        public override MsoControlType Type => MsoControlType.msoControlPopup;
         public CommandBarControls Controls { get; } = new CommandBarControls();
     }
 

@@ -9,7 +9,7 @@ using Newtonsoft.Json.Converters;
 namespace Microsoft.Office.Interop.Excel
 {
     public enum XlPageOrientation { xlPortrait = 1, xlLandscape = 2 }
-    public enum XlFixedFormatType { xlTypePDF = 0, xlTypeXPS = 1 }
+    public enum XlFixedFormatType { xlTypePDF = 0 }
 
     [JsonObject(MemberSerialization.OptIn)]
     public class PageSetup
@@ -29,12 +29,11 @@ namespace Microsoft.Office.Interop.Excel
         public PageSetup PageSetup => _pageSetup ?? (_pageSetup = new PageSetup());
 
         // No renderer: the file gets the cell texts of the print area (or the used range), a line a row, tab between cells.
-        public void ExportAsFixedFormat(XlFixedFormatType Type, object Filename = null, object Quality = null, object IncludeDocProperties = null,
-            object IgnorePrintAreas = null, object From = null, object To = null, object OpenAfterPublish = null, object FixedFormatExtClassPtr = null)
+        public void ExportAsFixedFormat(XlFixedFormatType Type, object Filename = null, object IgnorePrintAreas = null, object OpenAfterPublish = null)
         {
             string file = Convert.ToString(Filename);
-            if (Path.GetExtension(file) == "") file += Type == XlFixedFormatType.xlTypePDF ? ".pdf" : ".xps";
-            bool printArea = !(IgnorePrintAreas is bool b && b) && !string.IsNullOrEmpty(PageSetup.PrintArea);
+            if (Path.GetExtension(file) == "") file += ".pdf";
+            bool printArea = !string.IsNullOrEmpty(PageSetup.PrintArea);
             var text = new StringBuilder();
             foreach (string address in printArea ? PageSetup.PrintArea.Split(',') : new[] { UsedRange.get_Address() })
             {

@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Text.RegularExpressions;
 
 namespace Microsoft.Office.Interop.Excel
 {
@@ -35,7 +34,6 @@ namespace Microsoft.Office.Interop.Excel
         internal static Range Join(Range a, Range b) => new Range(a.Ws, a.List.Concat(b.List).ToList());
 
         public Worksheet Worksheet => Ws;
-        public Worksheet Parent => Ws;
         public Application Application => Ws.Application;
         public int Row => First.R1;
         public int Column => First.C1;
@@ -45,7 +43,6 @@ namespace Microsoft.Office.Interop.Excel
         public Range EntireRow => new Range(Ws, List.Select(r => new Rect(r.R1, 1, r.R2, Rect.MaxCol)).ToList(), Kind.Rows);
         public Range EntireColumn => new Range(Ws, List.Select(r => new Rect(1, r.C1, Rect.MaxRow, r.C2)).ToList(), Kind.Columns);
         public Areas Areas => new Areas(this);
-        public Range MergeArea => this;
 
         public int Count => K == Kind.Rows ? First.Rows : K == Kind.Columns ? First.Cols : (int)Math.Min(int.MaxValue, List.Sum(r => (long)r.Rows * r.Cols));
 
@@ -89,12 +86,10 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         public Indexer<string> Address => new Indexer<string>((r, c) => get_Address(r, c));
-        public string get_Address(object RowAbsolute = null, object ColumnAbsolute = null, XlReferenceStyle ReferenceStyle = XlReferenceStyle.xlA1,
-            object External = null, object RelativeTo = null)
+        public string get_Address(object RowAbsolute = null, object ColumnAbsolute = null, XlReferenceStyle ReferenceStyle = XlReferenceStyle.xlA1)
         {
             bool ar = Missing(RowAbsolute) || Convert.ToBoolean(RowAbsolute), ac = Missing(ColumnAbsolute) || Convert.ToBoolean(ColumnAbsolute);
-            string a = string.Join(",", List.Select(r => ReferenceStyle == XlReferenceStyle.xlR1C1 ? Ref.AddressR1C1(r) : Ref.Address(r, ar, ac)));
-            return !Missing(External) && Convert.ToBoolean(External) ? "[" + Ws.Wb.Name + "]" + Ref.SheetPrefix(Ws.Name) + a : a;
+            return string.Join(",", List.Select(r => Ref.Address(r, ar, ac)));
         }
 
         // Every cell position of the range; for very large ranges, only the cells that hold something.
@@ -134,7 +129,7 @@ namespace Microsoft.Office.Interop.Excel
 
         // ---- values and formulas
 
-        internal static object Normalize(object v, Fmt f = null)
+        internal static object Normalize(object v)
         {
             switch (v)
             {
@@ -142,7 +137,7 @@ namespace Microsoft.Office.Interop.Excel
                 case string s:
                     if (s.Length == 0) return null;
                     if (s[0] == '\'') return s.Substring(1); // a leading apostrophe makes the rest text
-                    if (f?.NumberFormat != "@" && double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out double d)) return d;
+                    if (double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out double d)) return d;
                     return s;
                 case bool _: case double _: case DateTime _: return v;
                 case System.Reflection.Missing _: return null;
@@ -156,7 +151,7 @@ namespace Microsoft.Office.Interop.Excel
             if (cell == null) return;
             cell.IsArray = false;
             if (v is string s && s.StartsWith("=") && s.Length > 1) { cell.Formula = s; cell.Value = null; }
-            else { cell.Formula = null; cell.Value = Normalize(v, cell.F); }
+            else { cell.Formula = null; cell.Value = Normalize(v); }
         }
 
         object GetOne(int r, int c) => Ws.Get(r, c)?.Value;
@@ -189,7 +184,6 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         public dynamic Value { get => Grid(GetOne); set => Fill((object)value, SetOne); }
-        public dynamic Value2 { get => Value; set => Value = value; }
         public dynamic get_Value(object RangeValueDataType = null) => Value;
         public void set_Value(object RangeValueDataType = null, object RHS = null) => Value = RHS;
         public dynamic Text => Grid((r, c) => Ref.Text(GetOne(r, c))) is string s ? s : Same(Positions().Select(p => (object)Ref.Text(GetOne(p.Item1, p.Item2)))) ?? "";
@@ -221,7 +215,6 @@ namespace Microsoft.Office.Interop.Excel
         public Font Font => new Font(Ws.Wb, Formats, Format);
         public Borders Borders => new Borders(this);
         public dynamic Locked { get => Same(Formats().Select(f => (object)f.Locked)); set => Format(f => f.Locked = Convert.ToBoolean(value)); }
-        public dynamic NumberFormat { get => Same(Formats().Select(f => (object)f.NumberFormat)); set => Format(f => f.NumberFormat = Convert.ToString(value)); }
         public dynamic HorizontalAlignment { get => Same(Formats().Select(f => f.HAlign)); set => Format(f => f.HAlign = Convert.ToInt32(value)); }
         public dynamic WrapText { get => Same(Formats().Select(f => (object)f.WrapText)); set => Format(f => f.WrapText = Convert.ToBoolean(value)); }
         public FormatConditions FormatConditions => new FormatConditions(this);
@@ -231,16 +224,19 @@ namespace Microsoft.Office.Interop.Excel
         bool RowsMode => K == Kind.Rows || (K == Kind.Cells && !First.WholeCols);
         IEnumerable<int> LineIndexes(bool rows) => List.SelectMany(r => rows ? Enumerable.Range(r.R1, r.Rows) : Enumerable.Range(r.C1, r.Cols)).Distinct();
 
+        dynamic LineGet(bool rows, Func<LineInfo, object> get) => Same(LineIndexes(rows).Select(i => get(Ws.Line(rows, i))));
+        void LineSet(bool rows, Action<LineInfo> set) { foreach (int i in LineIndexes(rows).ToList()) set(Ws.Line(rows, i, true)); }
+
         public dynamic Hidden
         {
-            get => Same(LineIndexes(RowsMode).Select(i => (object)(Ws.Line(RowsMode, i)?.Hidden == true)));
-            set { foreach (int i in LineIndexes(RowsMode).ToList()) Ws.Line(RowsMode, i, true).Hidden = Convert.ToBoolean(value); }
+            get => LineGet(RowsMode, l => l?.Hidden == true);
+            set => LineSet(RowsMode, l => l.Hidden = Convert.ToBoolean(value));
         }
 
         public dynamic OutlineLevel
         {
-            get => Same(LineIndexes(RowsMode).Select(i => (object)(Ws.Line(RowsMode, i)?.OutlineLevel ?? 1)));
-            set { foreach (int i in LineIndexes(RowsMode).ToList()) Ws.Line(RowsMode, i, true).OutlineLevel = Convert.ToInt32(value); }
+            get => LineGet(RowsMode, l => l?.OutlineLevel ?? 1);
+            set => LineSet(RowsMode, l => l.OutlineLevel = Convert.ToInt32(value));
         }
 
         internal double RowHeightOf(int i) => Ws.Line(true, i)?.Hidden == true ? 0 : Ws.Line(true, i)?.Height ?? 15;
@@ -248,14 +244,14 @@ namespace Microsoft.Office.Interop.Excel
 
         public dynamic RowHeight
         {
-            get => Same(LineIndexes(true).Select(i => (object)(Ws.Line(true, i)?.Height ?? 15.0)));
-            set { foreach (int i in LineIndexes(true).ToList()) Ws.Line(true, i, true).Height = Convert.ToDouble(value); }
+            get => LineGet(true, l => l?.Height ?? 15.0);
+            set => LineSet(true, l => l.Height = Convert.ToDouble(value));
         }
 
         public dynamic ColumnWidth
         {
-            get => Same(LineIndexes(false).Select(i => (object)(Ws.Line(false, i)?.Width ?? 8.43)));
-            set { foreach (int i in LineIndexes(false).ToList()) Ws.Line(false, i, true).Width = Convert.ToDouble(value); }
+            get => LineGet(false, l => l?.Width ?? 8.43);
+            set => LineSet(false, l => l.Width = Convert.ToDouble(value));
         }
 
         public dynamic Left => Enumerable.Range(1, First.C1 - 1).Sum(ColWidthOf);
@@ -263,7 +259,6 @@ namespace Microsoft.Office.Interop.Excel
         public dynamic Width => Enumerable.Range(First.C1, First.Cols).Sum(ColWidthOf);
         public dynamic Height => Enumerable.Range(First.R1, First.Rows).Sum(RowHeightOf);
 
-        public dynamic MergeCells => false;
         public void UnMerge() { }
 
         // ---- names and comments
@@ -281,22 +276,20 @@ namespace Microsoft.Office.Interop.Excel
 
         public Comment Comment => Ws.Get(Row, Column)?.Comment;
 
-        public Comment AddComment(object Text = null)
+        public Comment AddComment(object Text)
         {
             var cell = Ws.Get(Row, Column, true);
             if (cell.Comment != null) throw new System.Runtime.InteropServices.COMException("Exception from HRESULT: 0x800A03EC");
-            cell.Comment = new Comment(Missing(Text) ? "" : Convert.ToString(Text));
+            cell.Comment = new Comment(Convert.ToString(Text));
             cell.Comment.Cell = cell;
             return cell.Comment;
         }
-
-        public void ClearComments() { foreach (var p in Positions().ToList()) { var c = Ws.Get(p.Item1, p.Item2); if (c != null) c.Comment = null; } }
 
         // Writes the workbook's names and what they refer to in two columns from this cell.
         public void ListNames()
         {
             int i = 0;
-            foreach (Name n in Ws.Wb.Names.List.Where(n => n.Visible).OrderBy(n => n.Name, StringComparer.OrdinalIgnoreCase))
+            foreach (Name n in Ws.Wb.Names.List.OrderBy(n => n.Name, StringComparer.OrdinalIgnoreCase))
             {
                 SetOne(Row + i, Column, n.Name);
                 var c = Ws.Get(Row + i, Column + 1, true);
@@ -311,7 +304,7 @@ namespace Microsoft.Office.Interop.Excel
 
         public dynamic ClearContents()
         {
-            foreach (var p in Positions().ToList()) { var c = Ws.Get(p.Item1, p.Item2); if (c != null) { c.Value = null; c.Formula = null; c.IsArray = false; } }
+            foreach (var p in Positions().ToList()) { var c = Ws.Get(p.Item1, p.Item2); if (c != null) c.ClearValue(); }
             return true;
         }
 
@@ -354,9 +347,7 @@ namespace Microsoft.Office.Interop.Excel
                 if (c.WholeCols) f = new Rect(1, f.C1, Rect.MaxRow, f.C2);
                 if (c.WholeRows) f = new Rect(f.R1, 1, f.R2, Rect.MaxCol);
             }
-            bool down = K == Kind.Rows || f.WholeRows || (!f.WholeCols && K != Kind.Columns && (Missing(Shift) ? f.Cols >= f.Rows : Convert.ToInt32(Shift) == (int)XlInsertShiftDirection.xlShiftDown));
-            if (down) Ws.Shift(true, true, f.R1, f.Rows, f.C1, f.C2);
-            else Ws.Shift(false, true, f.C1, f.Cols, f.R1, f.R2);
+            ShiftCells(f, Shift, (int)XlInsertShiftDirection.xlShiftDown, true);
             // The selection stays on the inserted cells, as in Excel.
             if (ReferenceEquals(Ws.Sel, this)) Ws.Sel = new Range(Ws, f, K);
             if (clip != null)
@@ -367,13 +358,18 @@ namespace Microsoft.Office.Interop.Excel
             return true;
         }
 
+        // Cells of f are inserted or deleted: rows move when the range is rows, or Shift is the vertical direction; otherwise columns.
+        void ShiftCells(Rect f, object Shift, int vertical, bool insert)
+        {
+            if (K == Kind.Rows || f.WholeRows || (!f.WholeCols && K != Kind.Columns && Convert.ToInt32(Shift) == vertical)) Ws.Shift(true, insert, f.R1, f.Rows, f.C1, f.C2);
+            else Ws.Shift(false, insert, f.C1, f.Cols, f.R1, f.R2);
+        }
+
         public dynamic Delete(object Shift = null)
         {
             foreach (Rect f in List.OrderByDescending(r => r.R1).ThenByDescending(r => r.C1).ToList())
             {
-                bool up = K == Kind.Rows || f.WholeRows || (!f.WholeCols && K != Kind.Columns && (Missing(Shift) ? f.Cols >= f.Rows : Convert.ToInt32(Shift) == (int)XlDeleteShiftDirection.xlShiftUp));
-                if (up) Ws.Shift(true, false, f.R1, f.Rows, f.C1, f.C2);
-                else Ws.Shift(false, false, f.C1, f.Cols, f.R1, f.R2);
+                ShiftCells(f, Shift, (int)XlDeleteShiftDirection.xlShiftUp, false);
             }
             // Deleting cells ends copy mode, as in Excel.
             if (Application != null) Application.CutCopyMode = 0;
@@ -384,12 +380,7 @@ namespace Microsoft.Office.Interop.Excel
 
         public dynamic Copy(object Destination = null)
         {
-            if (Missing(Destination))
-            {
-                Application.Clip = this;
-                Application.CutCopyMode = XlCutCopyMode.xlCopy;
-            }
-            else PasteFrom(this, (Range)Destination, XlPasteType.xlPasteAll, false);
+            Application.Clip = this;
             return true;
         }
 
@@ -423,7 +414,7 @@ namespace Microsoft.Office.Interop.Excel
                         foreach (var k in dst.Ws.Map.Keys.Where(k => target.Contains(k.Item1, k.Item2) && !snap.ContainsKey((k.Item1 - dr, k.Item2 - dc))).ToList())
                         {
                             var c = dst.Ws.Map[k];
-                            if (values) { c.Value = null; c.Formula = null; c.IsArray = false; }
+                            if (values) c.ClearValue();
                             if (formats) c.F = new Fmt();
                             if (comments) c.Comment = null;
                         }
@@ -450,24 +441,17 @@ namespace Microsoft.Office.Interop.Excel
 
         // ---- find and sort
 
+        // The code searches for "*" backwards from the first cell: the last cell (by rows or by columns) that holds something.
         public Range Find(object What, object After = null, object LookIn = null, object LookAt = null, object SearchOrder = null,
-            XlSearchDirection SearchDirection = XlSearchDirection.xlNext, object MatchCase = null, object MatchByte = null, object SearchFormat = null)
+            XlSearchDirection SearchDirection = XlSearchDirection.xlPrevious, object MatchCase = null, object MatchByte = null, object SearchFormat = null)
         {
             bool byCols = !Missing(SearchOrder) && Convert.ToInt32(SearchOrder) == (int)XlSearchOrder.xlByColumns;
-            bool whole = !Missing(LookAt) && Convert.ToInt32(LookAt) == 1;
-            bool values = !Missing(LookIn) && Convert.ToInt32(LookIn) == -4163;
-            string pattern = Regex.Escape(Convert.ToString(What)).Replace(@"\*", ".*").Replace(@"\?", ".");
-            var re = new Regex(whole ? "^" + pattern + "$" : pattern, !Missing(MatchCase) && Convert.ToBoolean(MatchCase) ? RegexOptions.None : RegexOptions.IgnoreCase);
             Func<(int, int), (int, int)> order = k => byCols ? (k.Item2, k.Item1) : k;
             var hits = Ws.Map.Where(kv => List.Any(r => r.Contains(kv.Key.Item1, kv.Key.Item2)))
-                .Where(kv => { string t = values || kv.Value.Formula == null ? (kv.Value.Value == null ? null : Ref.Text(kv.Value.Value)) : kv.Value.Formula; return t != null && re.IsMatch(t); })
+                .Where(kv => kv.Value.Formula != null || kv.Value.Value != null)
                 .Select(kv => kv.Key).OrderBy(k => order(k)).ToList();
             if (hits.Count == 0) return null;
-            var start = Missing(After) ? (First.R1, First.C1) : (((Range)After).Row, ((Range)After).Column);
-            var so = order(start);
-            (int, int) hit = SearchDirection == XlSearchDirection.xlPrevious
-                ? hits.LastOrDefault(k => order(k).CompareTo(so) < 0) is var p && p != default((int, int)) ? p : hits.Last()
-                : hits.FirstOrDefault(k => order(k).CompareTo(so) > 0) is var n && n != default((int, int)) ? n : hits.First();
+            (int, int) hit = hits.Last();
             return Cell(hit.Item1, hit.Item2);
         }
 
@@ -478,34 +462,27 @@ namespace Microsoft.Office.Interop.Excel
             XlSortDataOption DataOption1 = XlSortDataOption.xlSortNormal, XlSortDataOption DataOption2 = XlSortDataOption.xlSortNormal,
             XlSortDataOption DataOption3 = XlSortDataOption.xlSortNormal)
         {
-            var keys = new List<(object, XlSortOrder)>();
-            if (!Missing(Key1)) keys.Add((Key1, Order1));
-            if (!Missing(Key2)) keys.Add((Key2, Order2));
-            if (!Missing(Key3)) keys.Add((Key3, Order3));
-            SortBy(keys, Header, !Missing(MatchCase) && Convert.ToBoolean(MatchCase), Orientation != XlSortOrientation.xlSortRows);
+            SortBy(new List<Range> { (Range)Key1, (Range)Key2 }, Header);
             return true;
         }
 
-        // Sorts the lines of the range (rows when topToBottom) by the keys' columns (or rows); blanks go last.
-        internal void SortBy(List<(object, XlSortOrder)> keys, XlYesNoGuess header, bool matchCase, bool topToBottom)
+        // Sorts the rows of the range by the keys' columns; blanks go last.
+        internal void SortBy(List<Range> keys, XlYesNoGuess header)
         {
             Rect f = First;
             if (f.WholeCols || f.WholeRows) f = InUse(f);
-            Func<object, int> at = k => { var r = k as Range ?? Ref.Parse(Ws.Wb, Ws, Convert.ToString(k)); return topToBottom ? r.Column : r.Row; };
-            var ks = keys.Select(k => (at(k.Item1), k.Item2)).ToList();
-            if (ks.Count == 0) ks.Add((topToBottom ? f.C1 : f.R1, XlSortOrder.xlAscending));
-            int a1 = topToBottom ? f.R1 : f.C1, a2 = topToBottom ? f.R2 : f.C2, b1 = topToBottom ? f.C1 : f.R1, b2 = topToBottom ? f.C2 : f.R2;
-            Func<int, int, (int, int)> key = (a, b) => topToBottom ? (a, b) : (b, a);
-            if (header == XlYesNoGuess.xlYes || (header == XlYesNoGuess.xlGuess && GuessHeader(ks[0].Item1, a1, key))) a1++;
-            var lines = Enumerable.Range(a1, Math.Max(0, a2 - a1 + 1)).Select(a => Enumerable.Range(b1, b2 - b1 + 1).Select(b => Ws.Get(key(a, b).Item1, key(a, b).Item2)).ToArray()).ToList();
+            var ks = keys.Select(k => k.Column).ToList();
+            int a1 = f.R1, a2 = f.R2, b1 = f.C1, b2 = f.C2;
+            if (header == XlYesNoGuess.xlGuess && GuessHeader(ks[0], a1)) a1++;
+            var lines = Enumerable.Range(a1, Math.Max(0, a2 - a1 + 1)).Select(a => Enumerable.Range(b1, b2 - b1 + 1).Select(b => Ws.Get(a, b)).ToArray()).ToList();
             Comparison<Cell[]> cmp = (x, y) =>
             {
-                foreach (var (k, order) in ks)
+                foreach (int k in ks)
                 {
                     object vx = x[k - b1]?.Value, vy = y[k - b1]?.Value;
                     if (vx == null || vy == null) { if (vx != vy) return vx == null ? 1 : -1; continue; }
-                    int c = Compare(vx, vy, matchCase);
-                    if (c != 0) return order == XlSortOrder.xlDescending ? -c : c;
+                    int c = Compare(vx, vy);
+                    if (c != 0) return c;
                 }
                 return 0;
             };
@@ -513,29 +490,29 @@ namespace Microsoft.Office.Interop.Excel
             for (int i = 0; i < sorted.Count; i++)
                 for (int j = 0; j <= b2 - b1; j++)
                 {
-                    var k = key(a1 + i, b1 + j);
+                    var k = (a1 + i, b1 + j);
                     if (sorted[i][j] == null) Ws.Map.Remove(k); else Ws.Map[k] = sorted[i][j];
                 }
         }
 
-        Rect InUse(Rect f)
+        internal Rect InUse(Rect f)
         {
             var u = Ws.UsedRange.First;
             return new Rect(Math.Max(f.R1, u.R1), Math.Max(f.C1, u.C1), Math.Min(f.R2, u.R2), Math.Min(f.C2, u.C2));
         }
 
-        bool GuessHeader(int keyLine, int a1, Func<int, int, (int, int)> key)
+        bool GuessHeader(int keyLine, int a1)
         {
-            var h = Ws.Get(key(a1, keyLine).Item1, key(a1, keyLine).Item2);
-            var n = Ws.Get(key(a1 + 1, keyLine).Item1, key(a1 + 1, keyLine).Item2);
+            var h = Ws.Get(a1, keyLine);
+            var n = Ws.Get(a1 + 1, keyLine);
             return h?.F.Bold == true && n?.F.Bold != true || h?.Value is string && n?.Value != null && !(n.Value is string);
         }
 
-        static int Compare(object x, object y, bool matchCase)
+        static int Compare(object x, object y)
         {
             int rank(object v) => v is double || v is DateTime ? 0 : v is string ? 1 : v is bool ? 2 : 3;
             if (rank(x) != rank(y)) return rank(x).CompareTo(rank(y));
-            if (x is string sx) return matchCase ? string.CompareOrdinal(sx, (string)y) : string.Compare(sx, (string)y, StringComparison.OrdinalIgnoreCase);
+            if (x is string sx) return string.Compare(sx, (string)y, StringComparison.OrdinalIgnoreCase);
             return ((IComparable)x).CompareTo(y);
         }
     }

@@ -29,6 +29,14 @@ namespace Microsoft.Office.Interop.Excel
             return s;
         }
 
+        // stem1, stem2, ...: the first name not taken.
+        public static string NewName(string stem, Func<string, bool> taken)
+        {
+            int n = 1;
+            while (taken(stem + n)) n++;
+            return stem + n;
+        }
+
         public static int ColNumber(string s)
         {
             int c = 0;
@@ -48,20 +56,11 @@ namespace Microsoft.Office.Interop.Excel
             return r.R1 == r.R2 && r.C1 == r.C2 ? a : a + ":" + cc + ColName(r.C2) + cr + r.R2;
         }
 
-        public static string AddressR1C1(Rect r)
-        {
-            if (r.WholeCols) return "C" + r.C1 + (r.C1 == r.C2 ? "" : ":C" + r.C2);
-            if (r.WholeRows) return "R" + r.R1 + (r.R1 == r.R2 ? "" : ":R" + r.R2);
-            string a = "R" + r.R1 + "C" + r.C1;
-            return r.R1 == r.R2 && r.C1 == r.C2 ? a : a + ":R" + r.R2 + "C" + r.C2;
-        }
-
         static readonly Regex A1Cell = new Regex(@"^\$?([A-Za-z]{1,3})\$?(\d+)$");
         static readonly Regex A1Col = new Regex(@"^\$?([A-Za-z]{1,3})$");
         static readonly Regex A1Row = new Regex(@"^\$?(\d+)$");
-        static readonly Regex R1C1Part = new Regex(@"^(?:R(\d+))?(?:C(\d+))?$", RegexOptions.IgnoreCase);
 
-        // One area without sheet: A1, A1:B2, A:B, 1:2, R1C1, R1C1:R2C2, R1:R2, C1:C2.
+        // One area without sheet: A1, A1:B2, A:B, 1:2.
         public static bool TryArea(string s, out Rect rect)
         {
             rect = default(Rect);
@@ -76,12 +75,6 @@ namespace Microsoft.Office.Interop.Excel
                 if ((m = A1Cell.Match(p[i])).Success) { k = 0; a[i, 0] = int.Parse(m.Groups[2].Value); a[i, 1] = ColNumber(m.Groups[1].Value); }
                 else if (p.Length == 2 && (m = A1Col.Match(p[i])).Success) { k = 1; a[i, 1] = ColNumber(m.Groups[1].Value); }
                 else if (p.Length == 2 && (m = A1Row.Match(p[i])).Success) { k = 2; a[i, 0] = int.Parse(m.Groups[1].Value); }
-                else if ((m = R1C1Part.Match(p[i])).Success && (m.Groups[1].Success || m.Groups[2].Success))
-                {
-                    k = m.Groups[1].Success && m.Groups[2].Success ? 0 : m.Groups[1].Success ? 2 : 1;
-                    if (m.Groups[1].Success) a[i, 0] = int.Parse(m.Groups[1].Value);
-                    if (m.Groups[2].Success) a[i, 1] = int.Parse(m.Groups[2].Value);
-                }
                 else return false;
                 if (kind >= 0 && kind != k) return false;
                 kind = k;
@@ -93,7 +86,7 @@ namespace Microsoft.Office.Interop.Excel
             return rect.R1 >= 1 && rect.C1 >= 1 && rect.R2 <= Rect.MaxRow && rect.C2 <= Rect.MaxCol;
         }
 
-        // "Sheet!$A$1:$B$2", "'My Sheet'!A1,Other!B2", "=Sheet!R5C10:R5C26", or a defined name.
+        // "Sheet!$A$1:$B$2", "'My Sheet'!A1,Other!B2", or a defined name.
         public static Range Parse(Workbook wb, Worksheet sheet, string text)
         {
             if (text == null) return null;
@@ -142,15 +135,21 @@ namespace Microsoft.Office.Interop.Excel
             @"(?<ref>\$?[A-Z]{1,3}\$?\d+(?::\$?[A-Z]{1,3}\$?\d+)?|\$?[A-Z]{1,3}:\$?[A-Z]{1,3}|\$?\d+:\$?\d+)(?![A-Za-z0-9_\(!])");
         static readonly Regex RefPart = new Regex(@"^(\$?)([A-Z]{1,3})?(\$?)(\d+)?$");
 
+        // Replaces the matches of re in a formula, outside string literals.
+        static string OutsideStrings(string formula, Regex re, MatchEvaluator f)
+        {
+            if (string.IsNullOrEmpty(formula) || !formula.StartsWith("=")) return formula;
+            var parts = Regex.Split(formula, "(\"[^\"]*\")");
+            for (int i = 0; i < parts.Length; i += 2) parts[i] = re.Replace(parts[i], f);
+            return string.Concat(parts);
+        }
+
         // Rewrites every reference in a formula, outside string literals. The function gets the sheet name (or null),
         // the area {r1, c1, r2, c2} and its $ flags; it returns the new area, or null for #REF!.
 
         public static string Rewrite(string formula, Func<string, int[], bool[], int[]> map)
         {
-            if (string.IsNullOrEmpty(formula) || !formula.StartsWith("=")) return formula;
-            var parts = Regex.Split(formula, "(\"[^\"]*\")");
-            for (int i = 0; i < parts.Length; i += 2)
-                parts[i] = FormulaRef.Replace(parts[i], m =>
+            return OutsideStrings(formula, FormulaRef, m =>
                 {
                     string[] ends = m.Groups["ref"].Value.Split(':');
                     if (ends.Length == 1) ends = new[] { ends[0], ends[0] };
@@ -181,7 +180,6 @@ namespace Microsoft.Office.Interop.Excel
                     if (rowOnly) a = (abs[0] ? "$" : "") + n[0] + ":" + (abs[2] ? "$" : "") + n[2];
                     return sheet + a;
                 });
-            return string.Concat(parts);
         }
 
         // Moves the relative parts of a formula's references by dr rows and dc columns (as a copied formula does).
@@ -197,10 +195,7 @@ namespace Microsoft.Office.Interop.Excel
         // A1 formula to R1C1 relative to (row, col), and back.
         public static string ToR1C1(string formula, int row, int col)
         {
-            if (string.IsNullOrEmpty(formula) || !formula.StartsWith("=")) return formula;
-            var parts = Regex.Split(formula, "(\"[^\"]*\")");
-            for (int i = 0; i < parts.Length; i += 2)
-                parts[i] = FormulaRef.Replace(parts[i], m =>
+            return OutsideStrings(formula, FormulaRef, m =>
                 {
                     string sheet = m.Groups["sheet"].Value;
                     return sheet + string.Join(":", m.Groups["ref"].Value.Split(':').Select(e =>
@@ -220,17 +215,13 @@ namespace Microsoft.Office.Interop.Excel
                         return s;
                     }));
                 });
-            return string.Concat(parts);
         }
 
         static readonly Regex R1C1Ref = new Regex(@"(?<![A-Za-z0-9_\.])R(\[-?\d+\]|\d+)?C(\[-?\d+\]|\d+)?(?![A-Za-z0-9_\(\[])");
 
         public static string FromR1C1(string formula, int row, int col)
         {
-            if (string.IsNullOrEmpty(formula) || !formula.StartsWith("=")) return formula;
-            var parts = Regex.Split(formula, "(\"[^\"]*\")");
-            for (int i = 0; i < parts.Length; i += 2)
-                parts[i] = R1C1Ref.Replace(parts[i], m =>
+            return OutsideStrings(formula, R1C1Ref, m =>
                 {
                     Func<string, int, string, string> one = (g, at, abs) =>
                         g.Length == 0 ? at.ToString() : g.StartsWith("[") ? (at + int.Parse(g.Trim('[', ']'))).ToString() : abs + g;
@@ -239,7 +230,6 @@ namespace Microsoft.Office.Interop.Excel
                     string c = cs.Length == 0 || cs.StartsWith("[") ? ColName(int.Parse(one(cs, col, ""))) : "$" + ColName(int.Parse(cs));
                     return c + r;
                 });
-            return string.Concat(parts);
         }
 
         // Error values as Excel hands them to COM callers.

@@ -6,10 +6,11 @@ using System.Linq;
 using Microsoft.Office.Core;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
+using XR = Microsoft.Office.Interop.Excel.Range;
 
 namespace Microsoft.Office.Interop.Excel
 {
-    public enum XlFormControl { xlButtonControl = 0, xlCheckBox = 1, xlDropDown = 2, xlEditBox = 3, xlGroupBox = 4, xlLabel = 5, xlListBox = 6, xlOptionButton = 7, xlScrollBar = 8, xlSpinner = 9 }
+    public enum XlFormControl { xlSpinner = 9 }
 
     // An object placed on a sheet: its top-left cell (which moves with inserted and deleted rows and columns) and its offset and size in points.
     [JsonObject(MemberSerialization.OptIn)]
@@ -29,23 +30,17 @@ namespace Microsoft.Office.Interop.Excel
         internal double GetLeft() => Convert.ToDouble(TopLeftCell.Left) + OffsetLeft;
         internal double GetTop() => Convert.ToDouble(TopLeftCell.Top) + OffsetTop;
 
-        internal void SetLeft(double v)
+        // The line (column or row) that holds position v, and v's offset into it.
+        static (int, double) Locate(double v, int max, Func<int, double> size)
         {
             double x = 0;
             int c = 1;
-            for (double w; c < 16384 && v + 0.001 >= x + (w = Convert.ToDouble(((Range)Sheet.Cells[1, c]).Width)); c++) x += w;
-            Column = c;
-            OffsetLeft = Math.Max(0, v - x);
+            for (double w; c < max && v + 0.001 >= x + (w = size(c)); c++) x += w;
+            return (c, Math.Max(0, v - x));
         }
 
-        internal void SetTop(double v)
-        {
-            double y = 0;
-            int r = 1;
-            for (double h; r < 1048576 && v + 0.001 >= y + (h = Convert.ToDouble(((Range)Sheet.Cells[r, 1]).Height)); r++) y += h;
-            Row = r;
-            OffsetTop = Math.Max(0, v - y);
-        }
+        internal void SetLeft(double v) => (Column, OffsetLeft) = Locate(v, Rect.MaxCol, c => Convert.ToDouble(((Range)Sheet.Cells[1, c]).Width));
+        internal void SetTop(double v) => (Row, OffsetTop) = Locate(v, Rect.MaxRow, r => Convert.ToDouble(((Range)Sheet.Cells[r, 1]).Height));
     }
 
     public class Shapes : IEnumerable
@@ -55,7 +50,7 @@ namespace Microsoft.Office.Interop.Excel
 
         public Application Application => _sheet.Application;
         public int Count => _sheet.ShapeList.Count;
-        public Shape Item(object Index) => Index is string s ? _sheet.ShapeList.First(x => string.Equals(x.Name, s, StringComparison.OrdinalIgnoreCase)) : _sheet.ShapeList[Convert.ToInt32(Index) - 1];
+        public Shape Item(object Index) => _sheet.ShapeList.First(x => string.Equals(x.Name, (string)Index, StringComparison.OrdinalIgnoreCase));
         public IEnumerator GetEnumerator() => _sheet.ShapeList.ToList().GetEnumerator();
     }
 
@@ -68,10 +63,10 @@ namespace Microsoft.Office.Interop.Excel
         [JsonProperty("ProgId")] internal string ProgId;
         [JsonProperty] public ControlFormat ControlFormat { get; private set; } = new ControlFormat();
 
-        public float Left { get => (float)GetLeft(); set => SetLeft(value); }
-        public float Top { get => (float)GetTop(); set => SetTop(value); }
-        public float Width { get => (float)W; set => W = value; }
-        public float Height { get => (float)H; set => H = value; }
+        public float Left => (float)GetLeft();
+        public float Top => (float)GetTop();
+        public float Width => (float)W;
+        public float Height => (float)H;
         public OLEFormat OLEFormat => new OLEFormat(this);
 
         public void Delete() => Sheet.ShapeList.Remove(this);
@@ -88,20 +83,19 @@ namespace Microsoft.Office.Interop.Excel
         [JsonProperty] public int Max { get; set; } = 100;
         [JsonProperty] public int SmallChange { get; set; } = 1;
 
-        // A linked control shows its linked cell's value (a check box: TRUE is xlOn 1, FALSE xlOff -4146); writing the value writes the cell.
+        // A linked control shows its linked cell's value; writing the value writes the cell.
         [JsonProperty]
         public int Value
         {
             get
             {
                 object v = (Linked() as Range)?.Value;
-                if (v is bool b) return b ? 1 : -4146;
                 return double.TryParse(Convert.ToString(v), out double d) ? (int)d : _value;
             }
             set
             {
                 _value = value;
-                if (Linked() is Range r) r.Value = Shape.FormControlType == XlFormControl.xlCheckBox && Shape.Type == MsoShapeType.msoFormControl ? (object)(value == 1) : value;
+                if (Linked() is Range r) r.Value = value;
             }
         }
 
@@ -114,33 +108,29 @@ namespace Microsoft.Office.Interop.Excel
         internal OLEFormat(Shape shape) { _shape = shape; }
 
         public string progID => _shape.ProgId;
-        public dynamic Object => _shape.ControlFormat;
     }
 
-    public class OLEObjects : IEnumerable
+    public class OLEObjects
     {
         private readonly Worksheet _sheet;
         internal OLEObjects(Worksheet sheet) { _sheet = sheet; }
 
         private IEnumerable<OLEObject> All => _sheet.ShapeList.Where(s => s.Type == MsoShapeType.msoOLEControlObject).Select(s => new OLEObject(s)).ToList();
 
-        public int Count => All.Count();
-        public OLEObject Item(object Index) => Index is string s ? All.First(o => string.Equals(o.Name, s, StringComparison.OrdinalIgnoreCase)) : All.ElementAt(Convert.ToInt32(Index) - 1);
-        public IEnumerator GetEnumerator() => All.GetEnumerator();
+        internal OLEObject Item(object Index) => Index is string s ? All.First(o => string.Equals(o.Shape.Name, s, StringComparison.OrdinalIgnoreCase)) : All.ElementAt(Convert.ToInt32(Index) - 1);
 
         public OLEObject Add(object ClassType = null, object Filename = null, object Link = null, object DisplayAsIcon = null, object IconFileName = null,
             object IconIndex = null, object IconLabel = null, object Left = null, object Top = null, object Width = null, object Height = null)
         {
             string progId = Convert.ToString(ClassType);
             string stem = progId.Split('.').Length == 3 ? progId.Split('.')[1] : "Object";
-            int n = 1;
-            while (_sheet.ShapeList.Any(s => string.Equals(s.Name, stem + n, StringComparison.OrdinalIgnoreCase))) n++;
-            var shape = new Shape { Sheet = _sheet, Name = stem + n, Type = MsoShapeType.msoOLEControlObject, AutoShapeType = MsoAutoShapeType.msoShapeRectangle, ProgId = progId };
+            string name = Ref.NewName(stem, x => _sheet.ShapeList.Any(s => string.Equals(s.Name, x, StringComparison.OrdinalIgnoreCase)));
+            var shape = new Shape { Sheet = _sheet, Name = name, Type = MsoShapeType.msoOLEControlObject, AutoShapeType = MsoAutoShapeType.msoShapeRectangle, ProgId = progId };
             shape.ControlFormat.Shape = shape;
-            shape.SetLeft(Left is null || Left is System.Reflection.Missing ? 0 : Convert.ToDouble(Left));
-            shape.SetTop(Top is null || Top is System.Reflection.Missing ? 0 : Convert.ToDouble(Top));
-            shape.W = Width is null || Width is System.Reflection.Missing ? 72 : Convert.ToDouble(Width);
-            shape.H = Height is null || Height is System.Reflection.Missing ? 24 : Convert.ToDouble(Height);
+            shape.SetLeft(Convert.ToDouble(Left));
+            shape.SetTop(Convert.ToDouble(Top));
+            shape.W = Convert.ToDouble(Width);
+            shape.H = Convert.ToDouble(Height);
             _sheet.ShapeList.Add(shape);
             return new OLEObject(shape);
         }
@@ -152,16 +142,10 @@ namespace Microsoft.Office.Interop.Excel
         internal readonly Shape Shape;
         internal OLEObject(Shape shape) { Shape = shape; }
 
-        public string Name { get => Shape.Name; set => Shape.Name = value; }
         public string progID => Shape.ProgId;
         public string LinkedCell { get => Shape.ControlFormat.LinkedCell; set => Shape.ControlFormat.LinkedCell = value; }
         public dynamic Object => Shape.ControlFormat;
         public Range TopLeftCell => Shape.TopLeftCell;
-        public double Left { get => Shape.GetLeft(); set => Shape.SetLeft(value); }
-        public double Top { get => Shape.GetTop(); set => Shape.SetTop(value); }
-        public double Width { get => Shape.W; set => Shape.W = value; }
-        public double Height { get => Shape.H; set => Shape.H = value; }
-        public void Delete() => Shape.Delete();
     }
 
     public partial class Worksheet
@@ -174,13 +158,13 @@ namespace Microsoft.Office.Interop.Excel
         public dynamic OLEObjects(object Index = null)
         {
             var all = new OLEObjects(this);
-            return Index == null || Index is System.Reflection.Missing ? (object)all : all.Item(Index);
+            return XR.Missing(Index) ? (object)all : all.Item(Index);
         }
 
         public dynamic ChartObjects(object Index = null)
         {
             var all = new ChartObjects(this);
-            return Index == null || Index is System.Reflection.Missing ? (object)all : all.Item(Index);
+            return XR.Missing(Index) ? (object)all : all.Item(Index);
         }
 
         partial void OnLoaded()

@@ -8,7 +8,7 @@ using Newtonsoft.Json;
 
 namespace Microsoft.Office.Interop.Excel
 {
-    public enum XlWindowState { xlMaximized = -4137, xlMinimized = -4140, xlNormal = -4143 }
+    public enum XlWindowState { xlMaximized = -4137, xlNormal = -4143 }
 
     // What a window shows of one sheet: scroll position, frozen rows and columns, and (while another window is active) the selection.
     [JsonObject(MemberSerialization.OptIn)]
@@ -27,7 +27,6 @@ namespace Microsoft.Office.Interop.Excel
         internal Windows(IEnumerable<Window> list) { _list = list.ToList(); }
 
         public int Count => _list.Count;
-        public Window this[object Index] => Index is string s ? _list.First(w => w.Caption == s) : _list[Convert.ToInt32(Index) - 1];
         public IEnumerator GetEnumerator() => _list.GetEnumerator();
     }
 
@@ -43,7 +42,6 @@ namespace Microsoft.Office.Interop.Excel
 
         public Application Application => _wb.Application;
         public int WindowNumber => _number;
-        public string Caption => _wb.Name + (_wb.WindowList.Count > 1 ? ":" + _number : "");
         public XlWindowState WindowState { get; set; } = XlWindowState.xlMaximized;
 
         public double Top { get => WindowState == XlWindowState.xlMaximized ? 0 : _top; set => _top = value; }
@@ -145,9 +143,9 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         // Closing the last window closes the workbook; the others are numbered again from 1.
-        public bool Close(object SaveChanges = null, object Filename = null, object RouteWorkbook = null)
+        public bool Close()
         {
-            if (_wb.WindowList.Count == 1) return _wb.Close(SaveChanges, Filename, RouteWorkbook);
+            if (_wb.WindowList.Count == 1) return _wb.Close();
             if (Front) _wb.WindowList[1].Activate();
             _wb.WindowList.Remove(this);
             int n = 1;
@@ -173,25 +171,22 @@ namespace Microsoft.Office.Interop.Excel
         }
     }
 
-    public class Panes : IEnumerable
+    public class Panes
     {
         private readonly View _view;
         internal Panes(View view) { _view = view; }
 
         public int Count => (_view.FrozenRows > 0 ? 2 : 1) * (_view.FrozenColumns > 0 ? 2 : 1);
-        public Pane this[int Index] => new Pane(_view, _view.FrozenRows > 0 && (Index - 1) / (_view.FrozenColumns > 0 ? 2 : 1) == 0,
-            _view.FrozenColumns > 0 && (Index - 1) % 2 == 0);
-        public IEnumerator GetEnumerator() => Enumerable.Range(1, Count).Select(i => this[i]).GetEnumerator();
+        public Pane this[int Index] => new Pane(_view, _view.FrozenColumns > 0 && (Index - 1) % 2 == 0);
     }
 
     // A frozen pane keeps its own scroll position; the last pane scrolls with the window.
     public class Pane
     {
         private readonly View _view;
-        private readonly bool _top, _left;
-        internal Pane(View view, bool top, bool left) { _view = view; _top = top; _left = left; }
+        private readonly bool _left;
+        internal Pane(View view, bool left) { _view = view; _left = left; }
 
-        public int ScrollRow { get => _top ? _view.TopRow : _view.ScrollRow; set { if (_top) _view.TopRow = value; else _view.ScrollRow = value; } }
         public int ScrollColumn { get => _left ? _view.LeftColumn : _view.ScrollColumn; set { if (_left) _view.LeftColumn = value; else _view.ScrollColumn = value; } }
     }
 
@@ -223,7 +218,6 @@ namespace Microsoft.Office.Interop.Excel
         internal object SelectedObject;
 
         public Window ActiveWindow => ActiveWorkbook?.WindowList[0];
-        public Windows Windows => new Windows(Workbooks.Cast<Workbook>().SelectMany(w => w.WindowList));
         public bool DisplayFullScreen { get; set; }
         public bool EnableAnimations { get; set; } = true;
         public double UsableWidth => ScreenWidth;

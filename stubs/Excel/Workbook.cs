@@ -27,9 +27,7 @@ namespace Microsoft.Office.Interop.Excel
         public IEnumerator GetEnumerator() => List.ToList().GetEnumerator();
 
         // Opens a workbook saved as JSON (see Json.cs); it becomes the active workbook.
-        public Workbook Open(string Filename, object UpdateLinks = null, object ReadOnly = null, object Format = null, object Password = null,
-            object WriteResPassword = null, object IgnoreReadOnlyRecommended = null, object Origin = null, object Delimiter = null, object Editable = null,
-            object Notify = null, object Converter = null, object AddToMru = null, object Local = null, object CorruptLoad = null)
+        public Workbook Open(string Filename)
         {
             var wb = Json.Load(_app, Path.GetFullPath(Filename));
             List.Add(wb);
@@ -37,11 +35,9 @@ namespace Microsoft.Office.Interop.Excel
             return wb;
         }
 
-        public Workbook Add(object Template = null)
+        public Workbook Add()
         {
-            int n = 1;
-            while (List.Any(w => w.Name == "Book" + n)) n++;
-            var wb = new Workbook(_app, "Book" + n);
+            var wb = new Workbook(_app, Ref.NewName("Book", s => List.Any(w => w.Name == s)));
             var ws = new Worksheet(wb, "Sheet1");
             wb.SheetList.Add(ws);
             wb.ActiveSheetObj = ws;
@@ -57,7 +53,7 @@ namespace Microsoft.Office.Interop.Excel
         internal Application App;
         internal Worksheet ActiveSheetObj;
         [JsonProperty("ActiveSheet", Order = -5)] internal string ActiveName;
-        [JsonProperty("Properties", Order = -4)] public Dictionary<string, object> Properties = new Dictionary<string, object>();
+        [JsonProperty("Properties", Order = -4)] internal Dictionary<string, object> Properties = new Dictionary<string, object>();
         [JsonProperty("Names", Order = -3)] internal Dictionary<string, string> NameTexts;
         [JsonProperty("Sheets", Order = 100)] internal List<Worksheet> SheetList = new List<Worksheet>();
         [JsonProperty("Colors", Order = -2, NullValueHandling = NullValueHandling.Ignore)] internal int[] Colors;
@@ -65,7 +61,6 @@ namespace Microsoft.Office.Interop.Excel
         internal Workbook() { Names = new Names(this); }
         internal Workbook(Application app, string name) : this() { App = app; FullName = name; }
 
-        partial void OnLoaded();
         internal void Loaded(Application app, string path)
         {
             App = app;
@@ -75,7 +70,6 @@ namespace Microsoft.Office.Interop.Excel
             NameTexts = null;
             ActiveSheetObj = FindSheet(ActiveName) ?? SheetList.FirstOrDefault();
             foreach (Worksheet ws in SheetList) ws.Loaded(this);
-            OnLoaded();
             Saved = true;
         }
 
@@ -106,20 +100,14 @@ namespace Microsoft.Office.Interop.Excel
 
         public void Save() { Json.Save(this, FullName); Saved = true; }
 
-        public void SaveAs(object Filename = null, object FileFormat = null, object Password = null, object WriteResPassword = null,
-            object ReadOnlyRecommended = null, object CreateBackup = null, object AccessMode = null, object ConflictResolution = null,
-            object AddToMru = null, object TextCodepage = null, object TextVisualLayout = null, object Local = null)
+        public void SaveAs(object Filename = null, object FileFormat = null, object AddToMru = null)
         {
-            if (!XR.Missing(Filename)) FullName = System.IO.Path.GetFullPath(Convert.ToString(Filename));
+            FullName = System.IO.Path.GetFullPath(Convert.ToString(Filename));
             Save();
         }
 
-        public bool Close(object SaveChanges = null, object Filename = null, object RouteWorkbook = null)
+        public bool Close()
         {
-            if (!XR.Missing(SaveChanges) && Convert.ToBoolean(SaveChanges))
-            {
-                if (!XR.Missing(Filename)) SaveAs(Filename); else Save();
-            }
             App.Workbooks.List.Remove(this);
             if (App.ActiveWorkbook == this) App.ActiveWorkbook = App.Workbooks.List.LastOrDefault();
             return true;
@@ -138,7 +126,6 @@ namespace Microsoft.Office.Interop.Excel
         public void set_Colors(object Index = null, object RHS = null)
         {
             Colors = (int[])(Colors ?? Palette.Default).Clone();
-            if (!XR.Missing(Index)) { Colors[Convert.ToInt32(Index) - 1] = Convert.ToInt32(RHS); return; }
             var a = (Array)RHS;
             for (int i = 0; i < 56 && i < a.Length; i++) Colors[i] = Convert.ToInt32(a.GetValue(a.GetLowerBound(0) + i));
         }
@@ -152,27 +139,17 @@ namespace Microsoft.Office.Interop.Excel
 
         public int Count => List.Count;
         [System.Runtime.CompilerServices.IndexerName("Default")]
-        public dynamic this[object Index] => Item(Index);
-        public dynamic Item(object Index) => Index is string s
+        public dynamic this[object Index] => Index is string s
             ? _wb.FindSheet(s) ?? throw new System.Runtime.InteropServices.COMException("Subscript out of range")
             : Convert.ToInt32(Index) >= 1 && Convert.ToInt32(Index) <= List.Count ? List[Convert.ToInt32(Index) - 1] : throw new System.Runtime.InteropServices.COMException("Subscript out of range");
         public IEnumerator GetEnumerator() => List.ToList().GetEnumerator();
 
         public dynamic Add(object Before = null, object After = null, object Count = null, object Type = null)
         {
-            Worksheet last = null;
-            int n = XR.Missing(Count) ? 1 : Convert.ToInt32(Count);
-            for (int k = 0; k < n; k++)
-            {
-                int i = 1;
-                while (_wb.FindSheet("Sheet" + i) != null) i++;
-                var ws = new Worksheet(_wb, "Sheet" + i);
-                int at = !XR.Missing(Before) ? List.IndexOf((Worksheet)Before) : !XR.Missing(After) ? List.IndexOf((Worksheet)After) + 1 : List.IndexOf(_wb.ActiveSheetObj);
-                List.Insert(Math.Max(0, at), ws);
-                last = ws;
-            }
-            last.Activate();
-            return last;
+            var ws = new Worksheet(_wb, Ref.NewName("Sheet", s => _wb.FindSheet(s) != null));
+            List.Insert(List.IndexOf((Worksheet)After) + 1, ws);
+            ws.Activate();
+            return ws;
         }
     }
 }

@@ -19,22 +19,21 @@ namespace Microsoft.Office.Interop.Excel
     internal class Fmt
     {
         public int? Fill, FontColor;
-        public int Pattern = (int)Constants.xlNone, Underline = (int)Constants.xlNone;
+        public int Pattern = (int)Constants.xlNone;
         public bool Bold, Italic, Locked = true, WrapText;
         public double FontSize = 11;
-        public string FontName = "Calibri", NumberFormat = "General";
         public object HAlign = (int)XlHAlign.xlHAlignGeneral;
-        public Edge Top, Left, DiagDown, DiagUp;
+        public Edge Top, Left;
         public Fmt Clone()
         {
             var f = (Fmt)MemberwiseClone();
-            f.Top = Top?.Clone(); f.Left = Left?.Clone(); f.DiagDown = DiagDown?.Clone(); f.DiagUp = DiagUp?.Clone();
+            f.Top = Top?.Clone(); f.Left = Left?.Clone();
             return f;
         }
         public static readonly Fmt Default = new Fmt();
         // True when the cell looks formatted (the shared top and left edges do not count).
-        public bool Visible => Fill != null || FontColor != null || Bold || Italic || !Locked || FontSize != 11 || NumberFormat != "General"
-            || Underline != (int)Constants.xlNone || DiagDown != null || DiagUp != null || !Equals(HAlign, (int)XlHAlign.xlHAlignGeneral);
+        public bool Visible => Fill != null || FontColor != null || Bold || Italic || !Locked || FontSize != 11
+            || !Equals(HAlign, (int)XlHAlign.xlHAlignGeneral);
     }
 
     internal class Cell
@@ -44,6 +43,7 @@ namespace Microsoft.Office.Interop.Excel
         public bool IsArray;
         public Fmt F = new Fmt();
         public Comment Comment;
+        public void ClearValue() { Value = null; Formula = null; IsArray = false; }
         public bool Used => Value != null || Formula != null || Comment != null || F.Visible;
         public Cell Clone() { var c = (Cell)MemberwiseClone(); c.F = F.Clone(); c.Comment = Comment == null ? null : new Comment(Comment.Body) { Visible = Comment.Visible }; return c; }
     }
@@ -65,8 +65,6 @@ namespace Microsoft.Office.Interop.Excel
         internal readonly Dictionary<(int, int), Cell> Map = new Dictionary<(int, int), Cell>();
         internal readonly Dictionary<int, LineInfo> RowInfo = new Dictionary<int, LineInfo>(), ColInfo = new Dictionary<int, LineInfo>();
         internal Range Sel, Active;
-        internal string Password;
-        internal readonly List<FormatCondition> Conditions = new List<FormatCondition>();
         // Range objects' areas, so that a Range follows its cells when cells are inserted or deleted, as in Excel.
         readonly List<WeakReference<List<Rect>>> _live = new List<WeakReference<List<Rect>>>();
         int _livePrune = 1024;
@@ -108,7 +106,7 @@ namespace Microsoft.Office.Interop.Excel
         public Indexer<Range> Range => new Indexer<Range>((a, b) => get_Range(a, b));
         public Outline Outline => new Outline(this);
         public bool EnableOutlining { get; set; }
-        public Sort Sort => _sort ?? (_sort = new Sort(this));
+        public Sort Sort => _sort ?? (_sort = new Sort());
         Sort _sort;
 
         public Range get_Range(object Cell1, object Cell2 = null) => XR.Make(this, Cell1, Cell2);
@@ -149,30 +147,12 @@ namespace Microsoft.Office.Interop.Excel
             if (Wb.ActiveSheetObj == this) Wb.ActiveSheetObj = Wb.Sheets.List.FirstOrDefault();
         }
 
-        public void Calculate() { }
+        public void Protect(object UserInterfaceOnly = null) => ProtectContents = true;
 
-        public void Protect(object Password = null, object DrawingObjects = null, object Contents = null, object Scenarios = null, object UserInterfaceOnly = null,
-            object AllowFormattingCells = null, object AllowFormattingColumns = null, object AllowFormattingRows = null, object AllowInsertingColumns = null,
-            object AllowInsertingRows = null, object AllowInsertingHyperlinks = null, object AllowDeletingColumns = null, object AllowDeletingRows = null,
-            object AllowSorting = null, object AllowFiltering = null, object AllowUsingPivotTables = null)
-        {
-            if (ProtectContents) return;
-            this.Password = XR.Missing(Password) ? null : Convert.ToString(Password);
-            ProtectContents = true;
-        }
-
-        public void Unprotect(object Password = null)
-        {
-            string p = XR.Missing(Password) ? null : Convert.ToString(Password);
-            if (ProtectContents && !string.IsNullOrEmpty(this.Password) && p != this.Password)
-                throw new System.Runtime.InteropServices.COMException("The password you supplied is not correct.");
-            ProtectContents = false;
-            this.Password = null;
-        }
+        public void Unprotect() => ProtectContents = false;
 
         // Pastes the clipboard at the selection.
-        public void Paste(object Destination = null, object Link = null) =>
-            (XR.Missing(Destination) ? Sel ?? (Range)Cells[1, 1] : (Range)Destination).PasteSpecial();
+        public void Paste(object Destination = null, object Link = null) => (Sel ?? (Range)Cells[1, 1]).PasteSpecial();
 
         public void PasteSpecial(object Format = null, object Link = null, object DisplayAsIcon = null, object IconFileName = null,
             object IconIndex = null, object IconLabel = null, object NoHTMLFormatting = null) => Paste();
@@ -300,13 +280,10 @@ namespace Microsoft.Office.Interop.Excel
         internal Outline(Worksheet ws) { _ws = ws; }
         public XlSummaryRow SummaryRow { get; set; }
 
-        // Shows outline levels up to RowLevels (rows) and ColumnLevels (columns); deeper lines are hidden.
-        public void ShowLevels(object RowLevels = null, object ColumnLevels = null)
+        // Shows outline levels up to RowLevels; deeper rows are hidden.
+        public void ShowLevels(object RowLevels = null)
         {
-            if (!XR.Missing(RowLevels) && Convert.ToInt32(RowLevels) > 0)
-                foreach (var li in _ws.RowInfo.Values) li.Hidden = (li.OutlineLevel ?? 1) > Convert.ToInt32(RowLevels);
-            if (!XR.Missing(ColumnLevels) && Convert.ToInt32(ColumnLevels) > 0)
-                foreach (var li in _ws.ColInfo.Values) li.Hidden = (li.OutlineLevel ?? 1) > Convert.ToInt32(ColumnLevels);
+            foreach (var li in _ws.RowInfo.Values) li.Hidden = (li.OutlineLevel ?? 1) > Convert.ToInt32(RowLevels);
         }
     }
 }
