@@ -28,6 +28,18 @@ namespace FuturePerfect.Tests
         }
 
         [Fact]
+        public void ConsolidateCommentsARowMissingInAnyComponent()
+        {
+            var h = new Host("model.json", "A.json", "B.json");
+            ((XL.Worksheet)h.App.Workbooks["A.json"].Sheets["Sales"]).Range["B4"].Value = "Sprockets";
+            h.Dialogs.Answer(Dialogs.Click("Create Consolidation"));
+            h.Call("consolidate");
+            var s = h.Sheet("Sales");
+            Assert.Equal("='[B.json]Sales'!P5", Cell(s, "P4", true));
+            Assert.Equal("No corresponding row in workbook A.json\n", s.Range["C4"].Comment.Text());
+        }
+
+        [Fact]
         public void ConsolidateTakesOnlyRecentModelsAndSaysWhenNothingCanBeDone()
         {
             var h = new Host("model.json", "A.json", "B.json");

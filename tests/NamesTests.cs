@@ -120,6 +120,19 @@ namespace FuturePerfect.Tests
         }
 
         [Fact]
+        public void NameDefLeavesAnInvalidNameUndefinedAndSaysSo()
+        {
+            var h = new Host();
+            var ws = h.Sheet("Operating Costs");
+            ws.get_Range("I6").Value = "2bad-name";
+            ws.get_Range("B6").Select();
+            h.Call("nameDef");
+            Assert.Contains("One or more of your new names was invalid in format and was not created.", h.Dialogs.All);
+            Assert.False(Defined(h, "2bad-name"));
+            Assert.Equal(9, ws.get_Range("I6").Font.ColorIndex);
+        }
+
+        [Fact]
         public void NameCleanupDeletesTheNamesFlaggedOrangeAfterOk()
         {
             var h = new Host();

@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using XR = Microsoft.Office.Interop.Excel.Range;
 
 namespace Microsoft.Office.Interop.Excel
@@ -84,11 +85,23 @@ namespace Microsoft.Office.Interop.Excel
             object RefersToR1C1 = null, object RefersToR1C1Local = null)
         {
             string name = Convert.ToString(Name);
+            if (!IsValid(name)) throw new System.Runtime.InteropServices.COMException("Exception from HRESULT: 0x800A03EC");
             var n = Find(name);
             if (n == null) List.Add(n = new DefinedName(_wb, name));
             if (!XR.Missing(RefersTo)) n.RefersTo = RefersTo;
             else n.RefersToR1C1 = RefersToR1C1;
             return n;
+        }
+
+        static readonly Regex Valid = new Regex(@"^[\p{L}_\\][\p{L}\d_.\\]*$"), A1 = new Regex(@"^([A-Za-z]{1,3})(\d{1,7})$"),
+            R1C1 = new Regex(@"^([Rr]\d*[Cc]\d*|[RrCc])$");
+
+        // Excel's rule: a letter, '_' or '\' first, then letters, digits, '_', '.' and '\'; never a cell reference.
+        static bool IsValid(string name)
+        {
+            var m = A1.Match(name);
+            bool cell = m.Success && Ref.ColNumber(m.Groups[1].Value) <= Rect.MaxCol && int.Parse(m.Groups[2].Value) is int r && r >= 1 && r <= Rect.MaxRow;
+            return Valid.IsMatch(name) && !cell && !R1C1.IsMatch(name);
         }
 
         public Name Item(object Index = null, object IndexLocal = null, object RefersTo = null)

@@ -53,11 +53,11 @@ namespace Microsoft.Office.Interop.Excel
             Rect f = First;
             if (Missing(ColumnIndex))
             {
-                if (K == Kind.Rows) { int i = f.R1 + Convert.ToInt32(RowIndex) - 1; return new Range(Ws, new Rect(i, f.C1, i, f.C2), Kind.Rows); }
+                if (K == Kind.Rows) { int i = Within(f.R1 + Convert.ToInt32(RowIndex) - 1, Rect.MaxRow); return new Range(Ws, new Rect(i, f.C1, i, f.C2), Kind.Rows); }
                 if (K == Kind.Columns)
                 {
                     if (RowIndex is string s) return new Range(Ws, Ref.Parse(Ws.Wb, Ws, s.Contains(":") ? s : s + ":" + s).First, Kind.Columns);
-                    int i = f.C1 + Convert.ToInt32(RowIndex) - 1;
+                    int i = Within(f.C1 + Convert.ToInt32(RowIndex) - 1, Rect.MaxCol);
                     return new Range(Ws, new Rect(f.R1, i, f.R2, i), Kind.Columns);
                 }
                 int n = Convert.ToInt32(RowIndex) - 1;
@@ -67,7 +67,9 @@ namespace Microsoft.Office.Interop.Excel
             return Cell(f.R1 + Convert.ToInt32(RowIndex) - 1, f.C1 + c - 1);
         }
 
-        Range Cell(int r, int c) => r >= 1 && c >= 1 && r <= Rect.MaxRow && c <= Rect.MaxCol ? new Range(Ws, new Rect(r, c, r, c))
+        Range Cell(int r, int c) => new Range(Ws, new Rect(Within(r, Rect.MaxRow), Within(c, Rect.MaxCol), r, c));
+
+        static int Within(int i, int max) => i >= 1 && i <= max ? i
             : throw new System.Runtime.InteropServices.COMException("Exception from HRESULT: 0x800A03EC");
 
         public Indexer<Range> Offset => new Indexer<Range>((r, c) => get_Offset(r, c));

@@ -280,10 +280,10 @@ namespace Microsoft.Office.Interop.Excel
         internal Outline(Worksheet ws) { _ws = ws; }
         public XlSummaryRow SummaryRow { get; set; }
 
-        // Shows outline levels up to RowLevels; deeper rows are hidden.
+        // Shows outline levels up to RowLevels; deeper grouped rows are hidden, rows in no group keep their state.
         public void ShowLevels(object RowLevels = null)
         {
-            foreach (var li in _ws.RowInfo.Values) li.Hidden = (li.OutlineLevel ?? 1) > Convert.ToInt32(RowLevels);
+            foreach (var li in _ws.RowInfo.Values.Where(li => (li.OutlineLevel ?? 1) > 1)) li.Hidden = li.OutlineLevel > Convert.ToInt32(RowLevels);
         }
     }
 }

@@ -279,7 +279,10 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                                     string xf = "";
                                     string mOut = "";
                                     for (i = 0; i < cmpCount; i++)
-                                        Comps[i].BuildFormula(targ, type, table, mapI, ref xf, out mOut);
+                                    {
+                                        Comps[i].BuildFormula(targ, type, table, mapI, ref xf, out string cMsg);
+                                        mOut = mOut + cMsg;
+                                    }
                                     xfArray.Add(xf);
 
                                     if (firstMessToGo)
