@@ -39,7 +39,14 @@ namespace WELRERIO.FuturePerfect.Mcro.Core.Forms {
 		}
 
 		internal string Message {
-			set { lblMessage.Text = value; }
+			set {
+				lblMessage.Text = value;
+				// the whole message shows: the label grows to its text, the controls below and the form with it
+				int grow = Math.Max(0, lblMessage.GetPreferredSize(new Size(lblMessage.Width, 0)).Height - lblMessage.Height);
+				foreach (Control c in this.Controls) if (c != lblMessage) c.Top += grow;
+				lblMessage.Height += grow;
+				this.ClientSize = new Size(this.ClientSize.Width, this.ClientSize.Height + grow);
+			}
 		}
 
 		internal bool EnableCopy {

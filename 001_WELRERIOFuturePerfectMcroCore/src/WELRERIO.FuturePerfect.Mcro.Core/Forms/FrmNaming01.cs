@@ -99,6 +99,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core.Forms {
 			butCancel.Text = "Cancel";
 			butCancel.Click += butCancel_Click;
 			this.BackColor = Color.FromArgb(241, 239, 215);
+			this.Font = new Font("Tahoma", 8.25f, FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
 			this.ClientSize = new Size(440, 280);
 			this.Controls.Add(lblMessage);
 			this.Controls.Add(_optChoice_1);

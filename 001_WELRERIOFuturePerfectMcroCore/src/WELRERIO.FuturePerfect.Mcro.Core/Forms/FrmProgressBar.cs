@@ -81,7 +81,6 @@ namespace WELRERIO.FuturePerfect.Mcro.Core.Forms {
 			butCancel.Text = "Cancel";
 			butCancel.Click += butCancel_Click;
 			this.BackColor = Color.FromArgb(241, 239, 215);
-			this.ClientSize = new Size(400, 120);
 			this.Controls.Add(lblMsg);
 			this.Controls.Add(pbProgress);
 			this.Controls.Add(butCancel);
@@ -90,6 +89,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core.Forms {
 			this.ShowInTaskbar = false;
 			this.StartPosition = FormStartPosition.CenterScreen;
 			this.Text = "WELRERIO Future Perfect";
+			this.ClientSize = new Size(400, 120);
 			this.ResumeLayout(false);
 		}
 	}

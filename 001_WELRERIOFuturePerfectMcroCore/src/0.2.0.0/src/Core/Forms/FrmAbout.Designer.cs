@@ -160,7 +160,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core.Forms {
             lblEmaildata.Location = new System.Drawing.Point(160, 56);
             lblEmaildata.Name = "lblEmaildata";
             lblEmaildata.RightToLeft = System.Windows.Forms.RightToLeft.No;
-            lblEmaildata.Size = new System.Drawing.Size(145, 17);
+            lblEmaildata.Size = new System.Drawing.Size(241, 17);
             lblEmaildata.TabIndex = 10;
             lblEmaildata.Text = "futureperfect@support.example";
             //
