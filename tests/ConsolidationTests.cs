@@ -40,6 +40,18 @@ namespace FuturePerfect.Tests
         }
 
         [Fact]
+        public void ConsolidateWithAComponentThatHasNoLabelsOrTags()
+        {
+            var h = new Host("model.json", "A.json", "B.json");
+            var a = (XL.Worksheet)h.App.Workbooks["A.json"].Sheets["Sales"];
+            foreach (var c in new[] { "C3", "C5", "C10" }) a.Range[c].Value = null;
+            h.Dialogs.Answer(Dialogs.Click("Create Consolidation"));
+            h.Call("consolidate");
+            Assert.Equal(0, h.RC);
+            Assert.Equal("='[B.json]Sales'!P5", Cell(h.Sheet("Sales"), "P4", true));
+        }
+
+        [Fact]
         public void ConsolidateTakesOnlyRecentModelsAndSaysWhenNothingCanBeDone()
         {
             var h = new Host("model.json", "A.json", "B.json");
@@ -97,6 +109,30 @@ namespace FuturePerfect.Tests
             }), Dialogs.Click("Done"));
             h.Call("copyWorksheet");
             Assert.NotNull(a.Sheets["Copy of Scenarios_1"]);
+        }
+
+        [Fact]
+        public void CopyWorksheetOfALongNameKeepsToThirtyOneCharactersAndReadsSubtractedReferences()
+        {
+            var h = new Host("model.json", "A.json");
+            var a = h.App.Workbooks["A.json"];
+            var s = h.Sheet("Scenarios");
+            s.Name = "Scenarios and Stretch Cases";
+            s.Range["R4"].Formula = "=Q4-Inputs!O4";
+            for (int i = 0; i < 2; i++)
+            {
+                h.Dialogs.Answer(Dialogs.Click("Copy", f =>
+                {
+                    Dialogs.Controls(f).OfType<ComboBox>().First().SelectedItem = s.Name;
+                    Dialogs.Controls(f).OfType<ComboBox>().Last().SelectedItem = a.FullName;
+                }), Dialogs.Click("Done"));
+                h.Call("copyWorksheet");
+                h.App.Workbooks[1].Activate();
+            }
+            Assert.Equal("=Q4-Inputs!O4", Cell((XL.Worksheet)a.Sheets["Copy of Scenarios and Stretch C"], "R4", true));
+            Assert.NotNull(a.Sheets["Copy of Scenarios and Stretch_1"]);
+            Assert.DoesNotContain("Q4-Inputs", h.Dialogs.All);
+            Assert.Equal(new[] { "Sales", "Copy of Scenarios and Stretch C", "Inputs", "Copy of Scenarios and Stretch_1" }, a.Worksheets.Cast<XL.Worksheet>().Select(w => w.Name));
         }
 
         [Fact]

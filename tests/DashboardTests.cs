@@ -67,6 +67,7 @@ namespace FuturePerfect.Tests
             h.Sheet("Dashboard").get_Range("A1").Value = null;
             h.Call("normalizeDash");
             Assert.Contains("Could not locate Dashboard Worksheet", h.Dialogs.All);
+            Assert.Empty(Labels(h.Call("ribbonChartsButton", "Panel", 1)));
         }
 
         [Fact]
@@ -136,6 +137,26 @@ namespace FuturePerfect.Tests
             h.Call("selDashConfig", "Config", 1);
             Assert.Equal(new[] { "Revenue by year", "Revenue growth" }, Labels(h.Call("ribbonChartsButton", "Panel", 1)));
             Assert.Equal(new[] { "Cash balance" }, Labels(h.Call("ribbonChartsButton", "Panel", 2)).Where(l => l != "|"));
+        }
+
+        [Fact]
+        public void RibbonFollowsTheModelVersionWhateverTheLocale()
+        {
+            var h = new Host();
+            var version = ((Office.DocumentProperties)h.Book.CustomDocumentProperties)["FuturePerfectVersion"];
+            version.Value = "7.10";
+            Assert.Equal(new[] { "Revenue by year", "Revenue growth" }, Labels(h.Call("ribbonChartsButton", "Panel", 1)));
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                version.Value = "7.1";
+                Assert.Equal("", h.Call("ribbonChartsButton", "Panel", 1));
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Theory]

@@ -46,9 +46,18 @@ namespace FuturePerfect.Tests
             Assert.Equal(0, h.RC);
             Assert.Equal(16763364.0, ws.get_Range("AB10:AH10").Interior.Color);      // the A sheet's input columns follow
 
+            ws.get_Range("J1:O1").Select();                                          // no row above the top row
+            h.Call("leftFormat");
+            Assert.Equal(-4142, ws.get_Range("J1:O1").Interior.ColorIndex);
+
             ws.get_Range("10:10").Select();
             h.Call("leftFormat");
             Assert.Contains("You must select a cell range, not whole rows.", h.Dialogs.All);
+            Assert.True(h.App.ScreenUpdating);
+            ws.get_Range("J:J").Select();
+            h.Call("selAllFontFormat");
+            Assert.Contains("You must select a cell range, not whole columns.", h.Dialogs.All);
+            Assert.True(h.App.ScreenUpdating);
         }
 
         [Fact]

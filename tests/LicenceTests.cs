@@ -74,6 +74,7 @@ namespace FuturePerfect.Tests
             h.Dialogs.Answer(Dialogs.Click("Cancel"));
             h.Call("beforeSave", "saveAsUI", true);
             Assert.False(File.Exists(saved));
+            Assert.True(h.App.ScreenUpdating);
             h.Dialogs.Answer(Dialogs.Click("Save", f => Dialogs.Controls(f).OfType<ComboBox>().First(c => c.Text == "model").Text = saved));
             h.Call("beforeSave", "saveAsUI", true);
             Assert.Equal(0, h.RC);
@@ -85,6 +86,17 @@ namespace FuturePerfect.Tests
             Assert.Equal("You must enable Excel macros to run WELRERIO Future Perfect", Cell(title, "C20"));
             Assert.Equal("Reference", Cell(title, "A40"));
             Assert.True(back.Sheets.Cast<XL.Worksheet>().All(ws => ws == title ? ws.Visible == XL.XlSheetVisibility.xlSheetVisible : ws.Visible == XL.XlSheetVisibility.xlSheetVeryHidden));
+        }
+
+        [Fact]
+        public void BeforeSaveThatFailsSaysSoAndLeavesTheWorkbookUnsaved()
+        {
+            var h = new Host(Copy());
+            h.Book.Saved = false;
+            Props(h).Add("FPSaveAsName", false, Office.MsoDocProperties.msoPropertyTypeString, Path.Combine(_home, "no-such-folder", "model.xlsm"));
+            h.Call("beforeSave", "saveAsUI", false);
+            Assert.Contains("The save could not be completed", h.Dialogs.All);
+            Assert.False(h.Book.Saved);
         }
 
         [Fact]

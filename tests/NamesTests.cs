@@ -90,6 +90,26 @@ namespace FuturePerfect.Tests
         }
 
         [Fact]
+        public void NameDefAsksAgainForEachRowWhenANewNameIsTheRememberedChoice()
+        {
+            var h = new Host();
+            var ws = h.Sheet("Operating Costs");
+            ws.get_Range("I7:I8").Value = "op_salaries";
+            ws.get_Range("B7:B8").Select();
+            System.Action<System.Windows.Forms.Form> NewName(string name) => Dialogs.Click("GO", f =>
+            {
+                Dialogs.Controls(f).OfType<System.Windows.Forms.RadioButton>().ElementAt(1).Checked = true;
+                Dialogs.Controls(f).OfType<System.Windows.Forms.CheckBox>().First().Checked = true;
+                Dialogs.Controls(f).OfType<System.Windows.Forms.TextBox>().First().Text = name;
+            });
+            h.Dialogs.Answer(NewName("op_utilities"), NewName("op_part_time"));
+            h.Call("nameDef");
+            Assert.Equal("='Operating Costs'!$J$7:$Z$7", RefersTo(h, "op_utilities"));
+            Assert.Equal("='Operating Costs'!$J$8:$Z$8", RefersTo(h, "op_part_time"));
+            Assert.Equal("='Operating Costs'!$J$4:$Z$4", RefersTo(h, "op_salaries"));
+        }
+
+        [Fact]
         public void NameDefAsksWhenANameIsTakenAndRefusesAProtectedSheet()
         {
             var h = new Host();

@@ -50,6 +50,47 @@ namespace FuturePerfect.Tests
         }
 
         [Fact]
+        public void SpinnerUpAndBackDownLeavesNoSavedValuesBehind()
+        {
+            var h = new Host();
+            var p = h.Sheet("Planning");
+            for (int c = 16; c <= 25; c++) p.Cells[6, c].Value = (c - 15) * 100.0;      // P6:Y6, every future year
+            Spin("Spinner 1", 10, h);
+            Assert.Equal("1000", F(p, "AQ6"));
+            Spin("Spinner 1", 1, h);
+            Assert.Equal(new object[] { "100", "1000" }, new[] { F(p, "P6"), F(p, "Y6") });
+            Assert.All(new[] { "AI6", "AM6", "AP6", "AQ6", "AR6" }, a => Assert.Equal("", F(p, a)));
+        }
+
+        [Fact]
+        public void SpinnerWithoutAnInflationRowSaysSoAndPutsExcelBack()
+        {
+            var h = new Host();
+            h.Sheet("Planning").Range["D3"].Value = null;
+            Spin("Spinner 1", null, h);
+            Assert.Contains("No row is flagged on Planning Sheet as holding inflation values", h.Dialogs.All);
+            Assert.True(h.App.ScreenUpdating);
+            Assert.Equal(XL.XlCalculation.xlCalculationAutomatic, h.App.Calculation);
+        }
+
+        [Fact]
+        public void SpinnerTracksAProjectOfAQuotedSheetWithItsTypeInTheLastColumn()
+        {
+            var h = new Host();
+            var p = h.Sheet("Planning");
+            p.Name = "Planning Sheet";
+            foreach (var r in new[] { 1, 5, 11, 16 })
+            {
+                p.Range["AJ" + r].Value = p.Range["AG" + r].Value;                    // the Type key "i" in the last column
+                p.Range["AG" + r].Value = null;
+            }
+            p.Activate();
+            h.App.Caller = "Spinner 2";
+            h.Call("spinnerChange");
+            Assert.Equal("='Planning Sheet'!B11", F(h.Sheet("Executive Summary"), "B12"));
+        }
+
+        [Fact]
         public void SpinnerFromZeroTracksTheProjectAndBackUntracksIt()
         {
             var h = Spin("Spinner 2", null);

@@ -35,6 +35,10 @@ namespace FuturePerfect.Tests
             h.Dialogs.Answer(Dialogs.Click("Cancel"));
             h.Call("saveLastYear");
             Assert.Equal("marker", V(h.Sheet("Income"), "AB2"));
+            h.Dialogs.Answer(Dialogs.Click("OK"), Dialogs.Click("Cancel"));
+            h.Call("saveLastYear");
+            Assert.True(h.App.ScreenUpdating);
+            Assert.Equal("marker", V(h.Sheet("Income"), "AB2"));
             h.Dialogs.Answer(Dialogs.Click("OK"), Dialogs.Click("GO"));
             h.Call("saveLastYear");
             Assert.Equal(140.0, V(h.Sheet("Income"), "AB4"));
@@ -51,6 +55,11 @@ namespace FuturePerfect.Tests
             Assert.Contains("save the 2021 (column K) at the marker", h.Dialogs.All);
             Assert.Equal(110.0, V(h.Sheet("Income"), "AB4"));
             Assert.Equal(950.0, V(h.Sheet("Debt"), "AB4"));
+
+            h.Book.Names.Item("planning_fiscal_year").Delete();
+            h.Call("saveHistoryYear");
+            Assert.Contains("Module: YearEnd", h.Dialogs.All);
+            Assert.True(h.App.ScreenUpdating);
         }
 
         [Fact]
@@ -126,7 +135,7 @@ namespace FuturePerfect.Tests
         public void ExtendFutureYearsAsksForAWholeNumber()
         {
             var h = new Host();
-            h.Dialogs.Answer(Dialogs.Type("two", "OK"), Dialogs.Type("2", "OK"), Dialogs.Click("OK"));
+            h.Dialogs.Answer(Dialogs.Type("two", "OK"), Dialogs.Type("-1", "OK"), Dialogs.Type("2", "OK"), Dialogs.Click("OK"));
             h.Call("extendFutureYears");
             Assert.Contains("Please enter a valid integer", h.Dialogs.All);
             Assert.Equal(18.0, V(h.Sheet("Reference"), "C5"));

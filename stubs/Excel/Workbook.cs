@@ -11,7 +11,7 @@ using XR = Microsoft.Office.Interop.Excel.Range;
 namespace Microsoft.Office.Interop.Excel
 {
     public interface _Application { Workbooks Workbooks { get; } Workbook ActiveWorkbook { get; } }
-    public interface _Workbook { string Name { get; } Names Names { get; } Sheets Sheets { get; } dynamic CustomDocumentProperties { get; } }
+    public interface _Workbook { string Name { get; } Names Names { get; } Sheets Sheets { get; } Sheets Worksheets { get; } dynamic CustomDocumentProperties { get; } }
     public interface _Worksheet { string Name { get; } }
 
     public class Workbooks : IEnumerable

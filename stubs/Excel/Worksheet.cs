@@ -94,6 +94,7 @@ namespace Microsoft.Office.Interop.Excel
             {
                 if (Wb != null && Wb.Sheets.List.Any(s => s != this && string.Equals(s.Name, value, StringComparison.OrdinalIgnoreCase)))
                     throw new ArgumentException("That name is already taken.");
+                if (value.Length > 31) throw new System.Runtime.InteropServices.COMException("A sheet name has at most 31 characters.");
                 _name = value;
             }
         }

@@ -247,7 +247,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
         public static int GFreezeEndColumn;
         public static int GPlanningSheetKeyColumn;
         public static int GSheetKeyColumn;
-        public static object GProductVersion;
+        public static object GProductVersion;     // model major + minor / 100: 7.2 is 7.02, 7.10 is 7.10
         public static string GMicrosoftProductVersion;
         public static bool GUnhideAllSheets;
         #endregion

@@ -33,7 +33,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 resultArray[i] = DBNull.Value;
             }
             var vClass = new Versions(App);
-            Globals.GProductVersion = Convert.ToDecimal(vClass.VersionModelMajor + "." + vClass.VersionModelMinor);
+            Globals.GProductVersion = vClass.VersionModelMajor + vClass.VersionModelMinor / 100m;
             Globals.GMicrosoftProductVersion = App.Version;
             switch (fn)
             {

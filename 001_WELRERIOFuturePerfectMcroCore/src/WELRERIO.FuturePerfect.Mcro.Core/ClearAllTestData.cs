@@ -21,7 +21,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
         internal void ClearAllData()
         {
             if (!Common.FpcColumnMap(App)) return;
-            foreach (Excel.Worksheet w in App.ActiveWorkbook.Sheets)
+            foreach (Excel.Worksheet w in App.ActiveWorkbook.Worksheets)
             {
                 if (Common.FpcUnprotectSheet(w, true))
                     return;
@@ -40,7 +40,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             FrmProgressBar fprogress = new FrmProgressBar { Title = "Clear All Data in Workbook" };
             fprogress.ShowForm();
             int start;
-            foreach (Excel.Worksheet w in App.ActiveWorkbook.Sheets)
+            foreach (Excel.Worksheet w in App.ActiveWorkbook.Worksheets)
             {
                 if (!Common.FpcIsSheetFlagged(w, "Z")) continue;
                 int lastRow = w.UsedRange.Row + w.UsedRange.Rows.Count - 1;

@@ -89,7 +89,10 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 frmProgress.Progress = i;
 
                 if (frmProgress.Cancelled == true)
+                {
                     _wasCanc = true;
+                    return;
+                }
 
                 bool labF;
                 bool addLabel;
@@ -286,6 +289,9 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             int middle = (start + end) / 2;
 
             int current = -1;
+            if (key[start] == null)
+                // no entries indexed, so not found
+                return;
             int cmp = key[start].CompareTo(searchKey);
 
             if (cmp > 0)

@@ -86,7 +86,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
 
             for (i = 0; i < cmpCount; i++)
             {
-                foreach (Worksheet s in Comps[i].Workbook.Sheets)
+                foreach (Worksheet s in Comps[i].Workbook.Worksheets)
                 {
                     if (Common.FpcIsSheetFlagged(s, "Q"))
                     {
@@ -114,7 +114,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             // Note: End date of current model, not component; same last year regardless
             Dictionary<string, int> currentMap = new Dictionary<string, int>(Common.FpcRetrieveFiscalYearToColumnMapping(wbCurr));
 
-            foreach (Worksheet shCurr in wbCurr.Sheets)
+            foreach (Worksheet shCurr in wbCurr.Worksheets)
             {
 
                 if (Common.FpcIsSheetFlagged(shCurr, "Q"))
@@ -147,6 +147,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                         if (Progress.Cancelled)
                         {
                             MessageBox.Show("You canceled formula building; the consolidation is now partially complete.", "WELRERIO Future Perfect", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                            Common.FpcProtectSheet(shCurr, preProt);
                             Progress.Close();
                             currentWS.Activate();
                             App.Calculate();

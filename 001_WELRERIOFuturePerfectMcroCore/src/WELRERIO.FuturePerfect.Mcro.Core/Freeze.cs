@@ -58,7 +58,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
         {
             App.ScreenUpdating = false;
             App.Calculation = XlCalculation.xlCalculationManual;
-            foreach (Excel.Worksheet w in App.ActiveWorkbook.Sheets)
+            foreach (Excel.Worksheet w in App.ActiveWorkbook.Worksheets)
             {
                 if (!Common.FpcIsSheetFlagged(w, Globals.FlagA1Freeze) && !Common.FpcIsSheetFlagged(w, Globals.FlagA1ControlsSheet)) continue;
                 bool wasProtected = Common.FpcUnprotectSheet(w);

@@ -32,7 +32,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             if (vClass.Validate())
             {
                 Globals.GUnhideAllSheets = true;
-                foreach (Worksheet sh in App.ActiveWorkbook.Sheets)
+                foreach (Worksheet sh in App.ActiveWorkbook.Worksheets)
                 {
                     if (Common.FpcIsSheetFlagged(sh, "T"))
                     {
@@ -92,7 +92,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             String fName = "";
             Forms.FrmSaveMsg f = null;
             int tc = 0;
-            bool sUpdating, sts;
+            bool sUpdating, sts, saved = false;
             String aName = aSheet.Name;
             Object fNameObj = null;
             int s = 0;
@@ -120,7 +120,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                         sFilter = "Excel 2007 (*.xlsm), *.xlsm, " + sFilter;
                     }
                     fName = App.ActiveWorkbook.Name;
-                    while (fName.Length > 0)
+                    while (fName.Contains("."))
                     {
                         if (fName.Substring(fName.Length-1) == ".")
                         {
@@ -138,7 +138,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                     {
                         sts = true;
                     }
-                    if (string.IsNullOrEmpty(Convert.ToString(fNameObj)) || !sts) return; // user cancelled save
+                    if (string.IsNullOrEmpty(Convert.ToString(fNameObj)) || !sts) { App.ScreenUpdating = sUpdating; return; } // user cancelled save
                 }
                 else
                 {
@@ -164,13 +164,14 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                     catch (Exception)
                     {
                         MessageBox.Show("An error occurred when trying to determine the file extension type. If this error persists, please contact WELRERIO for further support.");
+                        App.ScreenUpdating = sUpdating;
                         return;
                     }
                 }
             }
             tc = App.ActiveWorkbook.Sheets.Count;
             protectSheetsList = new bool[tc + 1];
-            foreach (Worksheet ws in App.ActiveWorkbook.Sheets)
+            foreach (Worksheet ws in App.ActiveWorkbook.Worksheets)
             {
                 try
                 {
@@ -207,18 +208,21 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 f.ShowForm();
                 if (saveAs && !string.IsNullOrEmpty(Convert.ToString(fNameObj)))
                 {
-                    App.ActiveWorkbook.SaveAs(fNameObj, s, AddToMru: true);
+                    App.ActiveWorkbook.SaveAs(fNameObj, s == 0 ? Missing.Value : (object)s, AddToMru: true);  // other extensions: Excel's own choice
                 }
                 else
                 {
                     App.ActiveWorkbook.Save();
                 }
+                saved = true;
                 f.Hide();
             }
             catch (Exception disk)
             {
                 if (disk.Message.Contains("disk is full"))
                     MessageBox.Show("The save could not be completed because the chosen save location is full.", "WELRERIO - Future Perfect", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                else
+                    MessageBox.Show("The save could not be completed: " + disk.Message, "WELRERIO - Future Perfect", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 if (f != null)
                     f.Hide();
             }
@@ -229,7 +233,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 UnhideAllIfAuthorized(_shTitle, protectSheetsList);
                 App.ScreenUpdating = sUpdating;
                 aSheet.Activate();
-                App.ActiveWorkbook.Saved = true;
+                App.ActiveWorkbook.Saved = saved;
             }
         }
         internal void UnhideAllIfAuthorized(Worksheet titleSheet = null, bool[] protectSheetsList = null)
@@ -237,7 +241,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             if (Globals.GUnhideAllSheets)
             {
                 if (titleSheet != null) ((Range)titleSheet.Cells[_titleSheetMessageRow, _titleSheetMessageCol]).Value = "";
-                foreach (Worksheet sh in App.ActiveWorkbook.Sheets)
+                foreach (Worksheet sh in App.ActiveWorkbook.Worksheets)
                 {
                     try
                     {
@@ -255,7 +259,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
         }
         internal void UnhideAll()
         {
-            foreach (Worksheet sh in App.ActiveWorkbook.Sheets)
+            foreach (Worksheet sh in App.ActiveWorkbook.Worksheets)
             {
                 sh.Visible = XlSheetVisibility.xlSheetVisible;
             }

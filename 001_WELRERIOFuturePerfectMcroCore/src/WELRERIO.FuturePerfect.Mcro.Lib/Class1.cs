@@ -59,11 +59,13 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
 
                 // Give target worksheet a name
                 string newName = "Copy of " + sourceRng.Worksheet.Name;
+                if (newName.Length > 31) newName = newName.Substring(0, 31);     // Excel's limit for a sheet name
                 string initialNewName = newName;
                 int num_try = 1;
                 while (this.IsSheetNameInUse(newName, toWb))
                 {
-                    newName = initialNewName + "_" + Convert.ToString(num_try);
+                    string suffix = "_" + Convert.ToString(num_try);
+                    newName = initialNewName.Substring(0, Math.Min(initialNewName.Length, 31 - suffix.Length)) + suffix;
                     num_try += 1;
                 }
 
@@ -111,7 +113,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                         {
                             // Catch the worksheet name preceding the !
                             var sName = "";
-                            var stopCharacters = "[,.<>?/\\:;$%^&*()+=]";
+                            var stopCharacters = "[,.<>?/\\:;$%^&*()+-=]";
                             bool inQuotes = false;
                             for (int k = 0; k < sFormula.Length; k++)
                             {
@@ -141,6 +143,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                                         }
                                         if (!newSheetNew)
                                         {
+                                            if (numExtraSheetNames == extraSheetNames.Length) Array.Resize(ref extraSheetNames, numExtraSheetNames * 2);
                                             extraSheetNames[numExtraSheetNames] = sName;
                                             numExtraSheetNames += 1;
                                         }
@@ -235,7 +238,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             // Determine whether the given sheet name is in use in given workbook
             foreach (Worksheet sheet in wb.Worksheets)
             {
-                if (name == sheet.Name)
+                if (string.Equals(name, sheet.Name, StringComparison.OrdinalIgnoreCase))
                     return true;
             }
             return false;
@@ -269,6 +272,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                     src_cnt += 1;
                 }
             }
+            Array.Resize<string>(ref targetList, src_cnt);
             this._form.SetSourceNames(ref targetList);
             if (this._form.IsEmptySourceName)
                 _form.SourceWorksheetName = targetList[0];
@@ -581,7 +585,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                             lstPosition[count, 0] = string.Format("{0:0000}", chartTop);
                             count += 1;
 
-                            if (chartLeft + chartWidth > ColumnLefts[i] + ColumnWidth)
+                            if (chartLeft + chartWidth > ColumnLefts[i - 2] + ColumnWidth)
                             {
                                 output = output + chartTitle + "\r\n";
                             }

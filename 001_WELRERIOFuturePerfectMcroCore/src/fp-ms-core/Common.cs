@@ -267,7 +267,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
             // decide to just let the code break if things aren't defined
             //
             if (!string.IsNullOrEmpty(errMsg)) {
-                if (Convert.ToDouble(Globals.GProductVersion) >= 7.2) {
+                if (Convert.ToDouble(Globals.GProductVersion) >= 7.02) {
                     errStr = @"Your model is missing range name definitions for the following required names: ";
                     MessageBox.Show(errStr + "\r\n" + errMsg, "WELRERIO Future Perfect", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                     status = false;
@@ -323,7 +323,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
             }
             if (status) gVar = rng.Column; else errStr = gName + "\r\n";
             if (!string.IsNullOrEmpty(errStr) && eMsg) {
-                if (Convert.ToDouble(Globals.GProductVersion) >= 7.2) {
+                if (Convert.ToDouble(Globals.GProductVersion) >= 7.02) {
                     errStr = @"Your model is missing range name definitions for the following required names: " + "\r\n" + errStr;
                     MessageBox.Show(errStr, "WELRERIO Future Perfect", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                     return false;
@@ -349,7 +349,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
                 sh = app.ActiveSheet;
             else {
                 sh = null;
-                foreach (Excel.Worksheet tsh in app.ActiveWorkbook.Sheets) {
+                foreach (Excel.Worksheet tsh in app.ActiveWorkbook.Worksheets) {
                     if (FpcIsSheetFlagged(tsh, flag)) {
                         sh = tsh;
                         break;
@@ -645,11 +645,12 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
                     if (colorIndexes[outterColorIndex] == colorIndexes[innerColorIndex]) {
                         if (!mostCommonColorIndexes.Exists(index => index == colorIndexes[outterColorIndex])) {
                             mostCommonColorIndexes.Add(colorIndexes[outterColorIndex]);
-                            numberOfOccurence.Add(1);
+                            numberOfOccurence.Add(0);
                         }
 
                         var colorIndex = mostCommonColorIndexes.IndexOf(colorIndexes[outterColorIndex]);
                         numberOfOccurence[colorIndex] = numberOfOccurence[colorIndex] + 1;
+                        break;                      // each wall that shares its colour counts once
                     }
                 }
             }
@@ -969,6 +970,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
                         continue;
 
                     default:
+                        if (ch < 128 && char.IsLetterOrDigit((char)ch)) continue;
                         substitute = "&#" + Convert.ToString(ch) + ";";
                         break;
                 }
@@ -1238,7 +1240,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
 
             bool columnFound = false;
             if (startColum == -1) {
-                startColum = ws.UsedRange.Columns.Count;
+                startColum = ws.UsedRange.Column + ws.UsedRange.Columns.Count;   // the column after the last used one
             }
 
             //Get list of object of type from the specified worksheet.
@@ -1351,7 +1353,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
 
             // I assume for column keys, the range will never be empty, so calling FpcRetrieveLastCell to know the loop bound should suffice:
             int lastColumnWithItemsInRange = FpcRetrieveLastCell(worksheet).Column;
-            for (int column = 1; column < lastColumnWithItemsInRange; ++column) {
+            for (int column = 1; column <= lastColumnWithItemsInRange; ++column) {
                 string columnCheck = Convert.ToString((object)((Excel.Range)worksheet.Cells[searchRow, column]).Value);
 
                 if (!string.IsNullOrEmpty(columnCheck) && columnCheck.ToLower().Equals(key)) {

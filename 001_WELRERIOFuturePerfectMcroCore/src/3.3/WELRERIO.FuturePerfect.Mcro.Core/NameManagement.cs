@@ -162,7 +162,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                             else
                             {
                                 if (frm1 == null) frm1 = new Forms.FrmNaming01();
-                                if (!frm1.RememberChoice)
+                                if (!frm1.RememberChoice || frm1.Choice == 2)    // a remembered new name is taken now: ask for another
                                 {
                                     msg = "Sheet: " + ws.Name + "    Row: " + h + "\r\n";
                                     msg += "Name: " + newName + "\r\n";
@@ -450,6 +450,8 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 MessageBox.Show(msggbl, "WELRERIO Future Perfect", MessageBoxButtons.OK, MessageBoxIcon.Information);
 
             fp.Close();
+            frm1?.Dispose();
+            frm2?.Dispose();
             App.Visible = true;
             App.ScreenUpdating = true;
             App.Calculation = Excel.XlCalculation.xlCalculationAutomatic;
@@ -521,7 +523,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             if (Common.FpcPrompt("This will delete all Excel names flagged as an error.") == DialogResult.Cancel) return;
 
             int r2, c;
-            string nm1;
+            string nm1, notDeleted = "";
 
             RefSheet rs = new RefSheet(App);
 
@@ -540,9 +542,18 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                         if (App.Cells[r, c].Interior.ColorIndex == Globals.ColorIndexBadName)
                         {
                             nm1 = Convert.ToString((object)App.Cells[r, c - 1].Value);
-                            App.ActiveWorkbook.Names.Item(nm1, Type.Missing, Type.Missing).Delete();
+                            try
+                            {
+                                App.ActiveWorkbook.Names.Item(nm1, Type.Missing, Type.Missing).Delete();
+                            }
+                            catch
+                            {
+                                notDeleted += "\r\n" + nm1;
+                            }
                         }
                     }
+                    if (notDeleted.Length > 0)
+                        MessageBox.Show("These names could not be deleted:" + notDeleted, "WELRERIO Future Perfect", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 }
             }
             catch { }

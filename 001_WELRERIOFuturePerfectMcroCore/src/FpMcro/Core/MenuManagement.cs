@@ -23,7 +23,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 Common.FpcErrMsg(Classname, "", 1);
             else
             {
-                if (System.Convert.ToDouble(App.Version) >= 12 && System.Convert.ToDouble(Globals.GProductVersion) >= 7.2)
+                if (System.Convert.ToDouble(App.Version) >= 12 && System.Convert.ToDouble(Globals.GProductVersion) >= 7.02)
                     _gUseRibbon = true;
             }
         }
@@ -280,7 +280,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             int DividerColumn = rd.GetConfigurationDividerInputColumn(rd.GetActiveConfiguration());
 
             xml = "<menu xmlns=\"http://schemas.microsoft.com/office/2006/01/customui\" > \r\n";
-            if (rd.ChartsListIsDefined())
+            if (rd.ChartsListIsDefined() && d != null)
             {
                 rd.ChartsListIteratorInit();
                 lastdc = 0;

@@ -184,11 +184,13 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 if (cols > 255)
                 {
                     MessageBox.Show("You must select a cell range, not whole rows.");
+                    App.ScreenUpdating = true;
                     return;
                 }
                 else if (rows > 5000)
                 {
                     MessageBox.Show("You must select a cell range, not whole columns.");
+                    App.ScreenUpdating = true;
                     return;
                 }
 
@@ -273,7 +275,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
 
         private fmtBlock[][] RetrieveLeftFormats(bool retrieveInputStates = false)
         {
-            if (Convert.ToDouble(Globals.GProductVersion) <= 7.6)
+            if (Convert.ToDouble(Globals.GProductVersion) <= 7.06)
             {
                 return RetrieveLegacyLeftFormatBlocks(retrieveInputStates);
             }
@@ -429,11 +431,13 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 if (cols > 255)
                 {
                     MessageBox.Show("You must select a cell range, not whole rows.");
+                    App.ScreenUpdating = true;
                     return;
                 }
                 else if (rows > 5000)
                 {
                     MessageBox.Show("You must select a cell range, not whole columns.");
+                    App.ScreenUpdating = true;
                     return;
                 }
 
@@ -889,7 +893,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             int last;
             int diff;
 
-            if (firstRow > 2)
+            if (firstCol > 2)
             {
                 states = isFutureYearsFormat ? RetrieveLeftFormats() : RetrieveRightFormats();
                 first = isFutureYearsFormat ? Globals.GFirstHistoryColumn : Globals.GFirstFutureColumn;
@@ -947,7 +951,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 }
             }
 
-            if (firstCol > 2)
+            if (firstRow > 2)
             {
                 states = isFutureYearsFormat ? RetrieveRightFormats() : RetrieveLeftFormats();
                 first = isFutureYearsFormat ? Globals.GFirstFutureColumn : Globals.GFirstHistoryColumn;
@@ -1030,7 +1034,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
 
             sh.get_Range(sh.Cells[firstRow, firstCol], sh.Cells[lastRow, lastCol]).Borders.ColorIndex = color;
 
-            if (firstRow > 2)
+            if (firstCol > 2)
             {
                 first = isFutureYearsFormat ? Globals.GFirstFutureColumn : Globals.GFirstHistoryColumn;
                 last = isFutureYearsFormat ? Globals.GLastFutureColumn : Globals.GCurrentYearColumn;
@@ -1083,7 +1087,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 }
             }
 
-            if (firstCol > 2)
+            if (firstRow > 2)
             {
                 namedRangeExists = false;
                 for (int i = firstCol; i <= lastCol; i++)
@@ -1319,52 +1323,62 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             var progressForm = new FrmProgressBar { Title = "Set Cell Locks" };
             progressForm.ShowForm();
 
-            foreach (Worksheet modelSheet in App.ActiveWorkbook.Sheets)
+            try
             {
-
-                if (Common.FpcIsSheetFlagged(modelSheet, "O"))
+                foreach (Worksheet modelSheet in App.ActiveWorkbook.Worksheets)
                 {
-                    int first_row, last_row;
-                    int last;
 
-                    progressForm.MsgText = string.Format("Adjusting cell locks in {0}", modelSheet.Name);
-                    bool wasProtected = Common.FpcUnprotectSheet(modelSheet, develtest: false);
-
-                    modelSheet.UsedRange.Locked = true;
-                    first_row = modelSheet.UsedRange.Row;
-                    last_row = first_row + modelSheet.UsedRange.Rows.Count - 1;
-
-                    progressForm.Min = first_row;
-                    progressForm.Max = last_row;
-
-                    for (int thisRow = first_row; thisRow <= last_row; thisRow++)
+                    if (Common.FpcIsSheetFlagged(modelSheet, "O"))
                     {
-                        progressForm.Progress = thisRow;
+                        int first_row, last_row;
+                        int last;
 
-                        var cellOutline = Common.FpcCellOutline(app: App, row: thisRow, col: Globals.GFirstFutureColumn,
-                             hasCellOutline: ref dummy, sh: modelSheet);
-                        if ((decimal)cellOutline == (decimal)FPColorIndex.BorderMinor)
+                        progressForm.MsgText = string.Format("Adjusting cell locks in {0}", modelSheet.Name);
+                        bool wasProtected = Common.FpcUnprotectSheet(modelSheet, develtest: false);
+
+                        try
                         {
-                            modelSheet.get_Range(modelSheet.Cells[thisRow, Globals.GFirstFutureColumn], modelSheet.Cells[thisRow, Globals.GLastFutureColumn]).Locked = false;
-                            last = Globals.GCurrentYearColumn;
+                            modelSheet.UsedRange.Locked = true;
+                            first_row = modelSheet.UsedRange.Row;
+                            last_row = first_row + modelSheet.UsedRange.Rows.Count - 1;
+
+                            progressForm.Min = first_row;
+                            progressForm.Max = last_row;
+
+                            for (int thisRow = first_row; thisRow <= last_row; thisRow++)
+                            {
+                                progressForm.Progress = thisRow;
+
+                                var cellOutline = Common.FpcCellOutline(app: App, row: thisRow, col: Globals.GFirstFutureColumn,
+                                     hasCellOutline: ref dummy, sh: modelSheet);
+                                if ((decimal)cellOutline == (decimal)FPColorIndex.BorderMinor)
+                                {
+                                    modelSheet.get_Range(modelSheet.Cells[thisRow, Globals.GFirstFutureColumn], modelSheet.Cells[thisRow, Globals.GLastFutureColumn]).Locked = false;
+                                    last = Globals.GCurrentYearColumn;
+                                }
+                                else
+                                    last = Globals.GLastFutureColumn;
+
+                                for (int currColumn = first; currColumn <= last; currColumn++)
+                                {
+                                    if (Convert.ToInt32(((Range)modelSheet.Cells[thisRow, currColumn]).Interior.ColorIndex) == (int)XlLineStyle.xlLineStyleNone)
+                                        ((Range)modelSheet.Cells[thisRow, currColumn]).Locked = false;
+                                }
+                            }
                         }
-                        else
-                            last = Globals.GLastFutureColumn;
-
-                        for (int currColumn = first; currColumn <= last; currColumn++)
+                        finally
                         {
-                            if (Convert.ToInt32(((Range)modelSheet.Cells[thisRow, currColumn]).Interior.ColorIndex) == (int)XlLineStyle.xlLineStyleNone)
-                                ((Range)modelSheet.Cells[thisRow, currColumn]).Locked = false;
+                            Common.FpcProtectSheet(modelSheet, wasProtected);
                         }
                     }
-
-                    Common.FpcProtectSheet(modelSheet, wasProtected);
                 }
             }
-
-            progressForm.Close();
-            currWorksheet.Activate();
-            App.ScreenUpdating = true;
+            finally
+            {
+                progressForm.Close();
+                currWorksheet.Activate();
+                App.ScreenUpdating = true;
+            }
         }
 
 
@@ -1515,7 +1529,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 int rowMax = 1;
                 int conversionCount = 0;
 
-                foreach (Worksheet worksheet in App.ActiveWorkbook.Sheets)
+                foreach (Worksheet worksheet in App.ActiveWorkbook.Worksheets)
                 {
                     Range lastUsedCell = Common.FpcRetrieveLastCell(worksheet);
                     rowMax = lastUsedCell.Row;
@@ -1590,7 +1604,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             }
             finally
             {
-               
+                progressForm.Close();
                 App.Calculation = XlCalculation.xlCalculationAutomatic;
                 App.ScreenUpdating = true;
             }
@@ -1816,7 +1830,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
         internal void ReplaceFormControlsWithActiveX()
         {
             App.ScreenUpdating = false;
-            foreach (Worksheet worksheet in App.ActiveWorkbook.Sheets)
+            foreach (Worksheet worksheet in App.ActiveWorkbook.Worksheets)
             {
                 List<Shape> spinners = Common.FpcRetrieveAllFormControlObjectsOfType(worksheet, XlFormControl.xlSpinner);
                 if (spinners.Count == 0)

@@ -37,7 +37,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
         {
             get
             {
-                return Convert.ToDouble(Globals.GProductVersion) >= 7.7;
+                return Convert.ToDouble(Globals.GProductVersion) >= 7.07;
             }
         }
         /// <summary>
@@ -308,7 +308,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             try
             {
                 //First show the folder select dialog
-                var folderSelectDialog = new FolderBrowserDialog();
+                using var folderSelectDialog = new FolderBrowserDialog();
                 folderSelectDialog.Description = "Please select a location to save the Executive Summary Report PDF.";
                 if (folderSelectDialog.ShowDialog() == DialogResult.Cancel) return;
 

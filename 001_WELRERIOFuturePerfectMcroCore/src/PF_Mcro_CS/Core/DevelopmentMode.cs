@@ -91,7 +91,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
                 //remove unused rows
                 RemoveUnusedRowsInUsedRange(Common.FpcFindSheetsWithIncorrectUsedRange(App), !filterRows);
 
-                foreach (Excel.Worksheet ws2 in App.ActiveWorkbook.Sheets) {
+                foreach (Excel.Worksheet ws2 in App.ActiveWorkbook.Worksheets) {
                     //change sheets flagged for protection to either protected or unprotected states
                     bool wsProtected = Common.FpcIsSheetFlagged(ws2, "P");
                     if (wsProtected && !filterRows) {
@@ -99,7 +99,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
                     }
 
                     //To begin with, we need to find and delete all shapes marked for delete on workbook close
-                    foreach (Excel.Shape s in ws2.Shapes) {
+                    foreach (Excel.Shape s in ws2.Shapes.Cast<Excel.Shape>().ToList()) {
 
                         if ((s.AutoShapeType == OfficeCore.MsoAutoShapeType.msoShapeRectangle || s.Name.Contains("Spinner")) && s.Width == 0 && !(bool)s.TopLeftCell.Cells.EntireColumn.Hidden) {
                             s.Delete();
@@ -243,6 +243,8 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
                     matchedPane = false;
                     paneRow = 1;
                     paneCol = 1;
+                    upperLeftRow = 0;
+                    upperLeftCol = 0;
 
                     if (Common.FpcIsSheetFlagged(cWS, "C")) {
                         matchedCol = true;
@@ -359,7 +361,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
             keysContextUndefined = new List<string>();
 
             //go find all keys that have been used on sheets
-            foreach (Excel.Worksheet sheet in App.ActiveWorkbook.Sheets) {
+            foreach (Excel.Worksheet sheet in App.ActiveWorkbook.Worksheets) {
                 if (Common.FpcIsSheetFlagged(sheet, "L")) {
                     planningWs = sheet; //set warning only if this sheet is found
                     planningName = sheet.Name;
@@ -465,7 +467,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
 
             sortedByKey = true;
             //if configs list sort mode set to keys, using classic mode
-            if (Convert.ToDouble(Globals.GProductVersion) >= 7.2) sortedByKey = false;
+            if (Convert.ToDouble(Globals.GProductVersion) >= 7.02) sortedByKey = false;
 
             //create List items
             pRefSheet = new RefSheet(App);

@@ -438,6 +438,11 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             if (inflationRow == 0)
             {
                 MessageBox.Show("PlanningSpinners: No row is flagged on Planning Sheet as holding inflation values");
+                if (forceSpinner == null)
+                {
+                    App.Calculation = Excel.XlCalculation.xlCalculationAutomatic;
+                    App.ScreenUpdating = true;
+                }
                 return; //Exit routine
             }
             
@@ -627,7 +632,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                         //Shift the saved values one column to the left and clear the vacated last column
                         planningSheet.get_Range(
                             planningSheet.Cells[k, shiftSaveFlag + 1],
-                            planningSheet.Cells[k, shiftSaveFlag + (lastYearCol - firstYearCol + 1) - 2]
+                            planningSheet.Cells[k, shiftSaveFlag + (lastYearCol - firstYearCol + 1) - 1]
                         ).Copy(Type.Missing);
 
                         planningSheet.Cells[k, shiftSaveFlag].Select();
@@ -712,7 +717,8 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
         /// <returns></returns>
         public PlanningProjectType RetrievePlanningProjectType(Excel.Worksheet planningSheet, int projectRow)
         {
-            int projectType = Convert.ToInt32(planningSheet.Cells[projectRow, InitiativesColumnKeyLookup[ProjectTypeKey]].Value);
+            object typeValue = planningSheet.Cells[projectRow, InitiativesColumnKeyLookup[ProjectTypeKey]].Value;
+            int projectType = String.IsNullOrEmpty(Convert.ToString(typeValue)) ? (int)PlanningProjectType.Unknown : Convert.ToInt32(typeValue);
 
             PlanningProjectType finalValue = PlanningProjectType.Unknown;
             switch (projectType)
@@ -882,6 +888,8 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
         /// <returns>string</returns>
         private string BuildExecutiveSummaryFormula(string worksheetName, int keyColumn, int projectRow)
         {
+            if (!System.Text.RegularExpressions.Regex.IsMatch(worksheetName, "^[A-Za-z_][A-Za-z0-9_.]*$"))
+                worksheetName = "'" + worksheetName.Replace("'", "''") + "'";     // Excel quotes other sheet names in a reference
             return ("=" + worksheetName + "!" + Common.FpcColumnString(keyColumn) + projectRow);
         }
 

@@ -46,7 +46,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             string s;
             object val, cell;
 
-            foreach (Worksheet pWS2 in ((_Workbook)App.ActiveWorkbook).Sheets)
+            foreach (Worksheet pWS2 in ((_Workbook)App.ActiveWorkbook).Worksheets)
             {
                 pWS = pWS2;
                 if (Common.FpcIsSheetFlagged(pWS, "G"))
@@ -111,6 +111,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                             pBar.Progress = r;
                             if (pBar.Cancelled)
                             {
+                                Common.FpcProtectSheet(pWS, ws);
                                 pBar.Close();
                                 pSheet.Activate();
                                 pRange.Select();

@@ -406,7 +406,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core.Forms {
 			this.Location = new Point(4, 23);
 			this.Name = "FrmYearEnd";
 			this.RightToLeft = RightToLeft.No;
-			this.StartPosition = FormStartPosition.CenterParent;
+			this.StartPosition = FormStartPosition.CenterScreen;
 			this.Text = "WELRERIO Future Perfect";
 			frmCurYear.ResumeLayout(false);
 			frmSpinners.ResumeLayout(false);

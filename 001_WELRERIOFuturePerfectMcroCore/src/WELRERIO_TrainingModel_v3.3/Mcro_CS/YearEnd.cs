@@ -58,8 +58,10 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
 
                 SaveOneYear(saveYear[years], tempYearLabel[years]);
             }
-            catch
+            catch (Exception ex)
             {
+                App.ScreenUpdating = true;
+                Common.FpcErrMsg(Classname, ex.Message);
                 return;
             }
             finally
@@ -103,7 +105,12 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             FrmSaveComments fsc = new FrmSaveComments();
             fsc.StartPosition = FormStartPosition.CenterScreen;
             fsc.ShowDialog();
-            if (!fsc.ContinueOn) return;
+            if (!fsc.ContinueOn)
+            {
+                fsc.Dispose();
+                App.ScreenUpdating = true;
+                return;
+            }
             userComment = fsc.CommentText;
             fsc.Dispose();
             fsc = null;
@@ -118,7 +125,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             int hidHistYrCol;
             ProgressBar.Title = "Save " + saveColumnTitle + " at marker";
             ProgressBar.ShowForm();
-            foreach (Excel.Worksheet s in App.ActiveWorkbook.Sheets)
+            foreach (Excel.Worksheet s in App.ActiveWorkbook.Worksheets)
             {
                 _sh = s;
 
@@ -191,7 +198,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             //	for each worksheet in the document
             ProgressBar.Title = "Shift History";
             ProgressBar.ShowForm();
-            foreach (Excel.Worksheet s in App.ActiveWorkbook.Sheets)
+            foreach (Excel.Worksheet s in App.ActiveWorkbook.Worksheets)
             {
                 _sh = s;
 
@@ -260,7 +267,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             int lastRow;
             ProgressBar.Title = "Copy current year to prior year";
             ProgressBar.ShowForm();
-            foreach (Excel.Worksheet s in App.ActiveWorkbook.Sheets)
+            foreach (Excel.Worksheet s in App.ActiveWorkbook.Worksheets)
             {
                 _sh = s;
                 if (Common.FpcIsSheetFlagged(_sh, "S")) {
@@ -411,7 +418,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             ProgressBar.ShowForm();
             bool planningOrDebtProcessed = (curYearOpt != 2 || currentYear != historyYear);
 
-            foreach (Excel.Worksheet works in App.ActiveWorkbook.Sheets)
+            foreach (Excel.Worksheet works in App.ActiveWorkbook.Worksheets)
             {
                 _sh = works;
                 if (!planningOrDebtProcessed && !IsDebtOrPlanningSheet(_sh))
@@ -533,7 +540,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 }
             }
 
-            foreach (Excel.Worksheet works in App.ActiveWorkbook.Sheets)
+            foreach (Excel.Worksheet works in App.ActiveWorkbook.Worksheets)
             {
                 _sh = works;
                 if (Common.FpcIsSheetFlagged(_sh, "S"))
@@ -795,7 +802,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
 
             //	for each worksheet in the document
             bool passwordRestore;
-            foreach (Excel.Worksheet s in App.ActiveWorkbook.Sheets)
+            foreach (Excel.Worksheet s in App.ActiveWorkbook.Worksheets)
             {
                 _sh = s;
 
@@ -834,12 +841,13 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 if (DialogResult.Cancel == inputMessageForm.ShowDialog())
                 {
                     inputMessageForm.Close();
+                    inputMessageForm.Dispose();
                     return;
                 }
 
                 msg = inputMessageForm.GetUserInput;
 
-                if (!string.IsNullOrEmpty(msg) && int.TryParse(msg, out extendedYears))
+                if (!string.IsNullOrEmpty(msg) && int.TryParse(msg, out extendedYears) && extendedYears > 0)
                     parsed = true;
                 else
                 {
@@ -848,6 +856,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                     inputMessageForm.SetUserInput = "";
                 }
             }
+            inputMessageForm.Dispose();
 
             Excel.Worksheet saveWorkSheet = (Microsoft.Office.Interop.Excel.Worksheet)App.ActiveSheet;
 
@@ -862,7 +871,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             int diff = Globals.GLastFutureColumn - Globals.GFirstFutureColumn;
             
             bool passwordRestore;
-            foreach (Excel.Worksheet s in App.ActiveWorkbook.Sheets)
+            foreach (Excel.Worksheet s in App.ActiveWorkbook.Worksheets)
             {
                 Excel.Worksheet currentSheet = s;
 

@@ -92,6 +92,7 @@ namespace CyreNix
 
       public void Dispose()
       {
+         AppDomain.CurrentDomain.AssemblyResolve -= (OnCurrentDomainAssemblyResolve);
          _core = null;
          GC.SuppressFinalize(this);
          GC.Collect();
@@ -100,7 +101,8 @@ namespace CyreNix
 
       private Assembly OnCurrentDomainAssemblyResolve(object sender, ResolveEventArgs args)
       {
-         return Assembly.LoadFile(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), args.Name.Substring(0, args.Name.IndexOf(",")) + ".dll"));
+         var vPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), args.Name.Split(',')[0] + ".dll");
+         return File.Exists(vPath) ? Assembly.LoadFile(vPath) : null;      // not in this folder: let the runtime go on looking
       }
    }
 }

@@ -44,7 +44,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             if (multipleWindows == true) // multiple windows open, so we close one down 
             {
                 // Before we close one down, we must ensure it neither of them is maximised
-                foreach (Excel.Window win in App.ActiveWorkbook.Windows)
+                foreach (Excel.Window win in App.ActiveWorkbook.Windows.Cast<Excel.Window>().ToList())
                 {
                     win.WindowState = Excel.XlWindowState.xlNormal;
                     win1 = win.WindowNumber == 1;
@@ -52,7 +52,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                         win2 = win;
                     else
                     {
-                        permSheet = (Excel.Worksheet)win.ActiveSheet; // second window may not be synced with first
+                        permSheet = win.ActiveSheet as Excel.Worksheet; // second window may not be synced with first
                         win.Close();
                     }
                 }
@@ -143,7 +143,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             if (multipleWindows == true) // multiple windows open, so we close one down 
             {
 
-                foreach (Excel.Window win in App.ActiveWorkbook.Windows)
+                foreach (Excel.Window win in App.ActiveWorkbook.Windows.Cast<Excel.Window>().ToList())
                 {
                     // Before we close one down, we must ensure it neither of them is maximised
 
@@ -153,7 +153,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                         win2 = win;
                     else
                     {
-                        permSheet = (Excel.Worksheet)win.ActiveSheet; // second window may not be sycned with first
+                        permSheet = win.ActiveSheet as Excel.Worksheet; // second window may not be sycned with first
                         win.Close();
                     }
                 }

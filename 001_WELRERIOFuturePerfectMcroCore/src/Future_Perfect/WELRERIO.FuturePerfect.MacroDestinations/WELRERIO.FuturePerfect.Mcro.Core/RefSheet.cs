@@ -824,12 +824,12 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
                 ConfigsListGet(ref cList, ref configDividerInputColumnList, true);
                 ConfigsListPut(ref cList, ref configDividerInputColumnList);
 
-                string[] status = new string[10];
+                string[,] status = new string[10, 1];      // one column of rows
                 for (int arrayIndex = 0; arrayIndex < status.Length; arrayIndex++) {
                     if (arrayIndex == 9)
-                        status[arrayIndex] = DashboardActiveStatus;
+                        status[arrayIndex, 0] = DashboardActiveStatus;
                     else
-                        status[arrayIndex] = DashboardInactiveStatus;
+                        status[arrayIndex, 0] = DashboardInactiveStatus;
                 }
                 int col = _refSheetConfigsCol + 3; // "Active?"
                 int lastRow = _refSheetListsRow + 9;

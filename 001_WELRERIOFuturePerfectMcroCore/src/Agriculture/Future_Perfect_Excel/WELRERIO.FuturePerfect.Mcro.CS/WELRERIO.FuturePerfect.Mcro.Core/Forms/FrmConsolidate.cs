@@ -251,8 +251,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core.Forms
                         // This is a model we should allow selection of
                         _wantCheckbox[iConsol] = true;
                     }
-                    // See if this model is in the list of consolidation workbooks
-                    if (isFP)
+                    // See if this workbook is in the list of consolidation workbooks (an open one is not listed again below)
                     {
                         for (wkbk = 0; wkbk < ConsCount; wkbk++)
                         {
@@ -327,7 +326,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core.Forms
                 }
             }
             _workbookCount = iConsol;
-            if (iConsol > 0)
+            if (iConsol < _workbookNames.Length)
             {
                 Array.Resize(ref _workbookNames, iConsol);
                 Array.Resize(ref _workbookNotes, iConsol);
