@@ -100,8 +100,10 @@ namespace Microsoft.Office.Interop.Excel
 
         public void Save() { Json.Save(this, FullName); Saved = true; }
 
+        // A file format that Excel does not know fails, as in Excel.
         public void SaveAs(object Filename = null, object FileFormat = null, object AddToMru = null)
         {
+            if (FileFormat is int f && !Enum.IsDefined(typeof(XlFileFormat), f)) throw new System.Runtime.InteropServices.COMException("SaveAs method of Workbook class failed");
             FullName = System.IO.Path.GetFullPath(Convert.ToString(Filename));
             Save();
         }
