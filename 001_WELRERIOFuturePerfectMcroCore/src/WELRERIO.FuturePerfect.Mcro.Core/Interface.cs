@@ -32,8 +32,8 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             {
                 resultArray[i] = DBNull.Value;
             }
-            var vClass = new Versions(App);
-            Globals.GProductVersion = vClass.VersionModelMajor + vClass.VersionModelMinor / 100m;
+            var versions = new Versions(App);
+            Globals.GProductVersion = versions.VersionModelMajor + versions.VersionModelMinor / 100m;
             Globals.GMicrosoftProductVersion = App.Version;
             switch (fn)
             {
@@ -91,20 +91,20 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                     break;
                 case "selLeftFmt":
                     f = new Formatting(App);
-                    int[] s3 = { 4 };
-                    f.RangeSelect(true, s3);
+                    int[] leftSelection = { 4 };
+                    f.RangeSelect(true, leftSelection);
                     f.LeftFormat(false);
                     break;
                 case "selRightFmt":
                     f = new Formatting(App);
-                    int[] s4 = { 3 };
-                    f.RangeSelect(true, s4);
+                    int[] rightSelection = { 3 };
+                    f.RangeSelect(true, rightSelection);
                     f.RightFormat(false);
                     break;
                 case "selAllFontFormat":
                     f = new Formatting(App);
-                    int[] s5 = { 5, 0 };
-                    f.RangeSelect(true, s5);
+                    int[] fontSelections = { 5, 0 };
+                    f.RangeSelect(true, fontSelections);
                     f.AllFontFormat();
                     break;
                 case "prependEqualitySymbol":
@@ -120,56 +120,56 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                     f.ReplaceFormControlsWithActiveX();
                     break;
                 case "freezeCurrent":
-                    var zfc = new Freeze(App);
+                    var freeze = new Freeze(App);
                     if (args == null)
                     {
-                        zfc.FreezeCurrentResults(1);
+                        freeze.FreezeCurrentResults(1);
                     }
                     else
                     {
                         if (args.GetUpperBound(0) < 1 || !(Convert.ToString(args[0])).Equals("Case", StringComparison.OrdinalIgnoreCase))
                         {
-                            zfc.FreezeCurrentResults(1);
+                            freeze.FreezeCurrentResults(1);
                         }
                         else
                         {
-                            zfc.FreezeCurrentResults(Convert.ToInt32(args[1]));
+                            freeze.FreezeCurrentResults(Convert.ToInt32(args[1]));
                         }
                     }
                     break;
                 case "resetSpinners":
-                    var zor = new Freeze(App);
+                    freeze = new Freeze(App);
                     if (args == null)
                     {
-                        zor.SetSpinnerstoBase(1);
+                        freeze.SetSpinnerstoBase(1);
                     }
                     else
                     {
                         if (args.GetUpperBound(0) < 1 || !(Convert.ToString(args[0])).Equals("Case", StringComparison.OrdinalIgnoreCase))
                         {
-                            zor.SetSpinnerstoBase(1);
+                            freeze.SetSpinnerstoBase(1);
                         }
                         else
                         {
-                            zor.SetSpinnerstoBase(Convert.ToInt32(args[1]));
+                            freeze.SetSpinnerstoBase(Convert.ToInt32(args[1]));
                         }
                     }
                     break;
                 case "clearBase":
-                    var zac = new Freeze(App);
+                    freeze = new Freeze(App);
                     if (args == null)
                     {
-                        zac.ClearBase(1);
+                        freeze.ClearBase(1);
                     }
                     else
                     {
                         if (args.GetUpperBound(0) < 1 || !(Convert.ToString(args[0])).Equals("Case", StringComparison.OrdinalIgnoreCase))
                         {
-                            zac.ClearBase(1);
+                            freeze.ClearBase(1);
                         }
                         else
                         {
-                            zac.ClearBase(Convert.ToInt32(args[1]));
+                            freeze.ClearBase(Convert.ToInt32(args[1]));
                         }
                     }
                     break;
@@ -222,17 +222,17 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                     dash.DashboardConfigure();
                     break;
                 case "selDashConfig":
-                    var altB = new MenuManagement(App);
-                    bool fwd;
+                    var menu = new MenuManagement(App);
+                    bool noConfigArg;
                     if (args != null && args.GetUpperBound(0) >= 1)
                     {
-                        fwd = !(Convert.ToString(args[0])).Equals("Config", StringComparison.OrdinalIgnoreCase);
+                        noConfigArg = !(Convert.ToString(args[0])).Equals("Config", StringComparison.OrdinalIgnoreCase);
                     }
                     else
                     {
-                        fwd = true;
+                        noConfigArg = true;
                     }
-                    if (!fwd) altB.SelectConfig(-Convert.ToInt32(args[1]));
+                    if (!noConfigArg) menu.SelectConfig(-Convert.ToInt32(args[1]));
                     break;
                 case "normalizeDash":
                     dash = new Dashboard(App);
@@ -266,16 +266,16 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                     break;
                 case "ribbonChartsButton":
                     mm = new MenuManagement(App);
-                    bool sli;
+                    bool noPanelArg;
                     if (args != null && args.GetUpperBound(0) >= 1)
                     {
-                        sli = !(Convert.ToString(args[0])).Equals("Panel", StringComparison.OrdinalIgnoreCase);
+                        noPanelArg = !(Convert.ToString(args[0])).Equals("Panel", StringComparison.OrdinalIgnoreCase);
                     }
                     else
                     {
-                        sli = true;
+                        noPanelArg = true;
                     }
-                    if (!sli)
+                    if (!noPanelArg)
                     {
                         resultArray[1] = mm.RibbonBuildChartsButton(Convert.ToInt32(args[1]));
                     }
@@ -301,16 +301,16 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                     break;
                 case "caseName":
                     var refy = new RefSheet(App);
-                    bool partC;
+                    bool noCaseArg;
                     if (args != null && args.GetUpperBound(0) >= 1)
                     {
-                        partC = !(Convert.ToString(args[0])).Equals("Case", StringComparison.OrdinalIgnoreCase);
+                        noCaseArg = !(Convert.ToString(args[0])).Equals("Case", StringComparison.OrdinalIgnoreCase);
                     }
                     else
                     {
-                        partC = true;
+                        noCaseArg = true;
                     }
-                    if (!partC)
+                    if (!noCaseArg)
                     {
                         resultArray[1] = refy.CaseNameGet(Convert.ToInt32(args[1]));
                     }
@@ -332,19 +332,19 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                     racds.RatiosComparisonDataSet();
                     break;
                 case "beforeSave":
-                    var sAs = new Hider(App);
-                    bool pn;
+                    var hider = new Hider(App);
+                    bool noArg;
                     if (args != null && args.GetUpperBound(0) >= 1)
                     {
-                        pn = !(Convert.ToString(args[0])).Equals("saveAsUI", StringComparison.OrdinalIgnoreCase);
+                        noArg = !(Convert.ToString(args[0])).Equals("saveAsUI", StringComparison.OrdinalIgnoreCase);
                     }
                     else
                     {
-                        pn = true;
+                        noArg = true;
                     }
-                    if (!pn)
+                    if (!noArg)
                     {
-                        sAs.BeforeSave(Convert.ToBoolean(args[1]));
+                        hider.BeforeSave(Convert.ToBoolean(args[1]));
                     }
                     else
                     {
@@ -354,9 +354,9 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                     break;
                 case "setDisplay":
                     d = new DisplayModes(App);
-                    pn = args == null || args.GetUpperBound(0) < 1 || !(Convert.ToString(args[0])).Equals("Force", 
+                    noArg = args == null || args.GetUpperBound(0) < 1 || !(Convert.ToString(args[0])).Equals("Force", 
                         StringComparison.OrdinalIgnoreCase);
-                    if (!pn)
+                    if (!noArg)
                     {
                         d.SetPresentationDisplay(null, false, Convert.ToBoolean(args[1]));
                     }
