@@ -187,56 +187,56 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
             bool status = true;
             string errMsg = "";
 
-            Globals.GFlagsColumn = 4;
+            Globals.GFlagsColumn = Globals.GFlagsColumnDflt;
             if (GetName(app, "PrototypeFlagColumn", ref rng, ref errMsg)) Globals.GFlagsColumn = rng.Column;
             Globals.GFreezeFlagColumn = Globals.GFlagsColumn;
             //
             //This is only used in older versions
-            Globals.GNameDefColumn = 9;
+            Globals.GNameDefColumn = Globals.GNameDefColumnDflt;
             if (GetName(app, "PrototypeNameDefinition", ref rng, ref errMsg)) Globals.GNameDefColumn = rng.Column;
             //
-            Globals.GNameStartColumn = 10;
-            Globals.GNameEndColumn = 26;
+            Globals.GNameStartColumn = Globals.GNameStartColumnDflt;
+            Globals.GNameEndColumn = Globals.GNameEndColumnDflt;
             if (GetName(app, "PrototypeNameRange", ref rng, ref errMsg)) {
                 Globals.GNameStartColumn = rng.Column;
                 Globals.GNameEndColumn = rng.Column + rng.Columns.Count - 1;
             }
-            Globals.GOldNameStartColumn = 10;
-            Globals.GOldNameEndColumn = 25;
+            Globals.GOldNameStartColumn = Globals.GOldNameStartColumnDflt;
+            Globals.GOldNameEndColumn = Globals.GOldNameEndColumnDflt;
             if (GetName(app, "PrototypeNameRangeOld", ref rng, ref errStr)) {
                 Globals.GOldNameStartColumn = rng.Column;
                 Globals.GOldNameEndColumn = rng.Column + rng.Columns.Count - 1;
             }
-            Globals.GNameChartStartColumn = 10;
-            Globals.GNameChartEndColumn = 25;
+            Globals.GNameChartStartColumn = Globals.GNameChartStartColumnDflt;
+            Globals.GNameChartEndColumn = Globals.GNameChartEndColumnDflt;
             if (GetName(app, "PrototypeNameRangeChart", ref rng, ref errMsg)) {
                 Globals.GNameChartStartColumn = rng.Column;
                 Globals.GNameChartEndColumn = rng.Column + rng.Columns.Count - 1;
             }
-            Globals.GNameLabelColumn = 2;
+            Globals.GNameLabelColumn = Globals.GNameLabelColumnDflt;
             if (GetName(app, "PrototypeNameRangeLabel", ref rng, ref errMsg)) Globals.GNameLabelColumn = rng.Column;
-            Globals.GNameLegendColumn = 6;
+            Globals.GNameLegendColumn = Globals.GNameLegendColumnDflt;
             if (GetName(app, "PrototypeNameRangeLegend", ref rng, ref errMsg)) Globals.GNameLegendColumn = rng.Column;
 
-            Globals.GFirstHistoryColumn = 10;
-            Globals.GLastHistoryColumn = 14;
+            Globals.GFirstHistoryColumn = Globals.GFirstHistoryColumnDflt;
+            Globals.GLastHistoryColumn = Globals.GLastHistoryColumnDflt;
             if (GetName(app, "PrototypeHistoryRange", ref rng, ref errMsg)) {
                 Globals.GFirstHistoryColumn = rng.Column + 1;           // offset the scroll_right and scroll_left cells
                 Globals.GLastHistoryColumn = rng.Column + rng.Columns.Count - 2;
             }
             Globals.GFreezeStartColumn = Globals.GFirstHistoryColumn;
-            Globals.GCurrentYearColumn = 15;
+            Globals.GCurrentYearColumn = Globals.GCurrentYearColumnDflt;
             if (GetName(app, "PrototypeCurrentRange", ref rng, ref errMsg)) Globals.GCurrentYearColumn = rng.Column + 1;
-            Globals.GFirstFutureColumn = 16;
-            Globals.GLastFutureColumn = 25;
+            Globals.GFirstFutureColumn = Globals.GFirstFutureColumnDflt;
+            Globals.GLastFutureColumn = Globals.GLastFutureColumnDflt;
             if (GetName(app, "PrototypeFutureRange", ref rng, ref errMsg)) {
                 Globals.GFirstFutureColumn = rng.Column + 1;
                 Globals.GLastFutureColumn = rng.Column + rng.Columns.Count - 2;
             }
             Globals.GFreezeEndColumn = Globals.GLastFutureColumn;
 
-            Globals.GFirstInputColumn = 0;
-            Globals.GLastInputColumn = 0;
+            Globals.GFirstInputColumn = Globals.GFirstInputColumnDflt;
+            Globals.GLastInputColumn = Globals.GLastInputColumnDflt;
             if (GetName(app, "PrototypeInputRange", ref rng, ref errStr)) {
                 Globals.GFirstInputColumn = rng.Column;
                 Globals.GLastInputColumn = rng.Column + rng.Columns.Count - 1;
@@ -245,18 +245,18 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
             Globals.GMultiCurrentColor = 0;
             if (GetName(app, "MultiCurrentColor", ref rng, ref errStr)) Globals.GMultiCurrentColor = Convert.ToInt32(rng.Interior.Color);
 
-            Globals.GNumBaseCases = 2;
+            Globals.GNumBaseCases = Globals.GNumBaseCasesDflt;
             if (GetName(app, "NumBaseCases", ref rng, ref errStr)) Globals.GNumBaseCases = Convert.ToInt32(rng.Value);
 
-            Globals.GUpperLeftRow = 1;
-            Globals.GUpperLeftColumn = 14;
+            Globals.GUpperLeftRow = Globals.GUpperLeftRowDflt;
+            Globals.GUpperLeftColumn = Globals.GUpperLeftColumnDflt;
             if (GetName(app, "PrototypeScrollCorner", ref rng, ref errMsg)) {
                 Globals.GUpperLeftRow = rng.Row;
                 Globals.GUpperLeftColumn = rng.Column;
             }
 
-            Globals.GPaneRow = 4;
-            Globals.GPaneColumn = 5;
+            Globals.GPaneRow = Globals.GPaneRowDflt;
+            Globals.GPaneColumn = Globals.GPaneColumnDflt;
             if (GetName(app, "PrototypeFreezeCorner", ref rng, ref errMsg)) {
                 Globals.GPaneRow = rng.Row;
                 Globals.GPaneColumn = rng.Column;
@@ -303,14 +303,14 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
         /// <param name="gVar"></param>
         /// <param name="gVarDefault"></param>
         /// <param name="gName"></param>
-        /// <param name="eMsg"></param>
+        /// <param name="showMessage"></param>
         /// <returns></returns>
         public static bool FpcSingleColumnMap(
             Excel.Application app,
             ref int gVar,
             int gVarDefault,
             string gName,
-            bool eMsg = false) {
+            bool showMessage = false) {
             Excel.Range rng = null;
             string errStr = "";
             bool status = true;
@@ -322,7 +322,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
                 status = false;
             }
             if (status) gVar = rng.Column; else errStr = gName + "\r\n";
-            if (!string.IsNullOrEmpty(errStr) && eMsg) {
+            if (!string.IsNullOrEmpty(errStr) && showMessage) {
                 if (Convert.ToDouble(Globals.GProductVersion) >= 7.02) {
                     errStr = @"Your model is missing range name definitions for the following required names: " + "\r\n" + errStr;
                     MessageBox.Show(errStr, "WELRERIO Future Perfect", MessageBoxButtons.OK, MessageBoxIcon.Hand);
@@ -372,8 +372,8 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
                 ch = (int)'A';
                 retVal = Convert.ToString(Convert.ToChar(col + ch));
             } else {
-                int rem = (int)(col % 26);
-                int result = (int)((col - rem) / 26);
+                int rem = col % 26;
+                int result = (col - rem) / 26;
                 ch = (int)'A';
                 retVal = Convert.ToString(Convert.ToChar(result - 1 + ch)) + Convert.ToString(Convert.ToChar(rem + ch));
             }
@@ -1268,7 +1268,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
                 if (vetConditions) {
                     for (int i = 0; i < conditionFields.Length; ++i) {
                         string linkedCellValue = shape.Type == Office.MsoShapeType.msoFormControl ?
-                            linkedCellValue = shape.ControlFormat.LinkedCell : linkedCellValue = ((Worksheet)ws).OLEObjects(shape.Name).LinkedCell;
+                            shape.ControlFormat.LinkedCell : ws.OLEObjects(shape.Name).LinkedCell;
 
                         if (conditionEqualityChecks[i]) {
                             conditionSatisfied = conditionEqualityChecks[i] ? linkedCellValue.Equals(conditionValues[i],
@@ -1294,8 +1294,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
                 conditionSatisfied = true;
             }
 
-            var tr = !columnFound ? -1 : startColum;
-            return tr;
+            return !columnFound ? -1 : startColum;
         }
 
         public static List<Worksheet> FpcFindSheetsWithIncorrectUsedRange(Excel.Application app) {
@@ -1305,7 +1304,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
             foreach (Worksheet worksheet in app.ActiveWorkbook.Worksheets) {
                 unseenRowCount = worksheet.UsedRange.Rows.Count - FpcRetrieveLastCell(worksheet).Row;
 
-                if (unseenRowCount >= 500) {
+                if (unseenRowCount >= Globals.GLastRowUsedRangeThreshold) {
                     sheetsWithIncorrectUsedRange.Add(worksheet);
                 }
             }
