@@ -52,8 +52,8 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 return;
             }
 
-            int lbound = Convert.ToInt32(curSels.GetLowerBound(0));
-            int ubound = Convert.ToInt32(curSels.GetUpperBound(0));
+            int lbound = curSels.GetLowerBound(0);
+            int ubound = curSels.GetUpperBound(0);
             w = App.ActiveWindow.ScrollColumn;
             n = e.Column;
             r = e.Columns.Count;
@@ -533,11 +533,11 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
 
 
 
-            var wrkBook = ws == null ? (Worksheet) App.ActiveSheet : ws;
+            var sh = ws == null ? (Worksheet) App.ActiveSheet : ws;
             string inputColumnFormula = null;
             for (int i = firstRow; i <= lastRow; i++)
             {
-                bool hadOriginalFormulaInTheFutureYears = (bool)(wrkBook.Cells[i, inputColumnLast].HasFormula);
+                bool hadOriginalFormulaInTheFutureYears = (bool)(sh.Cells[i, inputColumnLast].HasFormula);
                 bool abort = !hadOriginalFormulaInTheFutureYears && !shouldSetInputFormula;
                 if (abort)
                     continue;
@@ -547,7 +547,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 {
                     if (deleteFormula)
                     {
-                        wrkBook.Cells[i, j].Value = string.Empty;
+                        sh.Cells[i, j].Value = string.Empty;
                         continue;
                     }
 
@@ -561,12 +561,12 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                     else
                         inputColumnFormula = @"=" + Common.FpcColumnString(j - 1) + i;
 
-                    wrkBook.Cells[i, j].Value = inputColumnFormula;
+                    sh.Cells[i, j].Value = inputColumnFormula;
 
                 }
 
                 if (deleteFormula)
-                    wrkBook.Cells[i, inputColumnFirst].Value = string.Empty;
+                    sh.Cells[i, inputColumnFirst].Value = string.Empty;
 
             }
 
@@ -682,9 +682,9 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
 
             test_col = col;
             int backgroundColor = (int)curSel[1, test_col].Interior.ColorIndex;
-            bool isFuture = false;
-            int cellOutlineValue = Common.FpcCellOutline(App, curSel[1, test_col].Row, curSel[1, test_col].Column, ref isFuture, null);
-            if (cellOutlineValue < -1 || !isFuture)
+            bool hasCellOutline = false;
+            int cellOutlineValue = Common.FpcCellOutline(App, curSel[1, test_col].Row, curSel[1, test_col].Column, ref hasCellOutline, null);
+            if (cellOutlineValue < -1 || !hasCellOutline)
                 cellOutlineValue = (int)XlLineStyle.xlLineStyleNone;
 
             if (numCols == 1 && curSel[1, test_col].Column == Globals.GFirstFutureColumn && cellOutlineValue == (int)XlLineStyle.xlLineStyleNone)
@@ -851,7 +851,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             int iRow;
             for (iRow = firstRow; iRow <= lastRow; iRow++)
             {
-                var tempCol = ((Worksheet)App.ActiveSheet).Cells[iRow, 2];
+                var tempCol = ((Worksheet)App.ActiveSheet).Cells[iRow, Globals.ColumnB];
                 if ((int)((Microsoft.Office.Core.XlConstants)tempCol.Borders[XlBordersIndex.xlEdgeTop].LineStyle) != (int)XlLineStyle.xlLineStyleNone)
                 {
                     for (int iCol = firstCol; iCol <= lastCol; iCol++)
@@ -885,7 +885,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             int[] rightBorders = new int[rows];
             int[] topBorders = new int[cols];
             int[] bottomBorders = new int[cols];
-            bool namedRangeExists = false;
+            bool hasBorder = false;
             int cellOutline = (int)XlLineStyle.xlLineStyleNone;
 
             fmtBlock[][] states;
@@ -912,38 +912,38 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                     var testCol = isFutureYearsFormat ? firstCol - 1 : lastCol + 1;
                     XlBordersIndex currentBord = isFutureYearsFormat ? XlBordersIndex.xlEdgeRight : XlBordersIndex.xlEdgeLeft;
                     if (applySingleStateFormat)
-                        cellOutline =  Common.FpcCellOutline(App, i, testCol, ref namedRangeExists, null, false);
+                        cellOutline =  Common.FpcCellOutline(App, i, testCol, ref hasBorder, null, false);
                     else
                     {
                         Range tempRow = sh.get_Range(sh.Cells[i, first], sh.Cells[i, last]);
                         fmtBlock[] temp = RetrieveRowFormat(states, tempRow, diff, !isFutureYearsFormat, applyInadvertentlyBorderedCellAssumptionIfNeeded: isFutureYearsFormat);
-                        namedRangeExists = NeighborColumnCellsFormatHasBorder(temp, isFormatRangeFutureYears: isFutureYearsFormat);
+                        hasBorder = NeighborColumnCellsFormatHasBorder(temp, isFormatRangeFutureYears: isFutureYearsFormat);
                     }
 
                     int firstBrd = (int)XlLineStyle.xlLineStyleNone;
                     int secondBrd = (int)XlLineStyle.xlLineStyleNone;
-                    if (namedRangeExists)
+                    if (hasBorder)
                     {
                         if (color == (int)XlLineStyle.xlLineStyleNone)
                             firstBrd = Common.FpcFindSingleMostCommonBorderColorIndex(sh.Cells[i, testCol]);
                         else
                             firstBrd = Common.FpcRetrieveDarkerColor(color, (int)sh.Cells[i, testCol].Borders[currentBord].ColorIndex);
 
-                        namedRangeExists = false;
+                        hasBorder = false;
                     }
 
                     testCol = !isFutureYearsFormat ? firstCol - 1 : lastCol + 1;
                     currentBord = !isFutureYearsFormat ? XlBordersIndex.xlEdgeRight : XlBordersIndex.xlEdgeLeft;
 
-                    cellOutline = Common.FpcCellOutline(App, i, testCol, ref namedRangeExists, null, false);
-                     if (namedRangeExists)
+                    cellOutline = Common.FpcCellOutline(App, i, testCol, ref hasBorder, null, false);
+                     if (hasBorder)
                         {
                             if (color == (int)XlLineStyle.xlLineStyleNone)
                                 secondBrd = Common.FpcFindSingleMostCommonBorderColorIndex(sh.Cells[i, testCol]);
                             else
                                 secondBrd = Common.FpcRetrieveDarkerColor(color, (int)sh.Cells[i, testCol].Borders[currentBord].ColorIndex);
 
-                            namedRangeExists = false;
+                            hasBorder = false;
                         }
 
                     leftBorders[i - firstRow] = (isFutureYearsFormat ? firstBrd : secondBrd);
@@ -996,7 +996,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                             secondBrd = Common.FpcRetrieveDarkerColor(color, (int)sh.Cells[firstRow - 1, i].Borders[XlBordersIndex.xlEdgeBottom].ColorIndex);
 
                         topBorders[i - firstCol] = secondBrd;
-                        namedRangeExists = false;
+                        hasBorder = false;
                     }
                     else
                     {
@@ -1022,7 +1022,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                             secondBrd = Common.FpcRetrieveDarkerColor(color, (int)sh.Cells[lastRow + 1, i].Borders[XlBordersIndex.xlEdgeTop].ColorIndex);
 
                         bottomBorders[i - firstCol] = secondBrd;
-                        namedRangeExists = false;
+                        hasBorder = false;
                     }
                     else
                     {
@@ -1038,21 +1038,21 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             {
                 first = isFutureYearsFormat ? Globals.GFirstFutureColumn : Globals.GFirstHistoryColumn;
                 last = isFutureYearsFormat ? Globals.GLastFutureColumn : Globals.GCurrentYearColumn;
-                namedRangeExists = false;
+                hasBorder = false;
                 for (int i = firstRow; i <= lastRow; i++)
                 {
-                    namedRangeExists = Common.FpcCellMeetsBorderCriteria(App, sh.Cells[i, firstCol - 1], 
+                    hasBorder = Common.FpcCellMeetsBorderCriteria(App, sh.Cells[i, firstCol - 1], 
                         minimumNumberOfWalls: 3, colorIndex: -1);
 
                     if (!applySingleStateFormat)
-                    namedRangeExists = namedRangeExists && firstCol == first;
+                    hasBorder = hasBorder && firstCol == first;
 
-                    if (namedRangeExists)
+                    if (hasBorder)
                     {
                         if (leftBorders[i - firstRow] == (int)XlLineStyle.xlLineStyleNone && color == (int)XlLineStyle.xlLineStyleNone)
                         {
                             ((Worksheet)App.ActiveSheet).Cells[i, firstCol - 1].Borders[XlBordersIndex.xlEdgeRight].ColorIndex = leftBorders[i - firstRow];
-                            ((Worksheet)App.ActiveSheet).Cells[i, firstCol - 1].Borders[XlBordersIndex.xlEdgeRight].LineStyle = (XlLineStyle)XlLineStyle.xlLineStyleNone;
+                            ((Worksheet)App.ActiveSheet).Cells[i, firstCol - 1].Borders[XlBordersIndex.xlEdgeRight].LineStyle = XlLineStyle.xlLineStyleNone;
                         }
                         else
                         {
@@ -1060,21 +1060,21 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                             ((Worksheet)App.ActiveSheet).Cells[i, firstCol - 1].Borders[XlBordersIndex.xlEdgeRight].LineStyle = XlLineStyle.xlContinuous;
                         }
 
-                        namedRangeExists = false;
+                        hasBorder = false;
                     }
 
-                    namedRangeExists = Common.FpcCellMeetsBorderCriteria(App, sh.Cells[i, lastCol + 1], 
+                    hasBorder = Common.FpcCellMeetsBorderCriteria(App, sh.Cells[i, lastCol + 1], 
                         minimumNumberOfWalls: 3, colorIndex: -1);
 
                     if (!applySingleStateFormat)
-                    namedRangeExists = namedRangeExists && lastCol == last;
+                    hasBorder = hasBorder && lastCol == last;
 
-                    if (namedRangeExists)
+                    if (hasBorder)
                     {
                         if (rightBorders[i - firstRow] == (int)XlLineStyle.xlLineStyleNone && color == (int)XlLineStyle.xlLineStyleNone)
                         {
                             ((Worksheet)App.ActiveSheet).Cells[i, lastCol + 1].Borders[XlBordersIndex.xlEdgeLeft].ColorIndex = rightBorders[i - firstRow];
-                            ((Worksheet)App.ActiveSheet).Cells[i, lastCol + 1].Borders[XlBordersIndex.xlEdgeLeft].LineStyle = (XlLineStyle)XlLineStyle.xlLineStyleNone;
+                            ((Worksheet)App.ActiveSheet).Cells[i, lastCol + 1].Borders[XlBordersIndex.xlEdgeLeft].LineStyle = XlLineStyle.xlLineStyleNone;
                         }
                         else
                         {
@@ -1082,22 +1082,22 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                             ((Worksheet)App.ActiveSheet).Cells[i, lastCol + 1].Borders[XlBordersIndex.xlEdgeLeft].LineStyle = XlLineStyle.xlContinuous;
                         }
 
-                        namedRangeExists = false;
+                        hasBorder = false;
                     }
                 }
             }
 
             if (firstRow > 2)
             {
-                namedRangeExists = false;
+                hasBorder = false;
                 for (int i = firstCol; i <= lastCol; i++)
                 {
                     object borderLineColor = ((Worksheet)App.ActiveSheet).Cells[firstRow - 1, i].Borders[XlBordersIndex.xlEdgeBottom].ColorIndex;
 
-                    namedRangeExists = Common.FpcCellMeetsBorderCriteria(App, sh.Cells[firstRow - 1, i], 
+                    hasBorder = Common.FpcCellMeetsBorderCriteria(App, sh.Cells[firstRow - 1, i], 
                         minimumNumberOfWalls: 3, colorIndex: -1);
 
-                    if (namedRangeExists)
+                    if (hasBorder)
                     {
                         if (topBorders[i - firstCol] == (int)XlLineStyle.xlLineStyleNone && color == (int)XlLineStyle.xlLineStyleNone)
                         {
@@ -1110,13 +1110,13 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                             ((Worksheet)App.ActiveSheet).Cells[firstRow - 1, i].Borders[XlBordersIndex.xlEdgeBottom].LineStyle = XlLineStyle.xlContinuous;
                         }
 
-                        namedRangeExists = false;
+                        hasBorder = false;
                     }
 
-                    namedRangeExists =  Common.FpcCellMeetsBorderCriteria(App, sh.Cells[lastRow + 1, i], 
+                    hasBorder =  Common.FpcCellMeetsBorderCriteria(App, sh.Cells[lastRow + 1, i], 
                         minimumNumberOfWalls: 3, colorIndex: -1);
 
-                    if (namedRangeExists)
+                    if (hasBorder)
                     {
                         if (bottomBorders[i - firstCol] == (int)XlLineStyle.xlLineStyleNone && color == (int)XlLineStyle.xlLineStyleNone)
                         {
@@ -1128,7 +1128,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                             ((Worksheet)App.ActiveSheet).Cells[lastRow + 1, i].Borders[XlBordersIndex.xlEdgeTop].ColorIndex = bottomBorders[i - firstCol];
                             ((Worksheet)App.ActiveSheet).Cells[lastRow + 1, i].Borders[XlBordersIndex.xlEdgeTop].LineStyle = XlLineStyle.xlContinuous;
                         }
-                        namedRangeExists = false;
+                        hasBorder = false;
                     }
                 }
             }
@@ -1278,10 +1278,8 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 if (((Microsoft.Office.Interop.Excel.Range)App.Selection).Areas.Count > 1)
                 {
                     Range target = ((Microsoft.Office.Interop.Excel.Range)App.Selection); // work area/selection
-                    Range area;
-                    foreach (Range area_loopVariable in ((Microsoft.Office.Interop.Excel.Range)App.Selection).Areas)
+                    foreach (Range area in ((Microsoft.Office.Interop.Excel.Range)App.Selection).Areas)
                     {
-                        area = area_loopVariable;
                         area.Select();
                         ((Microsoft.Office.Interop.Excel.Range)App.Selection).PasteSpecial(XlPasteType.xlPasteFormulas, XlPasteSpecialOperation.xlPasteSpecialOperationNone, false, false);
                         target.Select();
@@ -1399,10 +1397,10 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             if (a.GetUpperBound(0) < 4)
                 return;
 
-            System.Type A1_type = a.GetType();
-            string A1_name = A1_type.Name;
-            int byRef = string.Compare(A1_name, "Int32[]", true);
-            if (byRef != 0)
+            System.Type arrayType = a.GetType();
+            string arrayTypeName = arrayType.Name;
+            int typeNameComparison = string.Compare(arrayTypeName, "Int32[]", true);
+            if (typeNameComparison != 0)
                 return;
 
             // caution these variables come from FpcColumnMap
@@ -1482,7 +1480,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                         {
                             try
                             {
-                                cell.set_Value(Missing.Value, "=" + Convert.ToString(cellContent));
+                                cell.set_Value(Missing.Value, "=" + cellContent);
                             }
                             catch
                             {
@@ -1644,7 +1642,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             return formulaBeforeReplacedUnit + replacementFunction + formulaAfterReplacedUnit;
         }
 
-        private void ExtractParametersFromLegacyFormula(string legacyFunction, string legacyFunctionName, int openingParenIndex, int closingParenIndex, out string firstParameter, out string secondParameter,
+        private void ExtractParametersFromLegacyFormula(string cellFormula, string legacyFunctionName, int openingParenIndex, int closingParenIndex, out string firstParameter, out string secondParameter,
             out string thirdParameter, out string fourthParameter, out string fifthParameter)
         {
             firstParameter = null;
@@ -1656,24 +1654,23 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             var separnatedParameters = new List<string>();
             int lastParamStartIndex = openingParenIndex + 1;
 
-            for (int i = openingParenIndex + 1; i < legacyFunction.Length; i++)
+            for (int i = openingParenIndex + 1; i < cellFormula.Length; i++)
             {
-                var isOpenParens = legacyFunction[i].Equals('(');
+                var isOpenParens = cellFormula[i].Equals('(');
                 if (isOpenParens)
                 {
-                    var j = FindIndexOfFormulaClosingParentheses(legacyFunction, i);
-                    i = j;
+                    i = FindIndexOfFormulaClosingParentheses(cellFormula, i);
                     continue;
                 }
 
-                if (legacyFunction[i].Equals(','))
+                if (cellFormula[i].Equals(','))
                 {
-                    separnatedParameters.Add(legacyFunction.Substring(lastParamStartIndex, i - lastParamStartIndex));
+                    separnatedParameters.Add(cellFormula.Substring(lastParamStartIndex, i - lastParamStartIndex));
                     lastParamStartIndex = i + 1;
                 }
                 else if (i == closingParenIndex)
                 {
-                    separnatedParameters.Add(legacyFunction.Substring(lastParamStartIndex, i - lastParamStartIndex));
+                    separnatedParameters.Add(cellFormula.Substring(lastParamStartIndex, i - lastParamStartIndex));
                     break;
                 }
             }
@@ -1701,13 +1698,13 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             }
         }
 
-        private int FindIndexOfFormulaClosingParentheses(string function, int openingParensIndex)
+        private int FindIndexOfFormulaClosingParentheses(string formula, int openingParensIndex)
         {
             var parensIndices = new Stack<int>();
             var isFormulaClosingParens = false;
-            for (int i = openingParensIndex; i < function.Length; i++)
+            for (int i = openingParensIndex; i < formula.Length; i++)
             {
-                switch (function[i])
+                switch (formula[i])
                 {
                     case '(':
                         parensIndices.Push(i);
