@@ -492,7 +492,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                             {
                                 if (int.TryParse(charString.Substring(0, 1), out h) == true)
                                 {
-                                    inflateNextFuture = Convert.ToInt32(h) - 1;
+                                    inflateNextFuture = h - 1;
                                     try
                                     {
                                         charString = charString.Substring(1);

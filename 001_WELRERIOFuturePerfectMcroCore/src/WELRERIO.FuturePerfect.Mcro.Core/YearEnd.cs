@@ -27,7 +27,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
 
             Microsoft.Office.Interop.Excel.Range r_year;
             int numYears = Globals.GLastHistoryColumn - Globals.GFirstHistoryColumn + 1;
-            int years;
+            int choice;
             int[] saveYear = new int[numYears];
             int yearCol, i;
             string[] tempYearLabel = new string[numYears];
@@ -54,9 +54,9 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 //	on the form, allow User to select a year from the list
                 so.ShowDialog();
                 if (!so.ContinueOn) return;
-                years = so.Choice;
+                choice = so.Choice;
 
-                SaveOneYear(saveYear[years], tempYearLabel[years]);
+                SaveOneYear(saveYear[choice], tempYearLabel[choice]);
             }
             catch (Exception ex)
             {
@@ -281,7 +281,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                     for (i = firstRow; i <= lastRow; i++)
                     {
                         r_cell = _sh.Cells[i, Globals.GLastHistoryColumn];
-                        if (r_cell.Interior.ColorIndex == -4142)
+                        if (r_cell.Interior.ColorIndex == (int)Excel.XlColorIndex.xlColorIndexNone)
                         {
                             r_other = _sh.Cells[i, Globals.GCurrentYearColumn];
                             r_cell.Value = r_other.Value;
@@ -314,7 +314,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             Excel.Range r = null;
             Excel._Worksheet planningSheet;
 
-            Excel.Range r_outline;
+            Excel.Range r_save;
             Excel.Range r_cell;
             Excel.Range r_other;
             List<PlanningSheetSpinners> planningSheetSpinners = new List<PlanningSheetSpinners>();
@@ -322,16 +322,16 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             int curYearOpt, spinnerOpt;
             int switchValue;
             int lastRow;
-            int copyYearsWidth = 0;
+            int savedValuesColumn = 0;
             int historyYear, currentYear, nextYear;
-            int numCols = 0, row, colOffset;
+            int numRows = 0, row, outlineColor;
             object oTheValue = null;
             Excel.Range r_currentYearSwitch = null;
             string curYearOptLabel = "";
 
             if (!Common.FpcColumnMap(App)) return;
 
-            numCols = Globals.GLastFutureColumn - Globals.GFirstFutureColumn + 1;
+            numRows = Globals.GLastFutureColumn - Globals.GFirstFutureColumn + 1;
 
             planningSheet = (Excel._Worksheet)Common.FpcFindSheet(App, "N");
 
@@ -460,8 +460,8 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                             Int32 row1 = _sh.get_Range(spinnerLink).Row;
                             Int32 col = _sh.get_Range(spinnerLink).Column;
 
-                            Int32 presetRow = Convert.ToInt32(((Excel.Range)_sh.Cells[row1, col]).Value);
-                            planningSheetSpinners.Add(new PlanningSheetSpinners(spinners[i], presetRow));
+                            Int32 presetValue = Convert.ToInt32(((Excel.Range)_sh.Cells[row1, col]).Value);
+                            planningSheetSpinners.Add(new PlanningSheetSpinners(spinners[i], presetValue));
                             PS.SpinnerChange(_sh, spinners[i], 0, false);
                         }
 
@@ -472,7 +472,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                     if (Common.FpcIsSheetFlagged(_sh, "S"))
                     {
 
-                        numCols = _sh.UsedRange.Rows.Count;
+                        numRows = _sh.UsedRange.Rows.Count;
 
                         //	unlock the sheet
                         bool passwordRestore = Common.FpcUnprotectSheet(_sh, false);
@@ -482,12 +482,12 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                         
                         ProgressBar.MsgText = "saving new current-year values on " + _sh.Name;
                         ProgressBar.Min = 1;
-                        ProgressBar.Max = numCols;
+                        ProgressBar.Max = numRows;
 
                         //	save the new current-year values in a column beyond the used range
-                        copyYearsWidth = (_sh.UsedRange.Columns.Count + 1);
-                        ((Excel.Range)_sh.Cells[1, copyYearsWidth]).Value = "sc";
-                        for (row = 2; row <= numCols; row++)
+                        savedValuesColumn = (_sh.UsedRange.Columns.Count + 1);
+                        ((Excel.Range)_sh.Cells[1, savedValuesColumn]).Value = "sc";
+                        for (row = 2; row <= numRows; row++)
                         {
                             ProgressBar.Progress = row;
                             if (ProgressBar.Cancelled)
@@ -502,14 +502,14 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                             }
                             r = ((Excel.Range)_sh.Cells[row, Globals.GCurrentYearColumn]);
                             bool hasOutline = false;
-                            colOffset = Common.FpcCellOutline(App, row, Globals.GCurrentYearColumn, ref hasOutline, _sh, true);
+                            outlineColor = Common.FpcCellOutline(App, row, Globals.GCurrentYearColumn, ref hasOutline, _sh, true);
                             if (hasOutline)
                             {
-                                if (!(bool)r.HasFormula || (Convert.ToInt32(r.Interior.ColorIndex) == -4142) || (Convert.ToInt32(r.Interior.Color) == Globals.GMultiCurrentColor))
+                                if (!(bool)r.HasFormula || (Convert.ToInt32(r.Interior.ColorIndex) == (int)Excel.XlColorIndex.xlColorIndexNone) || (Convert.ToInt32(r.Interior.Color) == Globals.GMultiCurrentColor))
                                 {
                                     try
                                     {
-                                        r_outline = _sh.Cells[row, copyYearsWidth];
+                                        r_save = _sh.Cells[row, savedValuesColumn];
                                     }
                                     catch (Exception e)
                                     {
@@ -530,7 +530,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                                     Double roundValue;
                                     if (Double.TryParse(Convert.ToString(oTheValue), out roundValue))
                                         oTheValue = Math.Round(roundValue, 3);
-                                    r_outline.Value = oTheValue;
+                                    r_save.Value = oTheValue;
                                 }
                             }
                         }
@@ -561,14 +561,14 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                     {
                         ((Excel.Range)_sh.Columns[c]).Copy(System.Reflection.Missing.Value);
                         ((Excel.Range)_sh.Columns[c - 1]).Select();
-                        Excel.XlPasteType context = (c > Globals.GFirstHistoryColumn + 4) ? Excel.XlPasteType.xlPasteFormulas : Excel.XlPasteType.xlPasteAll;
+                        Excel.XlPasteType pasteType = (c > Globals.GFirstHistoryColumn + 4) ? Excel.XlPasteType.xlPasteFormulas : Excel.XlPasteType.xlPasteAll;
 
-                        App.Selection.PasteSpecial(context, Excel.XlPasteSpecialOperation.xlPasteSpecialOperationNone, false, false);
+                        App.Selection.PasteSpecial(pasteType, Excel.XlPasteSpecialOperation.xlPasteSpecialOperationNone, false, false);
                         ProgressBar.Progress = (c - Globals.GFirstHistoryColumn + 1);
                     }
 
                     lastRow = _sh.UsedRange.Rows.Count;
-                    copyYearsWidth = _sh.UsedRange.Columns.Count;
+                    savedValuesColumn = _sh.UsedRange.Columns.Count;
                     nextYear = Globals.GCurrentYearColumn + 1;
                     if (Common.FpcIsSheetFlagged(_sh, "X"))
                     {
@@ -600,7 +600,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                         catch { }
                        
                         r = ((Excel.Range)_sh.Cells[row, Globals.GLastHistoryColumn + 1]);
-                        if (r.Interior.ColorIndex == -4142 || (Common.FpcIsSheetFlagged(_sh, "L") && r.Interior.ColorIndex == 52))
+                        if (r.Interior.ColorIndex == (int)Excel.XlColorIndex.xlColorIndexNone || (Common.FpcIsSheetFlagged(_sh, "L") && r.Interior.ColorIndex == 52))
                         {
                             r_other = ((Excel.Range)_sh.Cells[row, Globals.GCurrentYearColumn + 1]);
                             Double out_val = -1;
@@ -621,12 +621,12 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                             //	shift cells
                             r = _sh.Cells[row, nextYear];
                             bool hasOutline = false;
-                            colOffset = Common.FpcCellOutline(App, row, nextYear, ref hasOutline, _sh, true);
+                            outlineColor = Common.FpcCellOutline(App, row, nextYear, ref hasOutline, _sh, true);
                             if (hasOutline)
                             {
-                                if (!(bool)r.HasFormula || (Convert.ToInt32(r.Interior.ColorIndex) == -4142) || (Convert.ToInt32(r.Interior.Color) == Globals.GMultiCurrentColor))
+                                if (!(bool)r.HasFormula || (Convert.ToInt32(r.Interior.ColorIndex) == (int)Excel.XlColorIndex.xlColorIndexNone) || (Convert.ToInt32(r.Interior.Color) == Globals.GMultiCurrentColor))
                                 {
-                                    r_cell = _sh.Cells[row, copyYearsWidth];
+                                    r_cell = _sh.Cells[row, savedValuesColumn];
                                     r_other = _sh.Cells[row, nextYear];
                                     if (Convert.ToInt32(r_other.Interior.Color) == Globals.GMultiCurrentColor)
                                     {
@@ -649,7 +649,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                             
                             for (int column = Globals.GFirstFutureColumn + 1; column <= Globals.GLastFutureColumn + 1; column++)
                             {
-                                if ( ((Excel.Range)_sh.Cells[row, column]).Interior.ColorIndex != -4142)
+                                if ( ((Excel.Range)_sh.Cells[row, column]).Interior.ColorIndex != (int)Excel.XlColorIndex.xlColorIndexNone)
                                 {
                                     hasMultiColumnFormulae = false;
                                     break;
@@ -683,7 +683,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                    
                     if (curYearOpt != 2 || currentYear != historyYear || (!planningOrDebtProcessed && isDebtOrPlanningSheet ))
                     {
-                        ((Excel.Range)_sh.Columns[copyYearsWidth]).Delete( System.Reflection.Missing.Value );
+                        ((Excel.Range)_sh.Columns[savedValuesColumn]).Delete( System.Reflection.Missing.Value );
                     }
                     ((Excel.Range)_sh.Columns[Globals.GCurrentYearColumn + 1]).Select();
 
@@ -716,7 +716,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 //  copy formulas from new flags rows to future column
                 if (Common.FpcIsSheetFlagged(_sh, "N") && spinnerOpt == 1)
                 {
-                    numCols = _sh.UsedRange.Rows.Count;
+                    numRows = _sh.UsedRange.Rows.Count;
 
                     bool passwordRestore = Common.FpcUnprotectSheet(_sh, false);
 
@@ -724,10 +724,10 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
 
                     ProgressBar.MsgText = "shifting spinner settings on " +  _sh.Name;
                     ProgressBar.Min = 1;
-                    ProgressBar.Max = numCols;
+                    ProgressBar.Max = numRows;
 
-                    string FigFlag;
-                    for (row = 2; row <= numCols; row++)
+                    string rowFlag;
+                    for (row = 2; row <= numRows; row++)
                     {
                         ProgressBar.Progress = row;
                         if (ProgressBar.Cancelled)
@@ -741,8 +741,8 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                             return;
                         }
 
-                        FigFlag = Convert.ToString((object)((Excel.Range)_sh.Cells[row, Globals.GFlagsColumn]).Value);
-                        if (FigFlag.IndexOf("s", StringComparison.OrdinalIgnoreCase) >= 0)
+                        rowFlag = Convert.ToString((object)((Excel.Range)_sh.Cells[row, Globals.GFlagsColumn]).Value);
+                        if (rowFlag.IndexOf("s", StringComparison.OrdinalIgnoreCase) >= 0)
                         {
                             int startRow = row - 1;
                             int endRow = row + Globals.GNumBaseCases - 1;
@@ -915,10 +915,10 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                     // Don't add on formulas on the top or bottom of the sheet.
                     for (int row = 2; row < lastRow; row++)
                     {
-                        bool ignoreCell = false;
-                        int colTita = Common.FpcCellOutline(App, row, newLastColumn, ref ignoreCell, null, false);
+                        bool hasOutline = false;
+                        int outlineColor = Common.FpcCellOutline(App, row, newLastColumn, ref hasOutline, null, false);
 
-                        if (!ignoreCell)
+                        if (!hasOutline)
                         {
                             if ((bool)((Excel.Range)currentSheet.Cells[row, newLastColumn]).HasArray)
                                 ((Excel.Range)currentSheet.Cells[row, newLastColumn]).FormulaArray = ((Excel.Range)currentSheet.Cells[row, newLastColumn - 1]).FormulaR1C1;

@@ -83,8 +83,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core.Forms {
 		private void optCurYear_CheckedChanged(System.Object eventSender, System.EventArgs eventArgs) {
 			if (((RadioButton)eventSender).Checked) {
 				try {
-					var n = Convert.ToInt32(((RadioButton)eventSender).Name.Substring(((RadioButton)eventSender).Name.Length - 1));
-					CYoption = n;
+					CYoption = Convert.ToInt32(((RadioButton)eventSender).Name.Substring(((RadioButton)eventSender).Name.Length - 1));
 				} catch {
 					CYoption = 1;
 				}
@@ -94,8 +93,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core.Forms {
 		private void optSpinner_CheckedChanged(System.Object eventSender, System.EventArgs eventArgs) {
 			if (((RadioButton)eventSender).Checked) {
 				try {
-					var n = Convert.ToInt32(((RadioButton)eventSender).Name.Substring(((RadioButton)eventSender).Name.Length - 1));
-					SPoption = n;
+					SPoption = Convert.ToInt32(((RadioButton)eventSender).Name.Substring(((RadioButton)eventSender).Name.Length - 1));
 				} catch {
 					SPoption = 1;
 				}
