@@ -320,13 +320,13 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
             int undefKeyIndex = 0;
 
             int undefKeyCount = 0;
-            int index1, index2, validMax, arraySize;
+            int index1, index2, sumifIndex, arraySize;
             bool keyIsAdded, keyIsAvailable, ignoreDuplicates;
             bool sortedByKey = false;
-            bool noKeys = false;
+            bool keysListed = false;
             string planningName = "Planning";
-            bool filmDuplicates = false;
-            bool filmRequired = false;
+            bool hasDuplicateKeys = false;
+            bool hasRequiredKeys = false;
 
             if (!Common.FpcColumnMap(App)) return;
 
@@ -384,8 +384,8 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
 
                         keysFormula = Convert.ToString((object)((Excel.Range)sheet.Cells[index2, Globals.GLastFutureColumn]).Formula);
                         index1 = keysFormula.IndexOf("PlanningKey", 0, StringComparison.OrdinalIgnoreCase);
-                        validMax = keysFormula.IndexOf("SUMIF", 0, StringComparison.OrdinalIgnoreCase);
-                        if (index1 >= 0 && validMax >= 0) keyIsAvailable = true;
+                        sumifIndex = keysFormula.IndexOf("SUMIF", 0, StringComparison.OrdinalIgnoreCase);
+                        if (index1 >= 0 && sumifIndex >= 0) keyIsAvailable = true;
                         if (keyIsAvailable && !keyIsAdded) {
                             //build undefined keys message
                             keysContextUndefined.Add("missing key " + sheet.Name + " " + Convert.ToString(index2));
@@ -408,7 +408,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
                                     keysAvailableCol[index1] = keysAvailableCol[index1] + "; " + Convert.ToString(index2);
                                     keysAvailableTally[index1] += 1;
 
-                                    filmDuplicates = true;
+                                    hasDuplicateKeys = true;
 
                                     break;
                                 }
@@ -453,7 +453,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
                             try {
                                 keysRequired.Add(keysTemp);
                                 keysRequiredRow.Add(Convert.ToString(index2));
-                                filmRequired = true;
+                                hasRequiredKeys = true;
                                 undefKeyIndex++;
                             }
                             catch (Exception) {
@@ -471,9 +471,9 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
 
             //create List items
             pRefSheet = new RefSheet(App);
-            noKeys = false;
+            keysListed = false;
             if (pRefSheet.KeysListIsDefined() && keysAvailable.Count > 0) {
-                noKeys = true;
+                keysListed = true;
                 pRefSheet.KeysListClear();
 
                 keysSorted = new string[keysAvailable.Count, 1];
@@ -506,71 +506,71 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
                 pRefSheet.KeysListResetSortButtons();
             }
 
-            if (noKeys) pRefSheet.DiscrListClear();
+            if (keysListed) pRefSheet.DiscrListClear();
             //build discrepency list
-            string[,] strings2;
-            if (undefKeyCount > 0 || filmDuplicates || filmRequired) {
+            string[,] discrLines;
+            if (undefKeyCount > 0 || hasDuplicateKeys || hasRequiredKeys) {
                 arraySize = 5 + undefKeyCount;
-                string strings1 = "Planning Key Discrepancies: \r\n";
+                string discrText = "Planning Key Discrepancies: \r\n";
                 for (index1 = 0; index1 < undefKeyCount; index1++) {
-                    if (keysContextUndefined[index1] != null) strings1 = strings1 + "\r\n" + keysContextUndefined[index1];
+                    if (keysContextUndefined[index1] != null) discrText = discrText + "\r\n" + keysContextUndefined[index1];
                 }
 
-                if (filmDuplicates) {
-                    strings1 = strings1 + "\r\n\r\nDuplicate keys: \r\n";
+                if (hasDuplicateKeys) {
+                    discrText = discrText + "\r\n\r\nDuplicate keys: \r\n";
                     arraySize = arraySize + 4 + keysAvailable.Count;
                 }
 
                 for (index1 = 0; index1 < keysAvailable.Count; index1++) {
                     if (keysAvailableTally[index1] > 1) {
-                        strings1 = strings1 + "\r\n" + keysAvailableSheet[index1];
+                        discrText = discrText + "\r\n" + keysAvailableSheet[index1];
                     }
                 }
 
-                if (filmRequired) {
-                    strings1 = strings1 + "\r\n\r\nKeys used on " + planningName + " Sheet but not in model: \r\n";
+                if (hasRequiredKeys) {
+                    discrText = discrText + "\r\n\r\nKeys used on " + planningName + " Sheet but not in model: \r\n";
                     arraySize = arraySize + 4 + undefKeyIndex;
                 }
                 for (index1 = 0; index1 < undefKeyIndex; index1++) {
-                    if (keysRequired[index1] != null) strings1 = strings1 + "\r\n" + keysRequired[index1] + " used on row " + keysRequiredRow[index1];
+                    if (keysRequired[index1] != null) discrText = discrText + "\r\n" + keysRequired[index1] + " used on row " + keysRequiredRow[index1];
                 }
 
                 //Prepackage message for messagebox as well as config list
-                string totalMsg = strings1;
+                string totalMsg = discrText;
 
-                if (noKeys && pRefSheet.ConfigsListIsDefined()) {
+                if (keysListed && pRefSheet.ConfigsListIsDefined()) {
                     //Send message to Reference Sheet "the Real Reference Sheet"
-                    strings2 = new string[arraySize, 1];
+                    discrLines = new string[arraySize, 1];
                     int j = 0;
-                    while (strings1.Length > 0) {
-                        index1 = strings1.IndexOf("\r\n", StringComparison.OrdinalIgnoreCase);
+                    while (discrText.Length > 0) {
+                        index1 = discrText.IndexOf("\r\n", StringComparison.OrdinalIgnoreCase);
                         if (index1 == 0) {
-                            strings2[j, 0] = "' ";
-                            //remove characters in strings1 up to \r\n and keep remaining string length
+                            discrLines[j, 0] = "' ";
+                            //remove characters in discrText up to \r\n and keep remaining string length
                             try {
-                                strings1 = strings1.Substring(2);
+                                discrText = discrText.Substring(2);
                             } catch {
-                                strings1 = "";
+                                discrText = "";
                             }
 
                         }
                         else if (index1 >= 1) {
-                            strings2[j, 0] = "' " + strings1.Substring(0, strings1.Length - strings1.Substring(index1).Length);
+                            discrLines[j, 0] = "' " + discrText.Substring(0, discrText.Length - discrText.Substring(index1).Length);
                             
-                            //remove characters in strings1 up to \r\n and keep remaining string length
-                            strings1 = strings1.Substring(index1 + 2);
+                            //remove characters in discrText up to \r\n and keep remaining string length
+                            discrText = discrText.Substring(index1 + 2);
                         }
                         else {
-                            strings2[j, 0] = "' " + strings1;
+                            discrLines[j, 0] = "' " + discrText;
 
                             //exit do
-                            strings1 = "";
+                            discrText = "";
                         }
                         j = j + 1;
                     }
 
                     //send discrepancy messages to reference sheet
-                    pRefSheet.DiscrListLoadCol(ref strings2, j);
+                    pRefSheet.DiscrListLoadCol(ref discrLines, j);
                     pRefSheet.DiscrListDeselect();
                 }
 

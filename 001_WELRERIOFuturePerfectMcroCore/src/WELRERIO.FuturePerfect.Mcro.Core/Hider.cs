@@ -95,7 +95,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             bool sUpdating, sts, saved = false;
             String aName = aSheet.Name;
             Object fNameObj = null;
-            int s = 0;
+            int fileFormat = 0;
 
             sUpdating = App.ScreenUpdating;
             App.ScreenUpdating = false;
@@ -129,7 +129,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                         }
                         fName = fName.Substring(0, fName.Length - 1);
                     }
-                    fNameObj = App.GetSaveAsFilename(Convert.ToString(fName), sFilter, Missing.Value, "WELRERIO Future Perfect SaveAs", Missing.Value);
+                    fNameObj = App.GetSaveAsFilename(fName, sFilter, Missing.Value, "WELRERIO Future Perfect SaveAs", Missing.Value);
                     try
                     {
                         sts = (bool)fNameObj;
@@ -144,7 +144,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 {
                     fNameObj = fName;
                 }
-                s = 0;
+                fileFormat = 0;
 
                 var filename = Convert.ToString(fNameObj);
                 if (filename.Length > 0)
@@ -152,13 +152,13 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                     try
                     {
                         if (filename.Substring(filename.Length - 4) == "xlsm")
-                            s = (int)XlFileFormat.xlOpenXMLWorkbookMacroEnabled;
+                            fileFormat = (int)XlFileFormat.xlOpenXMLWorkbookMacroEnabled;
                         if (filename.Substring(filename.Length - 3) == "xls")
                         {
                             if (Convert.ToDouble(App.Version) > 11)
-                                s = (int)XlFileFormat.xlExcel8;
+                                fileFormat = (int)XlFileFormat.xlExcel8;
                             else
-                                s = (int)XlFileFormat.xlWorkbookNormal;
+                                fileFormat = (int)XlFileFormat.xlWorkbookNormal;
                         }
                     }
                     catch (Exception)
@@ -208,7 +208,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 f.ShowForm();
                 if (saveAs && !string.IsNullOrEmpty(Convert.ToString(fNameObj)))
                 {
-                    App.ActiveWorkbook.SaveAs(fNameObj, s == 0 ? Missing.Value : (object)s, AddToMru: true);  // other extensions: Excel's own choice
+                    App.ActiveWorkbook.SaveAs(fNameObj, fileFormat == 0 ? Missing.Value : (object)fileFormat, AddToMru: true);  // other extensions: Excel's own choice
                 }
                 else
                 {
@@ -217,12 +217,12 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 saved = true;
                 f.Hide();
             }
-            catch (Exception disk)
+            catch (Exception ex)
             {
-                if (disk.Message.Contains("disk is full"))
+                if (ex.Message.Contains("disk is full"))
                     MessageBox.Show("The save could not be completed because the chosen save location is full.", "WELRERIO - Future Perfect", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 else
-                    MessageBox.Show("The save could not be completed: " + disk.Message, "WELRERIO - Future Perfect", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    MessageBox.Show("The save could not be completed: " + ex.Message, "WELRERIO - Future Perfect", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 if (f != null)
                     f.Hide();
             }

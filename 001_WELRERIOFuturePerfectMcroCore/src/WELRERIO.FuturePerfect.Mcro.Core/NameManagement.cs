@@ -42,7 +42,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             int oldStart = 0, oldEnd = 0;
             int nameStartCol, nameEndCol, nameDefCol;
             object cellFlag;
-            string newName, prefNm, rngName, frзsLoc, msg, gfl;
+            string newName, prefNm, rngName, refersTo, msg, gfl;
             bool flg3, flg4, isBlank, good, invalidNameDetected, globalDeleted;
             bool colIWarning = false;
             bool globalWarning = false;
@@ -190,14 +190,14 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                                 if (frm1.Choice == 1)
                                 {
                                     nm.Name.Delete();
-                                    ColIAddEntry((Excel.Range)nm.Worksheet.Cells[r,nameDefCol], "", 0);
+                                    ColIAddEntry((Excel.Range)nm.Worksheet.Cells[r,nameDefCol], "", BLACK_NDX);
                                     isBlank = true;
                                     globalDeleted = true;
                                 }
                                 else if (frm1.Choice == 2)
                                 {
                                     newName = frm1.txtNewName.Text;
-                                    ColIAddEntry((Excel.Range)ws.Cells[h,nameDefCol], newName, 0);
+                                    ColIAddEntry((Excel.Range)ws.Cells[h,nameDefCol], newName, BLACK_NDX);
                                 }
                             }
                         }
@@ -252,7 +252,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                         {
                             flg3 = true;
                             App.Range[ws.Cells[h, oldStart], ws.Cells[h, oldEnd]].Name.Delete();
-                            ColIAddEntry((Excel.Range)ws.Cells[h,nameDefCol], "", 0);
+                            ColIAddEntry((Excel.Range)ws.Cells[h,nameDefCol], "", BLACK_NDX);
                             globalDeleted = true;
                         }
                         else if (flg4)
@@ -284,12 +284,12 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                             {
                                 case 1:			// delete existing and put new name in defition column.
                                     App.Range[ws.Cells[h, oldStart], ws.Cells[h, oldEnd]].Name.Delete();
-                                    ColIAddEntry((Excel.Range)ws.Cells[h,nameDefCol], "", 0);
+                                    ColIAddEntry((Excel.Range)ws.Cells[h,nameDefCol], "", BLACK_NDX);
                                     globalDeleted = true;
                                     break;
                                 case 2:			// fix name in defition column (ie revert to old name)
                                     isBlank = false;
-                                    ColIAddEntry((Excel.Range)ws.Cells[h,nameDefCol], _oldName, 0);
+                                    ColIAddEntry((Excel.Range)ws.Cells[h,nameDefCol], _oldName, BLACK_NDX);
                                     remOption = 2;
                                     break;
                                 case 3:			// continue and write new name
@@ -308,18 +308,18 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                         else
                             prefNm = ws.Name;
 
-                        frзsLoc = "=" + prefNm + "!R" + h + "C" + nameStartCol + ":R" + h + "C" + nameEndCol;
+                        refersTo = "=" + prefNm + "!R" + h + "C" + nameStartCol + ":R" + h + "C" + nameEndCol;
 
-                        cellFlag = 0;
+                        cellFlag = BLACK_NDX;
                         try
                         {
                             App.ActiveWorkbook.Names.Add(newName, Type.Missing, Type.Missing, Type.Missing, Type.Missing,
-                                Type.Missing, Type.Missing, Type.Missing, Type.Missing, frзsLoc,
+                                Type.Missing, Type.Missing, Type.Missing, Type.Missing, refersTo,
                                 Type.Missing);
                         }
                         catch
                         {
-                            cellFlag = 9;
+                            cellFlag = RED_NDX;
                             invalidNameDetected = true;
                         }
 
@@ -404,15 +404,15 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
 
                             if (flg3)
                             {
-                                frзsLoc =  "=" + (ws.Name.Contains(" ") ? "'" + ws.Name + "'" : ws.Name) + "!R" + h + "C" + ni + ":R" + h + "C" + ne;
+                                refersTo =  "=" + (ws.Name.Contains(" ") ? "'" + ws.Name + "'" : ws.Name) + "!R" + h + "C" + ni + ":R" + h + "C" + ne;
                                 try
                                 {
                                     App.ActiveWorkbook.Names.Add(prefNm, Type.Missing, Type.Missing, Type.Missing, Type.Missing,
-                                        Type.Missing, Type.Missing, Type.Missing, Type.Missing, frзsLoc, Type.Missing);
+                                        Type.Missing, Type.Missing, Type.Missing, Type.Missing, refersTo, Type.Missing);
                                 }
                                 catch
                                 {
-                                    cellFlag = 9;
+                                    cellFlag = RED_NDX;
                                     invalidNameDetected = true;
                                 }
                             }
@@ -573,7 +573,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             int i;
             int ni, ns, ne, ng;
             string nm;
-            string NSeriesFormula, NSeriesRange, Range, ifloc, sname, isrname, isname, frzStr = "";
+            string NSeriesFormula, NSeriesRange, Range, ifloc, sname, isrname, isname, plotOrder = "";
 
             Excel.Range r = null;
             Excel.Series ser;
@@ -608,7 +608,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             }
             while (ch != ",")
             {
-                frzStr = ch + frzStr;
+                plotOrder = ch + plotOrder;
                 NLabelRange = NLabelRange.Substring(0, NLabelRange.Length - 1);
                 ch = NLabelRange.Substring(NLabelRange.Length - 1, 1);
             }
@@ -694,7 +694,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                    + ":$" + Common.FpcColumnString(Globals.GNameChartEndColumn) + "$" + isrname;
 
             // put formula in series
-            NSeriesFormula = "=SERIES(" + NLabelRange + "," + NSeriesRange + "," + Range + "," + frzStr;
+            NSeriesFormula = "=SERIES(" + NLabelRange + "," + NSeriesRange + "," + Range + "," + plotOrder;
             try
             {
                 done = false;
