@@ -132,16 +132,16 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                                 {
                                     if (!inQuotes && s == "!" && (sName.Length > 0) && (!sName.Equals("#REF", StringComparison.OrdinalIgnoreCase)))
                                     {
-                                        bool newSheetNew = false;
+                                        bool alreadyListed = false;
                                         for (int j = 0; j < numExtraSheetNames; j++)
                                         {
                                             if (sName.Equals(extraSheetNames[j], StringComparison.OrdinalIgnoreCase))
                                             {
-                                                newSheetNew = true;
+                                                alreadyListed = true;
                                                 break;
                                             }
                                         }
-                                        if (!newSheetNew)
+                                        if (!alreadyListed)
                                         {
                                             if (numExtraSheetNames == extraSheetNames.Length) Array.Resize(ref extraSheetNames, numExtraSheetNames * 2);
                                             extraSheetNames[numExtraSheetNames] = sName;
@@ -261,7 +261,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 _form.TargetWorkbookName = targetList[0];
 
             int src_cnt = 0;
-            foreach (Worksheet ws in ((Workbook)App.ActiveWorkbook).Worksheets)
+            foreach (Worksheet ws in App.ActiveWorkbook.Worksheets)
             {
                 Array.Resize<string>(ref targetList, src_cnt + 1);
                 Array.Resize<Worksheet>(ref _sourceWorksheets, src_cnt + 1);

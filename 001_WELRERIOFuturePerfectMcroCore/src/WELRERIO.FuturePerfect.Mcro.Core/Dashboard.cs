@@ -100,7 +100,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
         {
             int i = 0;
             int j;
-            int colCount = 0;
+            int nearestColumn = 0;
             int chartLeft = 0;
             int chartTop = 0;
             int chartWidth = 0;
@@ -197,19 +197,19 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                         chartTitle = "";
 
                     chartTitle = chartTitle.Trim();
-                    int lIndex = 9999;
+                    int minDistance = 9999;
                     if (!string.IsNullOrEmpty(chartTitle) && chartWidth > 0)
                     {
                         for (i = 2; i < ColumnLefts.GetUpperBound(0)+1; i++)
                         {
-                            int dRange = Math.Abs(chartLeft - ColumnLefts[i - 2]);
-                            if (dRange <= lIndex)
+                            int distance = Math.Abs(chartLeft - ColumnLefts[i - 2]);
+                            if (distance <= minDistance)
                             {
-                                lIndex = dRange;
-                                colCount = i;
+                                minDistance = distance;
+                                nearestColumn = i;
                             }
                         }
-                        i = colCount;
+                        i = nearestColumn;
                         if (i <= ColumnLefts.GetUpperBound(0))
                         {
                             // Resize if need be
@@ -269,7 +269,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 App.ScreenUpdating = true;
                 return;
             }
-            rs.ChartsListKeysListLoadColsCol(ref  lstColumn, count);
+            rs.ChartsListLoadColsCol(ref  lstColumn, count);
             rs.ChartsListLoadPosCol(ref lstPosition, count);
             rs.ChartsListLoadTitlesCol(ref lstTitles, count);
             rs.ChartsListSort();
@@ -460,7 +460,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 if (firstIndex < 0)
                     firstIndex = workStr.Length;
 
-                string by2 = firstIndex-1 >= 0 ? workStr.Substring(firstIndex - 1, 1) : "0";
+                string digit = firstIndex-1 >= 0 ? workStr.Substring(firstIndex - 1, 1) : "0";
                 try
                 {
                     workStr = workStr.Substring(firstIndex+1);
@@ -469,7 +469,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 {
                     workStr = "";
                 }
-                int.TryParse(by2, out firstIndex);
+                int.TryParse(digit, out firstIndex);
 
                 if (firstIndex > 0 && firstIndex <= ub)
                     config[firstIndex] = false;
@@ -559,7 +559,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
         }
         /// <summary>Gets the number of columns in the dashboard worksheet.</summary>
         /// <value>The dashboard column count.</value>
-        internal int GetDashboardColumnCount
+        internal int DashboardColumnCount
         {
             get { return dashColumnCount; }
         }

@@ -28,8 +28,8 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             // showing the same sheet, and aligns them vertically.
             //  
 
-            bool win1 = false;
-            Excel.Window lNewWindow = null, win2 = null;
+            bool isFirstWindow = false;
+            Excel.Window lNewWindow = null, firstWindow = null;
             Excel.Worksheet lActiveSheet = (Excel.Worksheet)App.ActiveSheet, permSheet = null;
             Excel.Worksheet tSheet = null;
             bool multipleWindows = false;
@@ -47,9 +47,9 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 foreach (Excel.Window win in App.ActiveWorkbook.Windows.Cast<Excel.Window>().ToList())
                 {
                     win.WindowState = Excel.XlWindowState.xlNormal;
-                    win1 = win.WindowNumber == 1;
-                    if ((win2 is null) == true && win1 == true)
-                        win2 = win;
+                    isFirstWindow = win.WindowNumber == 1;
+                    if ((firstWindow is null) == true && isFirstWindow == true)
+                        firstWindow = win;
                     else
                     {
                         permSheet = win.ActiveSheet as Excel.Worksheet; // second window may not be synced with first
@@ -57,13 +57,13 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                     }
                 }
                 // We have our A and B Windows back again
-                if (win2 != null)
+                if (firstWindow != null)
                 {
 
                     if (permSheet != null)
                         ((Excel.Worksheet)App.ActiveWorkbook.Worksheets[permSheet.Name]).Select();
 
-                    win2.WindowState = Excel.XlWindowState.xlMaximized;
+                    firstWindow.WindowState = Excel.XlWindowState.xlMaximized;
                 }
             }
             else
@@ -125,12 +125,12 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             //
 
             Excel.Worksheet lActiveSheet = null;
-            Excel.Window lNewWindow = null, win2 = null;
+            Excel.Window lNewWindow = null, firstWindow = null;
             double h, w;
             Excel.Worksheet tSheet = null;
             Excel.Worksheet permSheet = null;
             bool multipleWindows = false;
-            bool win1 = false;
+            bool isFirstWindow = false;
 
             if (App.ActiveWorkbook.Windows.Count > 1)
                 multipleWindows = true;
@@ -148,9 +148,9 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                     // Before we close one down, we must ensure it neither of them is maximised
 
                     win.WindowState = Excel.XlWindowState.xlNormal;
-                    win1 = win.WindowNumber == 1;
-                    if ((win2 is null) == true && win1 == true)
-                        win2 = win;
+                    isFirstWindow = win.WindowNumber == 1;
+                    if ((firstWindow is null) == true && isFirstWindow == true)
+                        firstWindow = win;
                     else
                     {
                         permSheet = win.ActiveSheet as Excel.Worksheet; // second window may not be sycned with first
@@ -160,12 +160,12 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
 
                 // We have our A and B Windows back again
                 // We reset both to be maximised
-                if (win2 != null)
+                if (firstWindow != null)
                 {
                     if (permSheet != null)
                         ((Excel.Worksheet)App.ActiveWorkbook.Worksheets[permSheet.Name]).Select();
 
-                    win2.WindowState = Excel.XlWindowState.xlMaximized;
+                    firstWindow.WindowState = Excel.XlWindowState.xlMaximized;
                 }
             }
             else

@@ -61,8 +61,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
 
             if (insertAt > 0)
             {
-                const bool TemporaryTrue = true;
-                p = mainMenu.Controls.Add(MsoControlType.msoControlPopup, Type.Missing, Type.Missing, insertAt, TemporaryTrue);
+                p = mainMenu.Controls.Add(MsoControlType.msoControlPopup, Type.Missing, Type.Missing, insertAt, true);
             }
             else
                 p = mainMenu.Controls.Add(MsoControlType.msoControlPopup, Type.Missing, Type.Missing, Type.Missing, true);
@@ -304,7 +303,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                             name = rd.ChartsTitle;
                             tag = ps + "_" + dc;
                             if (lastdc != dc &&  lastdc != 0)
-                                xml += AddXMLChartDivider(System.Convert.ToInt32(dc), ps);
+                                xml += AddXMLChartDivider(dc, ps);
                             xml += AddXMLChartEntry(name, tag, ps, id);
                             id++;
                         }
@@ -437,7 +436,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
 
         internal void SelectConfig(int cparam= 0)
         {
-            Worksheet c, d;
+            Worksheet dashSheet, activeSheet;
             Dashboard rDash;
             RefSheet rSheet;
             int pSel;
@@ -456,40 +455,40 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 p = -cparam;
                 lgChange = true;
             }
-            d = (Worksheet)App.ActiveSheet;
-            c = Common.FpcFindSheet(App, "D");
-            if (ReferenceEquals(c, null)) return;   
+            activeSheet = (Worksheet)App.ActiveSheet;
+            dashSheet = Common.FpcFindSheet(App, "D");
+            if (ReferenceEquals(dashSheet, null)) return;   
             if (lgChange) App.ScreenUpdating = false;
             rSheet = new RefSheet(App);
             pSel = rSheet.ChartsListLastChartColumn;
             rSheet.SetConfigurationStatusToActive(p);
-            d.Activate();            
+            activeSheet.Activate();            
             bool[] cprop = new bool[10];
-            lUnprotect = Common.FpcUnprotectSheet(c);
+            lUnprotect = Common.FpcUnprotectSheet(dashSheet);
 
             rDash = new Dashboard(App);
-            for (i = 2; i <= rDash.GetDashboardColumnCount; i++)
+            for (i = 2; i <= rDash.DashboardColumnCount; i++)
             {
                 rDash.RetrieveColumnConfig(i, ref cprop);
                 if (p == 0)
                 {
-                    c.Columns[i].Hidden = false;
+                    dashSheet.Columns[i].Hidden = false;
                 }
                 else if (cprop[p])    //visible panel p
                 {
-                    c.Columns[i].Hidden = false;
+                    dashSheet.Columns[i].Hidden = false;
                     if (i<=pSel) 
                         maxDCol = i;
                 }
                 else
                 {
-                    c.Columns[i].Hidden = true;
+                    dashSheet.Columns[i].Hidden = true;
                 }
             }
 
-            Common.FpcProtectSheet(c, pro: lUnprotect);
+            Common.FpcProtectSheet(dashSheet, pro: lUnprotect);
             DashMenuSyncColumns();
-            if (d.Name == c.Name)
+            if (activeSheet.Name == dashSheet.Name)
             {
                 if (maxDCol > 0)
                 {
@@ -504,8 +503,8 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             }
             if (lgChange)
             {
-                c.Activate();
-                c.Cells[2, 2].Activate();
+                dashSheet.Activate();
+                dashSheet.Cells[2, 2].Activate();
             }
             App.ScreenUpdating = ScrUpdate;
         }

@@ -155,7 +155,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
             else
                 str = "";
             _shRef.Cells[Globals.GRefSheetDLLVRow + 2, Globals.GRefSheetDLLVCol].Value = str;
-            str = "Copyright " + 2003 + " - " + System.DateTime.Now.Year + " Sample Advisory Group, Inc.";
+            str = "Copyright " + Globals.GCopyrightStartYear + " - " + System.DateTime.Now.Year + " Sample Advisory Group, Inc.";
             _shRef.Cells[Globals.GRefSheetDLLVRow + 3, Globals.GRefSheetDLLVCol].Value = str;
         }
         /*+********************************************************************
@@ -518,7 +518,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
         /*'----------------------------------------------------------------------
         ' doesn't clear first; if you want a clear out, here is probably not where to do it
         '*---------------------------------*/
-        internal void ChartsListKeysListLoadColsCol(ref string[,] loadData, int count) {
+        internal void ChartsListLoadColsCol(ref string[,] loadData, int count) {
             if (!ChartsListIsDefined()) return;
 
             _shRef.Range[_shRef.Cells[_refSheetListsRow, _refSheetChartsCol],
@@ -669,7 +669,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
         /*'*---------------------------------*/
         internal object ConsCount {
             get {
-                object retVal = (object)0;
+                object retVal = 0;
                 string s;
                 int j;
 
@@ -711,10 +711,10 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
                     string sA = Convert.ToString((object)_shRef.Cells[i, _refSheetConfigsCol].Value).Trim();
                     int a = (sA.Length > 0 ? Convert.ToInt32(sA) : 0);
 
-                    string s = Convert.ToString((object)_shRef.Cells[i, _refSheetConfigsCol + 1].Value).Trim();
+                    string s = Convert.ToString((object)_shRef.Cells[i, _refSheetConfigsCol + Globals.GDashConfigNameDistanceFromRefSheetConfigsColumn].Value).Trim();
 
                     int iB = 0;
-                    int.TryParse(Convert.ToString((object)_shRef.Cells[i, _refSheetConfigsCol + 2].Value).Trim(), out iB);
+                    int.TryParse(Convert.ToString((object)_shRef.Cells[i, _refSheetConfigsCol + Globals.GDashDividingInputColumnDistanceFromRefSheetConfigsColumn].Value).Trim(), out iB);
                     int configDividerInputColumn = (setSpinnerDividingInputColumn ? RetrieveColumnOfFirstChartWithSpinners() : iB);
 
                     if (s.Length < 1 || a < 1) {
@@ -767,10 +767,10 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
 
                 _shRef.Range[_shRef.Cells[_refSheetListsRow, _refSheetConfigsCol],
                     _shRef.Cells[_refSheetListsRow + cnt - 1, _refSheetConfigsCol]].Value = col1;
-                _shRef.Range[_shRef.Cells[_refSheetListsRow, _refSheetConfigsCol + 1],
-                    _shRef.Cells[_refSheetListsRow + cnt - 1, _refSheetConfigsCol + 1]].Value = col2;
-                _shRef.Range[_shRef.Cells[_refSheetListsRow, _refSheetConfigsCol + 2],
-                    _shRef.Cells[_refSheetListsRow + cnt - 1, _refSheetConfigsCol + 2]].Value = col3;
+                _shRef.Range[_shRef.Cells[_refSheetListsRow, _refSheetConfigsCol + Globals.GDashConfigNameDistanceFromRefSheetConfigsColumn],
+                    _shRef.Cells[_refSheetListsRow + cnt - 1, _refSheetConfigsCol + Globals.GDashConfigNameDistanceFromRefSheetConfigsColumn]].Value = col2;
+                _shRef.Range[_shRef.Cells[_refSheetListsRow, _refSheetConfigsCol + Globals.GDashDividingInputColumnDistanceFromRefSheetConfigsColumn],
+                    _shRef.Cells[_refSheetListsRow + cnt - 1, _refSheetConfigsCol + Globals.GDashDividingInputColumnDistanceFromRefSheetConfigsColumn]].Value = col3;
             }
             return;
         }
@@ -785,7 +785,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
                     int.TryParse(sA, out config);
 
                     if (config == dashboardConfiguration) {
-                        string sB = Convert.ToString((object)_shRef.Cells[_refSheetListsRow + i, _refSheetConfigsCol + 2].Value).Trim();
+                        string sB = Convert.ToString((object)_shRef.Cells[_refSheetListsRow + i, _refSheetConfigsCol + Globals.GDashDividingInputColumnDistanceFromRefSheetConfigsColumn].Value).Trim();
                         config = 0;
                         int.TryParse(sB, out config);
                         return config;
@@ -798,7 +798,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
         internal int GetActiveConfiguration() {
             for (int i = 0; i <= 9; i++) {
                 int row = _refSheetListsRow + i;
-                int col = _refSheetConfigsCol + 3;
+                int col = _refSheetConfigsCol + Globals.GDashConfigStatusDistanceFromRefSheetConfigsColumn;
 
                 string sA = Convert.ToString((object)_shRef.Cells[row, col].Value).Trim();
                 if (sA.Equals(DashboardActiveStatus, StringComparison.OrdinalIgnoreCase)) {
@@ -831,7 +831,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
                     else
                         status[arrayIndex, 0] = DashboardInactiveStatus;
                 }
-                int col = _refSheetConfigsCol + 3; // "Active?"
+                int col = _refSheetConfigsCol + Globals.GDashConfigStatusDistanceFromRefSheetConfigsColumn; // "Active?"
                 int lastRow = _refSheetListsRow + 9;
                 _shRef.Range[_shRef.Cells[_refSheetListsRow, col], _shRef.Cells[lastRow, col]].Value = status;
 
@@ -844,7 +844,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
                 int row = _refSheetListsRow + i;
                 int config = Convert.ToInt32(_shRef.Cells[row, _refSheetConfigsCol].Value);
 
-                int col = _refSheetConfigsCol + 3; // "Active?"
+                int col = _refSheetConfigsCol + Globals.GDashConfigStatusDistanceFromRefSheetConfigsColumn; // "Active?"
                 if (config == activeConfiguration)
                     _shRef.Cells[row, col].Value = DashboardActiveStatus;
                 else if (Convert.ToString((object)_shRef.Cells[row, col].Value).Equals(DashboardActiveStatus, StringComparison.OrdinalIgnoreCase)) {
@@ -871,7 +871,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
             int i = 0;
             int defaultRow = 9;
             if (_refSheetConfigsCol > 0 && _refSheetListsRow > 0) {
-                int.TryParse(Convert.ToString((object)_shRef.Cells[(_refSheetListsRow + defaultRow), (_refSheetConfigsCol + 2)].Value).Trim(), out i);
+                int.TryParse(Convert.ToString((object)_shRef.Cells[(_refSheetListsRow + defaultRow), (_refSheetConfigsCol + Globals.GDashDividingInputColumnDistanceFromRefSheetConfigsColumn)].Value).Trim(), out i);
                 return i;
             }
             return 0;
@@ -902,7 +902,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
         internal void ConfigsListIteratorNext() {
             if (!ConfigsListIsDefined()) return;
             _giRow++;
-            _giName = Convert.ToString((object)_shRef.Cells[_giRow, _refSheetConfigsCol + 1].Value).Trim();
+            _giName = Convert.ToString((object)_shRef.Cells[_giRow, _refSheetConfigsCol + Globals.GDashConfigNameDistanceFromRefSheetConfigsColumn].Value).Trim();
             if (_giName.Length < 1) {
                 _giMore = false;
                 _giNum = 0;
@@ -1015,7 +1015,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
             int i;
             string s = "";
             if (CaseNamesListIsDefined()) {
-                i = _refSheetListsRow + Convert.ToInt32(n - 1);
+                i = _refSheetListsRow + (n - 1);
                 s = Convert.ToString((object)_shRef.Cells[i, _refSheetCaseNamesCol].Value).Trim();
             }
             if (s.Length < 1) {
@@ -1168,10 +1168,10 @@ namespace WELRERIO.FuturePerfect.Mcro.Core {
         private int RetrieveColumnOfFirstChartWithSpinners() { // #1350
             Excel.Worksheet dashSheet = Common.FpcFindSheet(App, "D");
             int columns = dashSheet.UsedRange.Columns.Count;
-            int first = Common.FpcRetrieveFirstColumnContainingObjectOfType(App, "D", Microsoft.Office.Core.MsoShapeType.msoFormControl, (Object)Excel.XlFormControl.xlSpinner,
+            int first = Common.FpcRetrieveFirstColumnContainingObjectOfType(App, "D", Microsoft.Office.Core.MsoShapeType.msoFormControl, Excel.XlFormControl.xlSpinner,
                 new string[] { "LinkedCell", "LinkedCell" }, new string[] { "CurrentYearSwitch", "SumYears" }, new bool[] { false, false }, -1);
             if (first == -1) {
-                first = Common.FpcRetrieveFirstColumnContainingObjectOfType(App, "D", Microsoft.Office.Core.MsoShapeType.msoOLEControlObject, (Object)"Forms.SpinButton.1",
+                first = Common.FpcRetrieveFirstColumnContainingObjectOfType(App, "D", Microsoft.Office.Core.MsoShapeType.msoOLEControlObject, "Forms.SpinButton.1",
                     new string[] { "LinkedCell", "LinkedCell" }, new string[] { "CurrentYearSwitch", "SumYears" }, new bool[] { false, false }, -1);
                 first = (first == -1) ? columns : first;
             }
