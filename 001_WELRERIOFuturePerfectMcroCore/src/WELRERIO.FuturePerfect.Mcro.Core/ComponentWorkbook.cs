@@ -107,7 +107,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
         internal void BuildFormula(string searchKey, string kind, string sheetName, string fiscalYear, ref string formula, out string eMsg)
         {
             int[] rows = null;
-            Range name = null;
+            Range namedRange = null;
             ComponentWorksheet oWorkSheet = null;
             eMsg = string.Empty;
             if (IsSheet(sheetName))
@@ -131,7 +131,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 bool boolFind = true;
                 try
                 {
-                    name = wkb.Names.Item(searchKey, Type.Missing, Type.Missing).RefersToRange;
+                    namedRange = wkb.Names.Item(searchKey, Type.Missing, Type.Missing).RefersToRange;
                 }
                 catch
                 {
@@ -139,7 +139,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 }
                 if (boolFind)
                 {
-                    string ss = "'[" + wkb.Name + "]" + name.Worksheet.Name + "'!" + Common.FpcColumnString(col) + name.Row;
+                    string ss = "'[" + wkb.Name + "]" + namedRange.Worksheet.Name + "'!" + Common.FpcColumnString(col) + namedRange.Row;
                     AddToFormula(ref formula, ss);
                 }
                 else eMsg = eMsg + "No such name in workbook " + Name + "\n";

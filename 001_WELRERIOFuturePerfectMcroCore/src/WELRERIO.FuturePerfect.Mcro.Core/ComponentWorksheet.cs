@@ -81,8 +81,8 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             _labelCount = 0;
             _tagCount = 0;
 
-            string label = "";
-            bool labelFlag = false;
+            string prefix = "";
+            bool tagFound = false;
 
             for (i = lo; i <= hi; i++)
             {
@@ -94,15 +94,15 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                     return;
                 }
 
-                bool labF;
+                bool addTag;
                 bool addLabel;
                 string newLabel = System.Convert.ToString((object)((Range)(sh.Cells[i, Globals.GNameLabelColumn])).Value).Trim().ToUpper();
                 string tag = System.Convert.ToString((object)((Range)(sh.Cells[i, Globals.GConsolidationTagColumn])).Value).Trim().ToUpper();
 
                 if (tag.Length > 0)
-                    labF = true;
+                    addTag = true;
                 else
-                    labF = false;
+                    addTag = false;
 
 
                 if (newLabel.Length > 0)
@@ -111,17 +111,17 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 }
                 else
                 {
-                    label = "";
+                    prefix = "";
                     addLabel = false;
                 }
 
-                if (labelFlag == true)
+                if (tagFound == true)
                 {
                     try
                     {
                         if (tag.IndexOf("$", StringComparison.OrdinalIgnoreCase) == 0)
                         {
-                            labF = false;
+                            addTag = false;
                             try
                             {
 
@@ -129,7 +129,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                                 {
                                     if (newLabel.Length > 0)
                                     {
-                                        label = newLabel + "_";
+                                        prefix = newLabel + "_";
                                     }
                                     addLabel = false;
                                 }
@@ -144,7 +144,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
 
                                 if (tag.IndexOf("LABELDROPPREFIX", 1, "LABELDROPPREFIX".Length, StringComparison.OrdinalIgnoreCase) >= 0)
                                 {
-                                    label = "";
+                                    prefix = "";
                                 }
 
                             }
@@ -171,7 +171,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                         return; 
                     }
 
-                    if (labF == true)
+                    if (addTag == true)
                     {
                         _tagString[_tagCount] = tag;
                         _tagRow[_tagCount] = i;
@@ -180,7 +180,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
 
                     if (addLabel == true)
                     {
-                        _labelString[_labelCount] = label + newLabel;
+                        _labelString[_labelCount] = prefix + newLabel;
                         _labelRow[_labelCount] = i;
                         _labelCount = (_labelCount + 1);
                     }
@@ -188,7 +188,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 }
 
                 if (tag.Length > 0)
-                    labelFlag = true;
+                    tagFound = true;
             }
 
 

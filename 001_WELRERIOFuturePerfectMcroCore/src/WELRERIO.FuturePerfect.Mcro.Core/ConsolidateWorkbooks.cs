@@ -23,12 +23,12 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
 
         internal void Consolidate()
         {
-            Workbook[] comps = null;
+            Workbook[] chosenWorkbooks = null;
 
             if (!Common.FpcColumnMap(App))
                 return;
 
-            if (!Common.FpcSingleColumnMap(App, ref Globals.GConsolidationTagColumn, 10, "PrototypeConsolidationColumn", true))
+            if (!Common.FpcSingleColumnMap(App, ref Globals.GConsolidationTagColumn, Globals.GConsolidationTagColumnDflt, "PrototypeConsolidationColumn", true))
                 return;
 
             int i;
@@ -50,7 +50,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 return;
             }
 
-            int cmpCount = f.workbookList(ref comps);
+            int cmpCount = f.workbookList(ref chosenWorkbooks);
             f.Dispose();
             f = null;
             System.Windows.Forms.Application.DoEvents();
@@ -70,7 +70,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
 
             for (i = 0; i < cmpCount; i++)
             {
-                t[i] = comps[i].Name;
+                t[i] = chosenWorkbooks[i].Name;
             }
             r.ConsolListPut(ref t);
 
@@ -81,7 +81,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             ComponentWorkbook[] Comps = new ComponentWorkbook[cmpCount];
             for (i = 0; i < cmpCount; i++)
             {
-                Comps[i] = new ComponentWorkbook(App, comps[i], Progress);
+                Comps[i] = new ComponentWorkbook(App, chosenWorkbooks[i], Progress);
             }
 
             for (i = 0; i < cmpCount; i++)
@@ -109,7 +109,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             int firstColumn = (Globals.GNameStartColumn);
             int lastColumn = Globals.GLastFutureColumn;
 
-            string lastColumnChar = Common.FpcColumnString(firstColumn);
+            string firstColumnChar = Common.FpcColumnString(firstColumn);
 
             // Note: End date of current model, not component; same last year regardless
             Dictionary<string, int> currentMap = new Dictionary<string, int>(Common.FpcRetrieveFiscalYearToColumnMapping(wbCurr));
@@ -275,13 +275,13 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
 
                                 bool firstMessToGo = true;
 
-                                foreach (string mapI in currentMap.Keys)
+                                foreach (string fiscalYear in currentMap.Keys)
                                 {
                                     string xf = "";
                                     string mOut = "";
                                     for (i = 0; i < cmpCount; i++)
                                     {
-                                        Comps[i].BuildFormula(targ, type, table, mapI, ref xf, out string cMsg);
+                                        Comps[i].BuildFormula(targ, type, table, fiscalYear, ref xf, out string cMsg);
                                         mOut = mOut + cMsg;
                                     }
                                     xfArray.Add(xf);

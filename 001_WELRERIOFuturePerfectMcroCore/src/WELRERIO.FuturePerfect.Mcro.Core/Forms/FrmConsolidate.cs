@@ -413,7 +413,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core.Forms
                 Int32 col3 = lblNotes.Left;
                 Int32 col3Width = lblNotes.Width;
                 Int32 note3Width = frameLists.Width - lblNotes.Left;
-                Int32 workbook3Width = frameLists.Width - lblWorkbooks.Left - FrameBorderWidth;
+                Int32 workbookWidth = frameLists.Width - lblWorkbooks.Left - FrameBorderWidth;
                 Int32 yNext = (lblSelect.Top + lblSelect.Height + YSpace);
                 for (Int32 i = _workbookNames.GetLowerBound(0); i <= _workbookNames.GetUpperBound(0); i++)
                 {
@@ -456,7 +456,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core.Forms
                     _oWorkbook.Name = "lblWkb_" + index;
                     _oWorkbook.Top = yNext;
                     _oWorkbook.Left = col2;
-                    _oWorkbook.Width = workbook3Width;
+                    _oWorkbook.Width = workbookWidth;
                     _oWorkbook.Height = LineHeight;
                     _oWorkbook.BackColor = frameLists.BackColor;
                     _oWorkbook.Font = new Font(_oNotes.Font.FontFamily, 8f);
@@ -478,7 +478,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core.Forms
                     {
                         text = "a - This workbook appears not to be a Future Perfect model.";
                         _oWorkbook = new System.Windows.Forms.Label();
-                        this.Controls.Add((System.Windows.Forms.Control)_oWorkbook);
+                        this.Controls.Add(_oWorkbook);
                         _oWorkbook.Name = "lblNoteText_a";
                         _oWorkbook.Top = YNoteRow;
                         _oWorkbook.Left = col3;
@@ -495,7 +495,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core.Forms
                     {
                         text = "b - The current year setting in this model does not align with that in the consolidation model.";
                         _oWorkbook = new System.Windows.Forms.Label();
-                        this.Controls.Add((System.Windows.Forms.Control)_oWorkbook);
+                        this.Controls.Add(_oWorkbook);
                         _oWorkbook.Name = "lblNoteText_b";
                         _oWorkbook.Top = YNoteRow;
                         _oWorkbook.Left = col3;
@@ -512,7 +512,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core.Forms
                     {
                         text = "c - This model was in the prior consolidation, but is unaligned or not open.";
                         _oWorkbook = new System.Windows.Forms.Label();
-                        this.Controls.Add((System.Windows.Forms.Control)_oWorkbook);
+                        this.Controls.Add(_oWorkbook);
                         _oWorkbook.Name = "lblNoteText_c";
                         _oWorkbook.Top = YNoteRow;
                         _oWorkbook.Left = col3;
@@ -529,7 +529,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core.Forms
                     {
                         text = "d - This model is not version 7.2 or later of Future Perfect.";
                         _oWorkbook = new System.Windows.Forms.Label();
-                        this.Controls.Add((System.Windows.Forms.Control)_oWorkbook);
+                        this.Controls.Add(_oWorkbook);
                         _oWorkbook.Name = "lblNoteText_d";
                         _oWorkbook.Top = YNoteRow;
                         _oWorkbook.Left = col3;
@@ -546,7 +546,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core.Forms
                     {
                         text = "e - The columns in this model do not align with those in the Consolidator model.";
                         _oWorkbook = new System.Windows.Forms.Label();
-                        this.Controls.Add((System.Windows.Forms.Control)_oWorkbook);
+                        this.Controls.Add(_oWorkbook);
                         _oWorkbook.Name = "lblNoteText_e";
                         _oWorkbook.Top = YNoteRow;
                         _oWorkbook.Left = col3;
@@ -569,12 +569,12 @@ namespace WELRERIO.FuturePerfect.Mcro.Core.Forms
         internal Int32 workbookList(ref Excel.Workbook[] wkbs)
         {
             Int32 count = 0;
-            Int32 maxWbkIndex = (Int32)_workbookNames.GetUpperBound(0) - (Int32)_workbookNames.GetLowerBound(0) + 1;
+            Int32 maxWbkIndex = _workbookNames.GetUpperBound(0) - _workbookNames.GetLowerBound(0) + 1;
             Excel.Workbook[] wbList = new Excel.Workbook[maxWbkIndex];
 
             foreach (Control c in frameLists.Controls)
             {
-                Control ctl = (Control)c;
+                Control ctl = c;
                 String name = ctl.Name;
                 String ctlType = ctl.GetType().ToString();
                 if (ctlType.Equals("System.Windows.Forms.CheckBox"))
