@@ -74,8 +74,8 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                     shBudget.Columns[Globals.GLastFutureColumn + 1, Type.Missing]].Hidden = false;
                 int scrollCol = Globals.GCurrentYearColumn - 2;
                 if (Common.FpcIsSheetFlagged(shBudget, "C")) 
-                    scrollCol = Convert.ToInt32(Common.FpcGetSheetFlagValue(shBudget, "C",
-                         Convert.ToInt32(Globals.GUpperLeftColumn), Convert.ToInt32(Globals.GCurrentYearColumn)));
+                    scrollCol = Common.FpcGetSheetFlagValue(shBudget, "C",
+                         Globals.GUpperLeftColumn, Globals.GCurrentYearColumn);
                 App.ActiveWindow.ScrollColumn = scrollCol;
             }
         }

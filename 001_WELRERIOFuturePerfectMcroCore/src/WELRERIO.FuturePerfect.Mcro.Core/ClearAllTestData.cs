@@ -36,7 +36,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             if (Globals.GFirstInputColumn > 0) isMultiCheck = true;
             App.ScreenUpdating = false;
             App.Calculation = XlCalculation.xlCalculationManual;
-            Common.FpcSingleColumnMap(App, ref Globals.GPlanningSheetKeyColumn, 5, "PrototypePlanningKey", false); // after row 5 usedrange gets confused
+            Common.FpcSingleColumnMap(App, ref Globals.GPlanningSheetKeyColumn, Globals.GPlanningSheetKeyColumnDflt, "PrototypePlanningKey", false); // after row 5 usedrange gets confused
             FrmProgressBar fprogress = new FrmProgressBar { Title = "Clear All Data in Workbook" };
             fprogress.ShowForm();
             int start;

@@ -175,14 +175,14 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 missingItems = $"Missing Column Keys:\n{missingKeys}";
             }
 
-            string namedRanges = null;
+            string missingNamedRanges = null;
             //Second check for the Named Ranges
-            if(!ValidateNamedRanges(out namedRanges))
+            if(!ValidateNamedRanges(out missingNamedRanges))
             {
                 //Check to see if we need to separate the two lists with a return
                 if (!string.IsNullOrEmpty(missingItems)) missingItems += "\n\n";
                 //If we are missing named ranges, information that we need to report will be off.
-                missingItems = missingItems + ($"Missing Named Ranges:\n{namedRanges}");
+                missingItems = missingItems + ($"Missing Named Ranges:\n{missingNamedRanges}");
             }
 
             return string.IsNullOrEmpty(missingItems);
@@ -576,8 +576,8 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                     currentLiveInitiative.Resize[adjustmentAmount].Insert(Excel.XlInsertShiftDirection.xlShiftDown);
 
                     //For this named range, remove the first row depending on the type of project.
-                    var projectNamedRowType = RetrieveRowInNamedRange(currentNamedRange, NamedRangeRowType.FirstRow);
-                    projectNamedRowType.Resize[adjustmentAmount].Delete(Excel.XlDeleteShiftDirection.xlShiftUp);
+                    var firstProjectRow = RetrieveRowInNamedRange(currentNamedRange, NamedRangeRowType.FirstRow);
+                    firstProjectRow.Resize[adjustmentAmount].Delete(Excel.XlDeleteShiftDirection.xlShiftUp);
 
                     didExpandOrContract = true;
                 }
@@ -721,8 +721,8 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                 for (int inner = array.GetLowerBound(1); inner <= array.GetUpperBound(1); inner++)
                 {
                     //Dump the values from the source array to the destination array
-                    int adjustedSignType = inner - currentSubDimensionDifference;
-                    adjustedArray[adjustedIndex, adjustedSignType] = array[outer, inner];
+                    int adjustedSubIndex = inner - currentSubDimensionDifference;
+                    adjustedArray[adjustedIndex, adjustedSubIndex] = array[outer, inner];
                 }
             }
 

@@ -21,9 +21,9 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
         internal void RatiosComparisonDataSet()
         {
             if (!Common.FpcColumnMap(App)) return;
-            if (!Common.FpcSingleColumnMap(App, ref Globals.GRatiosFlagColumn, 6, "PrototypeRatiosFlagColumn", true)) return;
-            if (!Common.FpcSingleColumnMap(App, ref Globals.GRatiosIndexColumn, 3, "PrototypeRatiosIndexColumn", true)) return;
-            if (!Common.FpcSingleColumnMap(App, ref Globals.GRatiosCompIndexColumn, 3, "PrototypeRatiosCompIndexColumn", true)) return;
+            if (!Common.FpcSingleColumnMap(App, ref Globals.GRatiosFlagColumn, Globals.GRatiosFlagColumnDflt, "PrototypeRatiosFlagColumn", true)) return;
+            if (!Common.FpcSingleColumnMap(App, ref Globals.GRatiosIndexColumn, Globals.GRatiosIndexColumnDflt, "PrototypeRatiosIndexColumn", true)) return;
+            if (!Common.FpcSingleColumnMap(App, ref Globals.GRatiosCompIndexColumn, Globals.GRatiosCompIndexColumnDflt, "PrototypeRatiosCompIndexColumn", true)) return;
 
             App.ScreenUpdating = false;
             Worksheet pSheet = (Worksheet)App.ActiveSheet;
@@ -38,24 +38,24 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
             int[] RDBMaster = new int[150];
             bool incomp;
             int i;
-            bool pockReady = false;
+            bool inIndexBlock = false;
             int sheetArea;
-            bool ws;
+            bool wasProtected;
             Worksheet pWS;
             object[,] cellArray;
             string s;
-            object val, cell;
+            object val, lastVal;
 
             foreach (Worksheet pWS2 in ((_Workbook)App.ActiveWorkbook).Worksheets)
             {
                 pWS = pWS2;
                 if (Common.FpcIsSheetFlagged(pWS, "G"))
                 {
-                    ws = Common.FpcUnprotectSheet(pWS, false);
+                    wasProtected = Common.FpcUnprotectSheet(pWS, false);
                     pBar = new FrmProgressBar();
                     pBar.Title = "Copy Ratios Comparison Data for sheet " + pWS.Name;
                     pBar.ShowForm();
-                    pockReady = false;
+                    inIndexBlock = false;
                     sheetArea = 0;
                     pBar.MsgText = "Indexing sheet";
                     pBar.Min = 1;
@@ -67,13 +67,13 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                         if (!int.TryParse(s, out L))
                             L = 0;
                         if (L == 1)
-                            pockReady = true;
+                            inIndexBlock = true;
                         if (L == 99)
-                            pockReady = false;
+                            inIndexBlock = false;
                         if (L > 99)
                         {
                             index = L / 100;
-                            i = Convert.ToInt32(L % 100);
+                            i = L % 100;
                             if (index > sheetArea)
                                 sheetArea = index;
                             if (sheetArea > start.GetUpperBound(0))
@@ -86,7 +86,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                             if (i > 90)
                                 end[index - 1] = r - 1;
                         }
-                        if (pockReady)
+                        if (inIndexBlock)
                         {
                             s = Convert.ToString((object)((Range)pWS.Cells[r, Globals.GRatiosIndexColumn]).get_Value(Missing.Value));
                             if (!int.TryParse(s, out L))
@@ -111,7 +111,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                             pBar.Progress = r;
                             if (pBar.Cancelled)
                             {
-                                Common.FpcProtectSheet(pWS, ws);
+                                Common.FpcProtectSheet(pWS, wasProtected);
                                 pBar.Close();
                                 pSheet.Activate();
                                 pRange.Select();
@@ -126,23 +126,23 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                             if ((L >= 0) && (L <= RDBMaster.GetUpperBound(0)) && (RDBMaster[L] > 0))
                             {
                                 c = RDBMaster[L] + index + 1;
-                                cell = "";
+                                lastVal = "";
                                 for (cc = Globals.GFirstHistoryColumn; cc <= Globals.GCurrentYearColumn; cc++)
                                 {
                                     val = ((Range)pWS.Cells[r, cc]).get_Value(Missing.Value);
                                     if (String.IsNullOrEmpty(Convert.ToString(val)))
-                                        cellArray[0, cc - Globals.GFirstHistoryColumn] = cell;
+                                        cellArray[0, cc - Globals.GFirstHistoryColumn] = lastVal;
                                     else
                                     {
                                         cellArray[0, cc - Globals.GFirstHistoryColumn] = val;
-                                        cell = val;
+                                        lastVal = val;
                                     }
                                 }
                                 pWS.get_Range(pWS.Cells[c, Globals.GFirstHistoryColumn], pWS.Cells[c, Globals.GCurrentYearColumn]).set_Value(Missing.Value, cellArray);
                             }
                         }
                     }
-                    Common.FpcProtectSheet(pWS, ws);
+                    Common.FpcProtectSheet(pWS, wasProtected);
                     pBar.Close();
                     System.Windows.Forms.MessageBox.Show(pWS.Name + " Sheet has been updated with " + sheetArea + " comparison data ranges.", "WELRERIO Future Perfect", System.Windows.Forms.MessageBoxButtons.OK);
                 }

@@ -23,7 +23,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core.Forms {
             SizeGripStyle = SizeGripStyle.Hide;
             BringToFront();
             this.Text = "About WELRERIO Future Perfect";
-            lblCopyright.Text = "Copyright " + 2003 + " - " + DateTime.Now.Year;
+            lblCopyright.Text = "Copyright " + Globals.GCopyrightStartYear + " - " + DateTime.Now.Year;
             this.ShowDialog();
         }
 
