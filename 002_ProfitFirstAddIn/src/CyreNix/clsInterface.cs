@@ -10,7 +10,7 @@ namespace CyreNix
     [ProgId("CyreNix.clsInterface"), ClassInterface(ClassInterfaceType.None), Guid("1db24053-aae3-47ba-8e9b-597f5af832d0")]
     public class clsInterface : _clsInterface, IDisposable
     {
-      private const string CoreAssemblyName = "WELRERIO.FuturePerfect.Mcro.Core.dll";
+      internal const string CoreAssemblyName = "WELRERIO.FuturePerfect.Mcro.Core.dll";
       private const string CoreInterfaceName = "WELRERIO.FuturePerfect.Mcro.Core.Interface";
       private const bool LoadCore = true;
       private IInterface _core;       
@@ -24,8 +24,7 @@ namespace CyreNix
          {
             var vAssembly = Assembly.LoadFile(GetAssemblyFilePath(CoreAssemblyName));
             var vType = vAssembly.GetType(CoreInterfaceName, true, true);
-            var vCore = (IInterface)Activator.CreateInstance(vType);
-            _core = vCore;
+            _core = (IInterface)Activator.CreateInstance(vType);
          }
          catch (Exception vException)
          {
@@ -34,9 +33,9 @@ namespace CyreNix
          }
       }
 
-      internal static string GetAssemblyFilePath(string coreAssemblyName)
+      internal static string GetAssemblyFilePath(string assemblyFileName)
       {
-         return Path.Combine(GetAssemblyFolderPath(), coreAssemblyName);
+         return Path.Combine(GetAssemblyFolderPath(), assemblyFileName);
       }
 
       private static string GetAssemblyFolderPath()
@@ -80,7 +79,7 @@ namespace CyreNix
       {
          if (_core != null)
          {
-            return _core.Results((int)i);
+            return _core.Results(i);
          }
          return null;
       }
@@ -101,7 +100,7 @@ namespace CyreNix
 
       private Assembly OnCurrentDomainAssemblyResolve(object sender, ResolveEventArgs args)
       {
-         var vPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), args.Name.Split(',')[0] + ".dll");
+         var vPath = GetAssemblyFilePath(args.Name.Split(',')[0] + ".dll");
          return File.Exists(vPath) ? Assembly.LoadFile(vPath) : null;      // not in this folder: let the runtime go on looking
       }
    }
