@@ -119,6 +119,7 @@ namespace FuturePerfect.Tests
             var s = h.Sheet("Scenarios");
             s.Name = "Scenarios and Stretch Cases";
             s.Range["R4"].Formula = "=Q4-Inputs!O4";
+            s.Range["S4"].Formula = "='Cash-Flow'!J4*2";
             for (int i = 0; i < 2; i++)
             {
                 h.Dialogs.Answer(Dialogs.Click("Copy", f =>
@@ -132,7 +133,7 @@ namespace FuturePerfect.Tests
             Assert.Equal("=Q4-Inputs!O4", Cell((XL.Worksheet)a.Sheets["Copy of Scenarios and Stretch C"], "R4", true));
             Assert.NotNull(a.Sheets["Copy of Scenarios and Stretch_1"]);
             Assert.DoesNotContain("Q4-Inputs", h.Dialogs.All);
-            Assert.Equal(new[] { "Sales", "Copy of Scenarios and Stretch C", "Inputs", "Copy of Scenarios and Stretch_1" }, a.Worksheets.Cast<XL.Worksheet>().Select(w => w.Name));
+            Assert.Equal(new[] { "Sales", "Copy of Scenarios and Stretch C", "Inputs", "Cash-Flow", "Copy of Scenarios and Stretch_1" }, a.Worksheets.Cast<XL.Worksheet>().Select(w => w.Name));
         }
 
         [Fact]

@@ -114,7 +114,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                             // Catch the worksheet name preceding the !
                             var sName = "";
                             var stopCharacters = "[,.<>?/\\:;$%^&*()+-=]";
-                            bool inQuotes = false;
+                            bool inQuotes = false, inSheetQuotes = false;
                             for (int k = 0; k < sFormula.Length; k++)
                             {
                                 string s;
@@ -130,6 +130,8 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
                                     inQuotes = !inQuotes;
                                 else
                                 {
+                                    if (!inQuotes && s == "'")
+                                        inSheetQuotes = !inSheetQuotes;
                                     if (!inQuotes && s == "!" && (sName.Length > 0) && (!sName.Equals("#REF", StringComparison.OrdinalIgnoreCase)))
                                     {
                                         bool alreadyListed = false;
@@ -150,7 +152,7 @@ namespace WELRERIO.FuturePerfect.Mcro.Core
 
                                         sName = "";
                                     }
-                                    else if (!inQuotes && stopCharacters.Contains(s))
+                                    else if (!inQuotes && !inSheetQuotes && stopCharacters.Contains(s))
                                         sName = "";
                                     else
                                         sName += s;
